@@ -1,0 +1,99 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+
+[Serializable]
+public class MonsterBehaviour : ScriptableObject
+{
+    public float Weight = 1.0f;
+    public List<BehaviourCondition> Conditions;
+    public Skill Skill;
+
+    public bool ConditionsSatisfied(Creature self, List<Creature> allies, List<Creature> enemies)
+    {
+        List<Creature> c = new List<Creature>();
+        c.Add(self);
+
+        bool satisfied = true;
+        foreach (BehaviourCondition cnd in Conditions)
+        {
+            var result = cnd.Satisfied(c, allies, enemies);
+            Debug.Log("Condition " + cnd.ToString() + " " + (result ? "Satisfied" : "Not Satisfied"));
+            satisfied = satisfied && result;
+        }
+
+        if (null != Skill && Skill is BuffSkill)
+        {
+            var targets = SelectTarget(self, allies, enemies);
+            if (targets.Count == 0)
+            {
+                satisfied = false;
+            }
+        }
+
+        return satisfied;
+    }
+
+    public List<Creature> SelectTarget(Creature self, List<Creature> allies, List<Creature> enemies)
+    {
+        List<Creature> a = new List<Creature>();
+        a.Add(self);
+
+        SkillTargetingMode target;
+        if (Skill != null)
+            target = Skill.Targeting;
+        else
+            target = self.AttackSkill.Targeting;
+
+        List<Creature> targets = new List<Creature>();
+        if (target == SkillTargetingMode.Self)
+        {
+            targets.Add(self);
+        }
+        else if (target == SkillTargetingMode.All)
+        {
+            targets.AddRange(allies);
+            targets.AddRange(enemies);
+        }
+        else if (target == SkillTargetingMode.Enemy)
+        {
+            var enemy = BattleManager.SelectDefaultTarget(self, enemies);
+            targets.Add(enemy);
+        }
+        else if ((target & SkillTargetingMode.Friend) == SkillTargetingMode.Friend)
+        {
+            if ((target & SkillTargetingMode.All) == SkillTargetingMode.All)
+            {
+                targets.AddRange(allies);
+            }
+            else
+            {
+                targets.Add(allies.FromArray());
+            }
+        }
+        else
+        {
+            if ((target & SkillTargetingMode.All) == SkillTargetingMode.All)
+            {
+                targets.AddRange(enemies);
+            }
+            else
+            {
+                targets.Add(enemies.FromArray());
+            }
+        }
+
+        targets.RemoveAll(t => t.Status != CreatureStatus.Alive);
+        if (Skill is BuffSkill)
+            targets.RemoveAll(t => t.HasBuff(Skill));
+
+        string s = "Targeting : \n";
+        foreach (Creature t in targets)
+        {
+            s += "\t" + t.ToString() + "\n";
+        }
+
+        return targets;
+    }
+}

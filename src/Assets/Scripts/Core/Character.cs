@@ -1,0 +1,88 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using System.Xml.Serialization;
+
+public class Character : Creature
+{
+	public PortraitSettings Portrait;
+
+	public Character()
+	{
+	}
+
+	protected Character(CharacterClass characterClass, PortraitSettings portrait) : base(characterClass)
+	{
+		Portrait = portrait;
+	}
+
+	[XmlIgnore]
+	public TextureAtlasEntry PortraitBackground { get; set; }
+
+	[XmlIgnore]
+	public Texture2D PortraitTexture { get; set; }
+
+	public static Character CreatePlayer(CharacterClass playerClass, int level, List<Skill> skills, PortraitSettings portrait)
+	{
+		Character character = new Character(playerClass, portrait);
+		character.Name = NameGenerator.GenteratePlayerName();
+		character.BaseStats = character.Class.BaseState.Clone();
+		character.BaseResistances = character.Class.BaseResistances.Clone();
+		character.BaseAttributes = new CreatureAttributes();
+		for (int i = 0; i < 6; i++)
+		{
+			int attr = UnityEngine.Random.Range(1, 6) + UnityEngine.Random.Range(1, 6) + UnityEngine.Random.Range(1, 6);
+			character.BaseAttributes.SetAttribute((Attribute)i, attr);
+		}
+		character.BaseResistances = new CreatureResistances();
+		for (int i = 1; i < 7; i++)
+		{
+			character.BaseResistances.SetResistance((DamageTypes)i, 0);
+		}
+		character.BaseResistances.SetResistance(DamageTypes.Neutral, 0);
+		if (skills != null)
+		{
+			character.Skills.AddRange(skills);
+		}
+		character.Level = 0;
+		for (int i = 0; i < level; i++)
+		{
+			character.LevelUp(null);
+		}
+		character.UpdateStats();
+		character.Heal();
+		return character;
+	}
+
+	public void SetStartingEquipment()
+	{
+		foreach (EquippableItem template in Class.StartingEquipment)
+		{
+			EquippableItem item = ItemGenerator.Instantiate<EquippableItem>(template);
+			EquipItem(item);
+		}
+		UpdateStats();
+		Heal();
+	}
+
+	private void EquipItem(EquippableItem item)
+	{
+		if (item.CanEquip(this, item.GetSlot()))
+		{
+			EquipmentSlots slot = item.GetSlot();
+			Item current = Equipment.GetItem(slot);
+			if (null != current)
+			{
+				Game.Inventory.Add(current);
+			}
+			Equipment.SetItem(slot, item);
+			UpdateStats();
+		}
+	}
+
+	public void LevelUp(CreatureAttributes attr)
+	{
+		Class.LevelUp(this, attr);
+		Heal();
+	}
+}

@@ -1,0 +1,5 @@
+public class UsableItem : Item
+{
+	public Skill Skill;
+    public int SkillLevel = 1;
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class WeaponClass : ScriptableObject
+{
+	public BattleAction Attack;
+	public BattleAction Miss;
+}

@@ -1,0 +1,34 @@
+using UnityEngine;
+using System.Collections.Generic;
+
+public class DirectAttackSkill : BaseAttackSkill
+{
+	public DamageTypes DamageType;
+
+	public BattleAction HitAction;
+	public BattleAction MissAction;
+
+	public float AttackModifier = 1.0f;
+	public float DefenseModifier = 1.0f;
+
+	public override void Execute(BattleManager manager, int skillLevel, Creature executor, List<Creature> targets)
+	{
+		base.Execute(manager, skillLevel, executor, targets);
+
+		DamageTypes damageType = DamageType;
+
+		foreach(Creature defender in targets)
+		{
+			Creature tgt = defender;
+			if(tgt.Status != Creature.ActiveStatus.Normal)
+			{
+				tgt = manager.SelectDefaultTarget(executor);
+			}
+
+			if(null != tgt)
+			{
+				AttackTarget(manager, skillLevel, executor, tgt, damageType, AttackModifier, DefenseModifier, HitAction, MissAction);
+			}
+		}
+	}
+}

@@ -1,0 +1,159 @@
+using UnityEngine;
+using System.Xml.Serialization;
+
+internal class SpriteAnimationState
+{
+    public float Time;
+    public int Frame;
+    public AnimatedTextureAtlas Texture;
+    public TextureAnimationEntry[] Animation;
+    public TextureAnimationEntry[] Next;
+}
+
+public class SpriteAnimator : MonoBehaviour
+{
+    public string PrefixFront = string.Empty;
+    public string PrefixSide = string.Empty;
+    public string PrefixRear = string.Empty;
+    public float PlaybackSpeed = 1.0f;
+    public AnimatedTextureAtlas Texture;
+
+    private TextureAnimationEntry m_default0;
+    private TextureAnimationEntry m_default1;
+    private TextureAnimationEntry m_default2;
+
+    SpriteAnimationState m_current;
+    int m_direction;
+
+    void Start()
+    {
+        m_default0 = Texture.FindAnimation(PrefixFront + "idle") ?? Texture.Animations[0];
+        m_default1 = Texture.FindAnimation(PrefixSide + "idle") ?? Texture.Animations[0];
+        m_default2 = Texture.FindAnimation(PrefixRear + "idle") ?? Texture.Animations[0];
+
+        m_current = new SpriteAnimationState()
+        {
+            Time = m_default0.FrameRate * Random.value,
+            Texture = Texture,
+            Animation = new TextureAnimationEntry[] {
+                m_default0,
+                m_default1,
+                m_default2
+            }
+        };
+
+        UpdateMaterials(m_current);
+    }
+
+    void Update()
+    {
+        m_current.Time += Time.deltaTime * PlaybackSpeed;
+
+        bool updateMaterial = false;
+
+        if(m_current.Time > m_current.Animation[m_direction].Length)
+        {
+            NextAnimation(m_current.Time - m_current.Animation[m_direction].Length);
+            updateMaterial = true;
+        }        
+        else
+        {
+            int frame = Mathf.FloorToInt(m_current.Time / m_current.Animation[0].FrameRate);
+            frame = Mathf.Clamp(frame, 0, m_current.Animation[0].NumFrames - 1);
+            if (frame != m_current.Frame)
+            {
+                m_current.Frame = frame;
+                updateMaterial = true;
+            }
+        }
+
+        int d = GetComponent<MonsterController>().Direction;
+        if(m_direction != d)
+        {
+            updateMaterial = true;
+            m_direction = d;
+        }
+
+
+        if (updateMaterial)
+            UpdateMaterials(m_current);
+    }
+
+    private void UpdateMaterials(SpriteAnimationState state)
+    {
+        MeshRenderer [] mrs = gameObject.GetComponentsInChildren<MeshRenderer>();
+        state.Frame = Mathf.Clamp(state.Frame, 0, state.Animation[m_direction].Frames.Length - 1);
+        TextureAtlasEntry entry = Texture.Entries[state.Animation[m_direction].Frames[state.Frame]];
+        
+        // update all materials
+        foreach(MeshRenderer mr in mrs)
+        {
+            foreach(Material mat in mr.materials)
+            {
+                mat.mainTextureScale = new Vector2(entry.UvRect.width, entry.UvRect.height);
+                mat.mainTextureOffset = new Vector2(entry.UvRect.x, entry.UvRect.y);
+                mat.mainTexture = Texture.Texture;
+            }
+        }
+    }
+
+    private void NextAnimation(float startTime)
+    {
+        TextureAnimationEntry front = m_default0;
+        TextureAnimationEntry side = m_default1;
+        TextureAnimationEntry rear = m_default2;
+        
+        if (null != m_current.Next)
+        {
+            front = m_current.Next[0];
+            side = m_current.Next[1];
+            rear = m_current.Next[2];
+        }
+
+        SpriteAnimationState next = new SpriteAnimationState
+        {              
+            Animation = new TextureAnimationEntry[] { front, side, rear},
+            Texture = Texture,
+        };
+        if (null == m_current.Next)
+        {
+            next.Time = startTime;
+            next.Frame = Mathf.FloorToInt(startTime / next.Animation[0].FrameRate);
+        }
+
+        m_current = next;
+    }
+
+    public void PlayAnimation(string action, bool directional)
+    {
+        TextureAnimationEntry front;
+        TextureAnimationEntry side;
+        TextureAnimationEntry rear;
+        if (directional)
+        {
+            front = Texture.FindAnimation(PrefixFront + action);
+            side = Texture.FindAnimation(PrefixSide + action);
+            rear = Texture.FindAnimation(PrefixRear + action);
+            
+        }
+        else
+        {
+            front = Texture.FindAnimation(PrefixFront + action);
+            side = front;
+            rear = front;
+        }
+
+        if (null != action)
+        {
+            SpriteAnimationState state = new SpriteAnimationState
+            {
+                Animation = new TextureAnimationEntry[] { front, side, rear },
+                Texture = Texture,
+            };
+
+            m_current = state;
+
+            UpdateMaterials(m_current);
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using UnityEngine;
+
+public class WorldInfoTab : BuildingTab
+{
+    void Start()
+    {
+        TabbedWorldUI wc = this.transform.parent.GetComponent<TabbedWorldUI>();
+        m_type = wc.WorldObjectType;
+    }
+
+    void OnGUI()
+    {
+        GameUI.Setup();
+
+        GUI.TextArea(new Rect(TabRegion.x + GameUI.ButtonSpacing, TabRegion.y + GameUI.ButtonSpacing,
+            TabRegion.width - GameUI.ButtonSpacing * 2, TabRegion.height - GameUI.ButtonSpacing * 2), m_type.Description);
+    }
+
+    WorldObjectType m_type;
+}

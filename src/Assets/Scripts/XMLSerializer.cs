@@ -1,0 +1,72 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using System.Xml;
+using System.Xml.Serialization;
+using UnityEngine;
+
+public class XMLSerializer
+{
+    private static Dictionary<Type, XmlSerializer> s_serializerCache = new Dictionary<Type, XmlSerializer>();
+    public static XmlSerializer GetSerializer<T>()
+    {
+        Type type = typeof(T);
+        XmlSerializer serializer;
+        if (!s_serializerCache.TryGetValue(type, out serializer))
+        {
+            try
+            {
+                serializer = new XmlSerializer(type);
+                s_serializerCache.Add(type, serializer);
+            }
+            catch (InvalidOperationException e)
+            {
+                Debug.LogException(e);
+            }
+        }
+
+        return serializer;
+    }
+
+    public static void SerializeObject(Stream writer, object obj)
+    {
+        try
+        {
+            XmlSerializer serializer = new XmlSerializer(obj.GetType());
+            XmlTextWriter t = new XmlTextWriter(writer, new UTF8Encoding(false));
+            t.Formatting = Formatting.Indented;
+            t.IndentChar = ' ';
+            t.Indentation = 3;
+            t.Settings.Indent = true;
+            t.Settings.NewLineChars = "\n\r";
+            t.Settings.NewLineHandling = NewLineHandling.Replace;
+            t.Settings.NewLineOnAttributes = true;
+            XmlSerializerNamespaces namespaces = new XmlSerializerNamespaces();
+            namespaces.Add(string.Empty, string.Empty);
+
+            serializer.Serialize(t, obj, namespaces);
+        }
+        catch (System.Exception e)
+        {
+            Debug.LogException(e);
+        }
+    }
+
+    public static T DeserializeObject<T>(string xml)
+    {
+        try
+        {
+            byte[] buffer = System.Text.Encoding.UTF8.GetBytes(xml);
+
+            XmlSerializer deserializer = new XmlSerializer(typeof(T));
+            MemoryStream memoryStream = new MemoryStream(buffer);
+            return (T)deserializer.Deserialize(memoryStream);
+        }
+        catch (System.Exception e)
+        {
+            Debug.LogException(e);
+            return default(T);
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using System;
+using UnityEngine;
+
+[System.Serializable]
+public class MultiStageQuestType : QuestType
+{
+    public QuestType[] Stages;
+}

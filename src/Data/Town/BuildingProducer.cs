@@ -1,0 +1,47 @@
+using UnityEngine;
+using System;
+
+public class BuildingProducer : Building
+{
+	public BuildingProducer()
+	{
+	}
+	
+	public BuildingProducer(Town town, ProductionBuildingType type) : base(town, type)
+	{
+	}
+
+	public override void UpdateTurn()
+	{
+		ProductionBuildingType type = Type as ProductionBuildingType;
+		int clampedLevel = Mathf.Min(Level, type.Production.Length - 1);
+		// Upgraded buildings produce more resources per turn
+		Game.World.Resources += type.Production[clampedLevel];
+	}
+
+	public override bool OnSelected(TownUI ui)
+	{
+		Transform invObj = GameObject.Instantiate(Type.Dialog) as Transform;
+		ui.enabled = false;
+		invObj.GetComponent<FarmUI>().OnGuiCallback = delegate() {
+			if(DefaultBuildingUI(ui))
+			{
+				GameObject.Destroy(invObj.gameObject);
+				ui.enabled = true;
+				return true;
+			}
+			return false;
+		};
+		
+		ProductionBuildingType producer = Type as ProductionBuildingType;
+		invObj.GetComponent<FarmUI>().GetDescription = delegate() {
+			int clampedLevel = Mathf.Min(Level, producer.Production.Length - 1);
+			TownResources resource = producer.Production[clampedLevel];
+			return "This buildng produces " + resource.GetTreasureDescription();
+		};
+		
+		invObj.GetComponent<FarmUI>().Building = this;
+		
+		return true;
+	}
+}

@@ -1,0 +1,6 @@
+public enum AdventureResult
+{
+    PartyDestroyed,
+    PartyExited,
+    Completed,
+}

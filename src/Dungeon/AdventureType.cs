@@ -1,0 +1,6 @@
+public enum AdventureType
+{
+    Dungeon,
+    SoloDungeonTown,
+    SoloDungeonWorld,
+}

@@ -1,0 +1,6 @@
+public enum BattleRow
+{
+	None = -1,
+	Front,
+	Rear
+}

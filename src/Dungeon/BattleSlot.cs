@@ -1,0 +1,6 @@
+public struct BattleSlot
+{
+    public bool SingleRow;
+    public BattleRow Row;
+    public BattlePosition Position;
+}

@@ -1,0 +1,8 @@
+public enum BehaviourConditionTargets
+{
+	Self,
+	Ally,
+	AllAllies,
+	Enemy,
+	AllEnemies
+}

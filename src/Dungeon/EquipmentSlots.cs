@@ -1,0 +1,11 @@
+public enum EquipmentSlots
+{
+	Head,
+	Torso,
+	Hands,
+	Feet,
+	MainHand,
+	OffHand,
+	Accessory,
+	Count
+}

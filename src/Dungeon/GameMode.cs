@@ -1,0 +1,8 @@
+public enum GameMode
+{
+    Start,
+    MainMenu,
+    World,
+    Town,
+    Adventure,
+}

@@ -1,0 +1,7 @@
+public enum GridDirection
+{
+	North,
+	West,
+	South,
+	East,
+}

@@ -1,0 +1,6 @@
+public enum InventoryTab
+{
+    Stats,
+    Equip,
+    Count
+}

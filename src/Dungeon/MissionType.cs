@@ -1,0 +1,9 @@
+public enum MissionType
+{
+    Clear,
+    ClearMini,
+    FindExit,
+    FindTreasure,
+    FindArtifact,
+    KillCreature,
+}

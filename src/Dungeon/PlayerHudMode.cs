@@ -1,0 +1,10 @@
+public enum PlayerHudMode
+{
+    Default,
+    Disable,
+    SelectPlayer,
+    Inventory,
+    Item,
+    Skill,
+    Target,
+}

@@ -1,0 +1,6 @@
+public enum PlayerRecruitTabs
+{
+    Stats,
+    Skills,
+    Count
+};

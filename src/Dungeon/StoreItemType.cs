@@ -1,0 +1,7 @@
+public enum StoreItemType
+{
+    None,
+    Armor,
+    Weapon,
+    Accessories,
+}

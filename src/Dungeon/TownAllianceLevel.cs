@@ -1,0 +1,10 @@
+public enum TownAllianceLevel
+{
+	Hostile,
+	Hated,
+	Disliked,
+	Neutral,
+	Liked,
+	Friendly,
+	Allied,
+}

@@ -1,0 +1,10 @@
+using System;
+
+[Serializable]
+public enum WorldEventState
+{
+	New,
+	Handled,
+	InProgress,
+	Resolved,
+}

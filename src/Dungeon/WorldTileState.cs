@@ -1,0 +1,6 @@
+public enum WorldTileState
+{
+    Hidden,
+    Shrouded,
+    Visible
+}

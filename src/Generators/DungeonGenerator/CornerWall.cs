@@ -1,0 +1,8 @@
+namespace DungeonGenerator
+{
+	public struct CornerWall
+	{
+		public Point Location;
+		public int Corner;
+	}
+}

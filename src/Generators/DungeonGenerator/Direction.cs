@@ -1,0 +1,10 @@
+namespace DungeonGenerator
+{
+	public enum Direction
+	{
+		North,
+		East,
+		South,
+		West
+    }
+}

@@ -1,0 +1,15 @@
+namespace DungeonGenerator
+{
+	public enum SpecialCellType
+	{
+ 		Entrance,
+		Exit,
+		Treasure,
+		Trap,
+		Monster,
+		Boss,
+		Misc,
+		Archway,
+        Artifact,
+	}
+}
