@@ -1,0 +1,16 @@
+// Stand-in for the Unity engine: marks a method for the inspector's context menu.
+using System;
+
+namespace UnityEngine
+{
+    [AttributeUsage(AttributeTargets.Method)]
+    public class ContextMenu : Attribute
+    {
+        public readonly string menuItem;
+
+        public ContextMenu(string itemName)
+        {
+            menuItem = itemName;
+        }
+    }
+}
