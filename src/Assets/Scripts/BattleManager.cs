@@ -289,7 +289,7 @@ public class BattleManager : MonoBehaviour
     /// <param name="flankDelay">Any additional delay as calculated by a flanking penalty.</param>
     public void AddPlayerToBattle( GameObject player, 
                                    bool userControlled, 
-                                   int flankDelay)
+                                   int flankDelay = 0)
     {
         // Add a command for each character in the party
         if ( userControlled )
@@ -320,7 +320,7 @@ public class BattleManager : MonoBehaviour
     /// <summary>
     /// Adds a creature to the battle
     /// </summary>
-    public void AddCreatureToBattle( Creature c, bool userControlled, int delay )
+    public void AddCreatureToBattle( Creature c, bool userControlled, int delay = 0 )
     {
         if ( userControlled )
         {
@@ -363,7 +363,7 @@ public class BattleManager : MonoBehaviour
     /// <summary>
     /// Adds a new event to be executed
     /// </summary>
-    public void AddEvent( BattleEvent e, int relativeTime )
+    public void AddEvent( BattleEvent e, int relativeTime = 0 )
     {
         e.Time = ( m_battleTime + relativeTime );
         m_eventQueue.Enqueue( e, e.Time );
@@ -558,7 +558,7 @@ public class BattleManager : MonoBehaviour
                     // Targeting some subset of the enemies, might be a single target
                     else if ( 0 != (m_selectedSkill.Targeting & SkillTargetingMode.Random ))
                     {
-                        bool isPlayer = ( 0 == ((int)m_selectedSkill.Targeting & (int)SkillTargetingMode.Monster));
+                        bool isPlayer = ( 0 == ((int)m_selectedSkill.Targeting & (int)SkillTargetingMode.Enemy));
 
                         List<Creature> targets = (isPlayer) ? Players : Monsters;
                         m_selectedTargets = new List<Creature>();
@@ -568,7 +568,7 @@ public class BattleManager : MonoBehaviour
                     else if( 0 != (m_selectedSkill.Targeting & SkillTargetingMode.All ))
                     {
                         // Targeting all friendlies or enemies
-                        bool isPlayer = (0 == ( (int)m_selectedSkill.Targeting & (int)SkillTargetingMode.Monster));
+                        bool isPlayer = (0 == ( (int)m_selectedSkill.Targeting & (int)SkillTargetingMode.Enemy));
                         List<Creature> targets = (isPlayer) ? Players : Monsters;
                         m_selectedTargets = new List<Creature>( targets );
                         m_phase = BattlePhases.EnqueueAction;
@@ -992,7 +992,7 @@ public class BattleManager : MonoBehaviour
             // Select first alive from the either row
             targets = targetParty.Where( c => ( null != c ) &&
                                                         ( CreatureStatus.Alive == c.Status ) &&
-                                                        ( c.BattlePosition == ( actor.BattlePosition | BattlePosition.Both ) ) &&
+                                                        ( c.BattlePosition == ( actor.BattlePosition | BattlePosition.Center ) ) &&
                                                         ( c.BattleRow == BattleRow.Front ) ).ToArray();
         }
 

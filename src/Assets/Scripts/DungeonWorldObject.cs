@@ -306,7 +306,7 @@ public class DungeonWorldObject : WorldObject
 			{
 				// Slide it off the original dungeon
 				var neighbours = Game.World.Terrain.Neighbours(Position);
-				neighbours.RemoveAll(p => Game.World.Terrain[p] == TileType.Mountains);
+				neighbours.RemoveAll(p => Game.World.Terrain[p] == (byte)TerrainType.Mountains);
 				
 				if (neighbours.Count() > 0)
 				{
@@ -359,7 +359,7 @@ public class DungeonWorldObject : WorldObject
 		else
 		{
 			// remove party?
-			if (result == AdventureResult.Defeated)
+			if (result == AdventureResult.PartyDestroyed)
 			{
 				foreach (var p in m_parties)
 				{

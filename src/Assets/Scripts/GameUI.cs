@@ -493,7 +493,7 @@ public class GameUI : MonoBehaviour
         {
             GUI.color = Instance.PortraitActiveTintBG;
         }
-        else if (c.Status != CharacterStatus.OK)
+        else if (c.Status != CreatureStatus.Alive)
         {
             GUI.color = Instance.PortraitDeadTintBG;
         }
@@ -525,7 +525,7 @@ public class GameUI : MonoBehaviour
             GUI.color = Instance.PortraitActiveTintFG;
         }
 
-        if (c.Status != CharacterStatus.OK || !selectable)
+        if (c.Status != CreatureStatus.Alive || !selectable)
         {
             GUI.color = Instance.PortraitDeadTintFG;
         }
@@ -735,7 +735,7 @@ public class GameUI : MonoBehaviour
         return CreateButtonInfo(name, tt, s_iconTexture, s_iconIndices[(int)icon], key);
     }
 
-    public static ButtonInfo CreateButtonInfo(string name, string tt, IconTypes icon, KeyCode[] keys)
+    public static ButtonInfo CreateButtonInfo(string name, string tt, IconTypes icon, params KeyCode[] keys)
     {
         return CreateButtonInfo(name, tt, s_iconTexture, s_iconIndices[(int)icon], keys);
     }

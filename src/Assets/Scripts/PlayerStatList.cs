@@ -68,7 +68,7 @@ public class PlayerAttributeList : PlayerStatList<ModifiedAttribute>
 	{
 		Attributes = new List<ModifiedAttribute> ();
 
-		for (int i = 0; i < (int)Attribute.NumAttributes; ++i)
+		for (int i = 0; i < (int)Attribute.Count; ++i)
 		{
 			Attributes.Add (new ModifiedAttribute { Attribute = (Attribute)i, Base = player.Attributes.GetAttribute ((Attribute)i) } );
 		}

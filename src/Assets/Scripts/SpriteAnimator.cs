@@ -124,7 +124,7 @@ public class SpriteAnimator : MonoBehaviour
         m_current = next;
     }
 
-    public void PlayAnimation(string action, bool directional)
+    public void PlayAnimation(string action, bool directional = false)
     {
         TextureAnimationEntry front;
         TextureAnimationEntry side;

@@ -290,7 +290,7 @@ public class TurnManager : MonoBehaviour
 	
 								//if its a roaming group, we need to determine if the roaming group should split or be aggressive
 								MonsterWander wander = enemy.GetComponent<MonsterWander>();
-								if(wander.GroupType == MonsterWander.RoamingGroupType.Roaming)
+								if(wander.GroupType == (int)MonsterWander.RoamingGroupType.Roaming)
 								{
 									int numActive = Dungeon.Instance.Players.Sum(p => p.GetComponent<PlayerController>().enabled ? 1 : 0);
 									//if we have more than one active party in a roam scenario, just split off this player
@@ -316,7 +316,7 @@ public class TurnManager : MonoBehaviour
 								m_battleManager.BeginBattle(this, player, monster == player ? objects[0] : monster, monster == player ? player : monster);
 								m_mode = TurnModes.Battle;
 
-								if(wander.GroupType == MonsterWander.RoamingGroupType.Roaming)
+								if(wander.GroupType == (int)MonsterWander.RoamingGroupType.Roaming)
 								{
 									foreach(Transform t in Dungeon.Instance.Players)
 									{

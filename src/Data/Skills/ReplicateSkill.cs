@@ -17,7 +17,7 @@ public class ReplicateSkill : Skill
 		{
 			BattleSlot slot = partyComponent.Party.FindEmptySlot();
 
-			if(BattleSlotPosition.None != slot.Position && BattleRow.None != slot.Row)
+			if(BattlePosition.None != slot.Position && BattleRow.None != slot.Row)
 			{
 				base.Execute(manager, skillLevel, executor, targets);
 

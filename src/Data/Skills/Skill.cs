@@ -143,7 +143,7 @@ public class Skill : ScriptableObject
 	{
 		List<Creature> targets = new List<Creature>();
 		
-		if(targeting == SkillTargetingMode.None || targeting == SkillTargetingMode.Friend)
+		if(targeting == SkillTargetingMode.Self || targeting == SkillTargetingMode.Friend)
 		{
 			targets.Add(executor);
 		}

@@ -16,7 +16,7 @@ public class SummonSkill : Skill
 		{
 			BattleSlot slot = partyComponent.Party.FindEmptySlot();
 
-			if(BattleSlotPosition.None != slot.Position && BattleRow.None != slot.Row)
+			if(BattlePosition.None != slot.Position && BattleRow.None != slot.Row)
 			{
 				base.Execute(manager, skillLevel, executor, targets);
 

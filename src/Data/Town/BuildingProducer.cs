@@ -37,7 +37,7 @@ public class BuildingProducer : Building
 		invObj.GetComponent<FarmUI>().GetDescription = delegate() {
 			int clampedLevel = Mathf.Min(Level, producer.Production.Length - 1);
 			TownResources resource = producer.Production[clampedLevel];
-			return "This buildng produces " + resource.GetTreasureDescription();
+			return "This buildng produces " + GameUIEx.GetTreasureDescription(resource, null, 0);
 		};
 		
 		invObj.GetComponent<FarmUI>().Building = this;

@@ -62,7 +62,7 @@ public class ArenaTab : BuildingTab
                 Character c = (playerInd < m_activeHeroes.Count) ? (Character)m_activeHeroes[playerInd] : null;
 
                 //raise,use,inspect,remove
-                GameUI.ProfileButtonMode mode = (c != null) ? GameUI.ProfileButtonMode.Use : GameUI.ProfileButtonMode.Inspect;
+                GameUI.ProfileButtonMode mode = (c != null) ? GameUI.ProfileButtonMode.Normal : GameUI.ProfileButtonMode.None;
                 bool enabled = (c != null);
 
                 float xPos = a * x;
@@ -122,7 +122,7 @@ public class ArenaTab : BuildingTab
 		missionManager.CurrentMission = MissionType.ClearMini;
 
 		TurnManager manager = GameObject.Find("AdventureManager").GetComponent<TurnManager>();
-		manager.AdventureType = IsTown? AdventureType.ScriptedDungeon : AdventureType.SafeWilderness;
+		manager.AdventureType = IsTown? AdventureType.SoloDungeonTown : AdventureType.SoloDungeonWorld;
 		manager.OnEndAdventure = ExitDungeon;
 
 		Game.SetMode(GameMode.Adventure);

@@ -213,7 +213,7 @@ public class Creature
     {
         CreatureAttributes attr = baseAttributes.Clone();
         // ranges
-        for (int i = 0; i < (int)Attribute.COUNT; ++i )
+        for (int i = 0; i < (int)Attribute.Count; ++i )
         {
             int val = attr.GetAttribute((Attribute)i );
             val = Mathf.Max(1, val);
@@ -231,7 +231,7 @@ public class Creature
             EquippableItem item = equipment.GetItem((EquipmentSlots)i);
             if (null != item)
             {
-                for (int j = 0; j < (int)Attribute.COUNT; ++j)
+                for (int j = 0; j < (int)Attribute.Count; ++j)
                 {
                     results.SetAttribute((Attribute)j, item.Attributes.GetAttribute((Attribute)j) + results.GetAttribute((Attribute)j));
                 }
@@ -250,7 +250,7 @@ public class Creature
             EquippableItem item = equipment.GetItem((EquipmentSlots)i);
             if (null != item)
             {
-                for (int j = 0; j < (int)DamageTypes.COUNT; ++j)
+                for (int j = 0; j < (int)DamageTypes.Count; ++j)
                 {
                     results.SetResistance((DamageTypes)j, item.Resistances.GetResistance((DamageTypes)j) + results.GetResistance((DamageTypes)j));
                 }

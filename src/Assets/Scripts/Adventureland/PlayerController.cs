@@ -66,7 +66,7 @@ public class PlayerController : MonoBehaviour
         if (m_turnManager.Paused)
             return;
 
-        if (TurnManager.GameModes.Adventuring != m_turnManager.Mode)
+        if (TurnManager.TurnModes.Adventure != m_turnManager.Mode)
         {
             m_nextAction = null;
             return;

@@ -65,7 +65,7 @@ public class Trap : InteractiveObject
             creature.Damage(UnityEngine.Random.Range(damage_min, damage_max + 1), DamageTypes.Neutral);
             creature.Effects.Add(new BattleEffectAttacked { Hit = true });
 
-            if (creature is Monster && creature.Status != Status.Good)
+            if (creature is Monster && creature.Status != CreatureStatus.Alive)
             {
                 creature.Object.GetComponent<MonsterController>().Kill(.5f);
             }
@@ -113,7 +113,7 @@ public class Trap : InteractiveObject
 
     protected void OnMouseUpAsButton()
     {
-        if (!Sprung && !Disarmed && TurnManager.GameModes.Adventuring == m_turnManager.Mode && !m_turnManager.Paused)
+        if (!Sprung && !Disarmed && TurnManager.TurnModes.Adventure == m_turnManager.Mode && !m_turnManager.Paused)
         {
             var playerobj = Dungeon.Instance.GetActivePlayer();
             var playerpos = playerobj.position;

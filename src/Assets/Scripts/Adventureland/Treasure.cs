@@ -55,7 +55,7 @@ public class Treasure : InteractiveObject
 
     void OnMouseUpAsButton()
     {
-        if (TurnManager.GameModes.Adventuring == m_turnManager.Mode && !m_turnManager.Paused && !IsOpen)
+        if (TurnManager.TurnModes.Adventure == m_turnManager.Mode && !m_turnManager.Paused && !IsOpen)
         {
             var playerpos = Dungeon.Instance.GetActivePlayer().position;
             float dist = Vector3.Distance(playerpos, new Vector3(transform.position.x, 0, transform.position.z));

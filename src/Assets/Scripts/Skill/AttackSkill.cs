@@ -13,7 +13,7 @@ public class AttackSkill : BaseAttackSkill
 		foreach(Creature defender in targets)
 		{
 			Creature tgt = defender;
-			if(tgt.Status != Creature.ActiveStatus.Normal)
+			if(tgt.Status != CreatureStatus.Alive)
 			{
 				tgt = manager.SelectDefaultTarget(executor);
 			}

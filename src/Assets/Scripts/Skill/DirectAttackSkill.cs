@@ -20,7 +20,7 @@ public class DirectAttackSkill : BaseAttackSkill
 		foreach(Creature defender in targets)
 		{
 			Creature tgt = defender;
-			if(tgt.Status != Creature.ActiveStatus.Normal)
+			if(tgt.Status != CreatureStatus.Alive)
 			{
 				tgt = manager.SelectDefaultTarget(executor);
 			}

@@ -19,7 +19,7 @@ public class DirectDamageSkill : Skill
 
 		foreach(Creature tgt in targets)
 		{
-			if(tgt.Status != Creature.ActiveStatus.Normal)
+			if(tgt.Status != CreatureStatus.Alive)
 			{
 				continue;
 			}

@@ -146,9 +146,9 @@ public class MonsterWorldObject : WorldObject
     {
         base.NextTurn();
 
-        if (m_mode == WorldMonsterMode.Patrol)
+        if (m_mode == WorldMonsterMode.Wander)
         {
-            Icon = (int)WorldMonsterMode.Patrol;
+            Icon = (int)WorldMonsterMode.Wander;
 
             m_counter--;
             if (m_counter < 0)
@@ -180,7 +180,7 @@ public class MonsterWorldObject : WorldObject
     {
         List<Point> neighbours = Game.World.Terrain.Neighbours(Position);
 
-        neighbours.RemoveAll(np => Game.World.Terrain[np] == (byte)WorldTerrain.Water);
+        neighbours.RemoveAll(np => Game.World.Terrain[np] == (byte)TerrainType.Water);
 
         if (neighbours.Count() > 0)
         {

@@ -221,11 +221,3 @@ public class QuestWorldObject : WorldObject
 		writer.Write<List<string>>(items);
     }
 }
-
-public enum QuestState
-{
-    Idle,
-    HasMission,
-    HasQuest,
-    Completed
-}

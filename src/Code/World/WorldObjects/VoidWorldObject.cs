@@ -37,7 +37,7 @@ public class VoidWorldObject : WorldObject
 
             Game.World.SpawnVoid();
 
-            Game.World.Terrain[Position] = (byte)WorldTerrain.Void;
+            Game.World.Terrain[Position] = (byte)TerrainType.Void;
             Game.World.Tiles[Position] = 255;
 
             Alive = false; // kill self

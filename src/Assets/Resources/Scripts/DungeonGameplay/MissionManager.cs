@@ -73,7 +73,7 @@ public class MissionManager : MonoBehaviour
 	}
 
 	public void ExitDungeon(MonoBehaviour exitPoint) {
-		m_turnManager.EndAdventure(m_missionComplete ? AdventureResult.Completed : AdventureResult.Exited);
+		m_turnManager.EndAdventure(m_missionComplete ? AdventureResult.Completed : AdventureResult.PartyExited);
 	}
 
 	public void FoundArtifact() {

@@ -3,6 +3,7 @@ using UnityEngine;
 [RequireComponent( typeof( BlockMoveController ) )]
 public class MonsterWander : MonoBehaviour
 {
+	public enum RoamingGroupType { Normal, Boss, Roaming }
 	public float MoveRate = 2.0f;
 	public float TurnRate = 0.5f;
 	public int GroupType = 0;

@@ -54,10 +54,10 @@ public class Clutter : ClickableObject
 				select i;
 			Item item = null;
 			if(itemsForLevel.Count() > 0) {
-				item = ItemGenerator.Instantiate(RandomEx.FromArray(itemsForLevel));
+				item = ItemGenerator.Instantiate<Item>(RandomEx.FromArray(itemsForLevel));
 			}
 			else {
-				item = ItemGenerator.Instantiate(Items[0]);
+				item = ItemGenerator.Instantiate<Item>(Items[0]);
 			}
 			m_items.Items.Add(item);
 		}
@@ -66,7 +66,7 @@ public class Clutter : ClickableObject
 	}
 
 	private void OnMouseUpAsButton() {
-		if(m_turnManager.Mode == TurnManager.GameMode.InitTurn && !m_turnManager.Paused) {
+		if(m_turnManager.Mode == TurnManager.TurnModes.Adventure && !m_turnManager.Paused) {
 			Transform player = Dungeon.Instance.GetActivePlayer();
 			Vector3 pos = player.position;
 			float dist = Vector3.Distance(pos, new Vector3(transform.position.x, 0f, transform.position.z));

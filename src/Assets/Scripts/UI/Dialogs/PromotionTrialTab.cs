@@ -61,7 +61,7 @@ public class PromotionTrialTab : BuildingTab
             {
                 int hero = i + wrap * row;
                 Character c = hero < m_activeHeroes.Count ? (Character)m_activeHeroes[hero] : null;
-                GameUI.ProfileButtonMode mode = c != null ? GameUI.ProfileButtonMode.Describe : GameUI.ProfileButtonMode.Disabled;
+                GameUI.ProfileButtonMode mode = c != null ? GameUI.ProfileButtonMode.Normal : GameUI.ProfileButtonMode.None;
                 bool enabled = (c != null);
                 float x = i * profileWidth;
                 if (GameUI.DrawProfile(c, x, y, mode, enabled))
@@ -126,7 +126,7 @@ public class PromotionTrialTab : BuildingTab
         mm.CurrentMission = MissionType.ClearMini;
 
         TurnManager tm = GameObject.Find("AdventureManager").GetComponent<TurnManager>();
-        tm.AdventureType = IsTown ? AdventureType.Town : AdventureType.InSitu;
+        tm.AdventureType = IsTown ? AdventureType.SoloDungeonTown : AdventureType.SoloDungeonWorld;
         tm.OnEndAdventure = ExitDungeon;
 
         Game.SetMode(GameMode.Adventure);

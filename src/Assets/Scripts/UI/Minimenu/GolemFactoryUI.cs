@@ -205,7 +205,7 @@ public class GolemFactoryUI : BuildingDialogUI
 			}
 			x += GameUI.ButtonSpacing + w;
 		}
-        if (m_currentTab == GolemFactoryTabs.Attributes)
+        if (m_currentTab == GolemFactoryTabs.Stats)
         {
             m_attributes.Show(AttributeArea);
             m_stats.Show(StatsArea);

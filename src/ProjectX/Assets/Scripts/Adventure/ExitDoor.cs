@@ -25,7 +25,7 @@ public class ExitDoor : InteractiveObject
 
     void OnMouseUpAsButton()
     {
-        if (!Active && m_turnManager.Mode == ExploreMode.Step && !m_turnManager.Paused)
+        if (!Active && m_turnManager.Mode == TurnManager.TurnModes.Adventure && !m_turnManager.Paused)
         {
             Transform player = Dungeon.Instance.GetActivePlayer();
             Vector3 door = player.position + player.forward * 0.5f;

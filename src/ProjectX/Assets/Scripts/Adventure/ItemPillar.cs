@@ -33,7 +33,7 @@ public class ItemPillar : AdventureDialog
 
     void OnMouseUpAsButton()
     {
-        if (!Active && m_turnManager.Mode == ExploreMode.Step && !m_turnManager.Paused)
+        if (!Active && m_turnManager.Mode == TurnManager.TurnModes.Adventure && !m_turnManager.Paused)
         {
             Transform player = Dungeon.Instance.GetActivePlayer();
             Vector3 person = player.position;

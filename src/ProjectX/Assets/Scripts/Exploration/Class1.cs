@@ -45,7 +45,7 @@ public class Door : ClickableObject
 
     void OnMouseUpAsButton()
     {
-        if (m_turnManager.Mode == ExploreMode.Step && !m_turnManager.Paused)
+        if (m_turnManager.Mode == TurnManager.TurnModes.Adventure && !m_turnManager.Paused)
         {
             Transform player = Dungeon.Instance.GetActivePlayer();
             Vector3 door = player.position + player.forward * 0.5f;

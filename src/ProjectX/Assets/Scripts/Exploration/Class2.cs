@@ -60,7 +60,7 @@ public class MovingDoor : ClickableObject
 
     void OnMouseUpAsButton()
     {
-        if (m_turnManager.Mode == ExploreMode.Step && !m_turnManager.Paused)
+        if (m_turnManager.Mode == TurnManager.TurnModes.Adventure && !m_turnManager.Paused)
         {
             if (RemoteSwitch)
             {

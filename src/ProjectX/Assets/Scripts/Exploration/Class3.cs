@@ -54,7 +54,7 @@ public class Staircase : InteractiveObject
 
     void OnMouseUpAsButton()
     {
-        if (!Active && m_turnManager.Mode == ExploreMode.Step && !m_turnManager.Paused)
+        if (!Active && m_turnManager.Mode == TurnManager.TurnModes.Adventure && !m_turnManager.Paused)
         {
             if (Locked)
             {

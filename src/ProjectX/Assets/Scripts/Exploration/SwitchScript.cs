@@ -39,7 +39,7 @@ public class Switch : ClickableObject
 
     void OnMouseUpAsButton()
     {
-        if (m_turnManager.Mode == ExploreMode.Step && !m_turnManager.Paused)
+        if (m_turnManager.Mode == TurnManager.TurnModes.Adventure && !m_turnManager.Paused)
         {
             Transform player = Dungeon.Instance.GetActivePlayer();
             Vector3 person = player.position;

@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public class PortraitPart
+{
+    public string Name;
+    public string Variation;
+}

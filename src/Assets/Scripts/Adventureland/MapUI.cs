@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class MapUI : MonoBehaviour
+{
+    public GridTransform PlayerTransform;
+    public bool ShowMonsters;
+}

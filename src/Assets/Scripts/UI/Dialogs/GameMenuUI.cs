@@ -1,0 +1,6 @@
+using System;
+
+public class GameMenuUI : UIDialog
+{
+    public Action OnLoad;
+}

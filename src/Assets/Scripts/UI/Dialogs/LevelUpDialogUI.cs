@@ -1,0 +1,4 @@
+public class LevelUpDialogUI : UIDialog
+{
+    public Character Character { get; set; }
+}

@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public class GameWorldSettings
+{
+    public int Id;
+    public GameWorldSize WorldSize;
+}

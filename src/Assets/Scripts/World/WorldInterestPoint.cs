@@ -1,0 +1,5 @@
+public class WorldInterestPoint
+{
+    public Point Location;
+    public WorldInterestPointType Type;
+}

@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public class TrainerSkill
+{
+	public Skill Skill;
+	public int Cost;
+}

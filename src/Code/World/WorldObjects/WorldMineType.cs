@@ -1,0 +1,5 @@
+public class WorldMineType : WorldDungeonType
+{
+    public MineResource MineType;
+    public string MineDescription;
+}

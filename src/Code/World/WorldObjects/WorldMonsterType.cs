@@ -1,0 +1,4 @@
+public class WorldMonsterType : WorldObjectType
+{
+    public DungeonStyle DungeonStyle;
+}

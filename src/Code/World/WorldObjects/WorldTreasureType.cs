@@ -1,0 +1,4 @@
+public class WorldTreasureType : WorldObjectType
+{
+    public TownResources[] Contents;
+}

@@ -1,0 +1,4 @@
+public class ProductionBuildingType : BuildingType
+{
+	public TownResources[] Production;
+}
