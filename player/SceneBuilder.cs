@@ -1,0 +1,109 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+
+// Builds the game's scene as Unity would load it: every object is set up inactive with its components and
+// inspector references, then the objects are activated in scene order (Awake, OnEnable); Start runs on the first frame.
+public static class SceneBuilder
+{
+    public static void Build()
+    {
+        GameObject root = Create("Game", "Untagged");
+        root.AddComponent<AudioSource>();
+        FlowController flow = Add<FlowController>(root);
+        flow.WorldTextures = Load<AnimatedTextureAtlas>("World/WorldTextures");
+        flow.MainMenuCamera = Load<Camera>("Cameras/MainMenu");
+        flow.AdventureCamera = Load<Camera>("Cameras/Adventure");
+        flow.TownCamera = Load<Camera>("Cameras/Town");
+        flow.WorldCamera = Load<Camera>("Cameras/World");
+        GameUI ui = Add<GameUI>(root);
+        ui.IconTextures = Load<TextureAtlas>("UI/Icons");
+        ui.ItemTextures = Load<TextureAtlas>("UI/Items");
+        ui.PortraitAtlasTexture = Load<TextureAtlas>("UI/Portraits");
+        ui.ButtonClick = Load<AudioClip>("Audio/Click");
+        ui.UISkin = Load<GUISkin>("UI/Skin");
+        ui.WhiteTexture = Load<Texture>("UI/White");
+        ui.DamageText = Load<Transform>("UI/DamageText");
+        Add<GameUIEx>(root);
+        UIManager uiManager = Add<UIManager>(root);
+        uiManager.GameMenu = Load<UIDialog>("UI/GameMenu");
+        uiManager.QuestMenu = Load<UIDialog>("UI/QuestMenu");
+        Add<ToolTipUI>(root);
+        ClassManager classes = Add<ClassManager>(root);
+        foreach (string name in new[] { "Fighter", "Rogue", "Priest", "Mage" })
+        {
+            classes.Classes.Add(Load<CharacterClass>("Classes/" + name));
+        }
+        Add<PortraitManager>(root).PortraitTexture = Load<TextureAtlas>("UI/Portraits");
+
+        GameObject worldRenderer = Create("World Renderer", "Untagged");
+        Add<HexTileRenderer>(worldRenderer).TileSet = Load<TextureAtlas>("World/WorldTextures");
+
+        GameObject world = Create("WorldUI", "World");
+        WorldUI worldUI = Add<WorldUI>(world);
+        worldUI.WorldObjectUI = Load<UIDialog>("UI/WorldObjectUI");
+        worldUI.PartyInventoryUI = Load<Transform>("UI/PartyInventoryUI");
+        worldUI.Music = Load<AudioClip>("Audio/World");
+        worldUI.enabled = false;
+
+        GameObject town = Create("TownUI", "Town");
+        Add<TownUI>(town).enabled = false;
+
+        GameObject dungeonObject = Create("Dungeon", "Untagged");
+        Dungeon dungeon = Add<Dungeon>(dungeonObject);
+        dungeon.PlayerSpawner = Load<Transform>("Dungeon/PlayerSpawner");
+        dungeon.MonsterParty = Load<Transform>("Dungeon/MonsterParty");
+        dungeon.BossMonsterParty = Load<Transform>("Dungeon/BossMonsterParty");
+        dungeon.TreasureSmall = Load<Transform>("Dungeon/TreasureChestSm");
+        dungeon.TreasureMedium = Load<Transform>("Dungeon/TreasureChestMd");
+        dungeon.TreasureLarge = Load<Transform>("Dungeon/TreasureChestLg");
+        dungeon.TombstoneTemplate = Load<Transform>("Dungeon/Tombstone");
+        Add<BlockGridManager>(dungeonObject);
+
+        GameObject adventure = Create("AdventureManager", "Adventure");
+        BattleManager battle = Add<BattleManager>(adventure);
+        battle.BattleItemMenu = Load<BattleItemUI>("UI/BattleItemMenu");
+        battle.BattleSkillMenu = Load<BattleSkillUI>("UI/BattleSkillMenu");
+        battle.DefaultWeapon = Load<Weapon>("Battle/DefaultWeapon");
+        TurnManager turns = Add<TurnManager>(adventure);
+        turns.Dialog = Load<UIDialog>("UI/AdventureDialog");
+        turns.LevelUpDialog = Load<LevelUpDialogUI>("UI/LevelUpDialog");
+        turns.enabled = false;
+        Add<MissionManager>(adventure).enabled = false;
+
+        foreach (GameObject go in new[] { root, worldRenderer, world, town, dungeonObject, adventure })
+        {
+            go.SetActive(true);
+        }
+    }
+
+    static GameObject Create(string name, string tag)
+    {
+        GameObject go = new GameObject(name);
+        go.tag = tag;
+        go.SetActive(false);
+        return go;
+    }
+
+    // A scene component as Unity deserializes it: no public string, array or list field is left null.
+    static T Add<T>(GameObject go) where T : Component
+    {
+        T c = go.AddComponent<T>();
+        foreach (FieldInfo f in typeof(T).GetFields(BindingFlags.Instance | BindingFlags.Public))
+        {
+            Type t = f.FieldType;
+            bool list = t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>);
+            if (f.GetValue(c) == null && (t == typeof(string) || t.IsArray || list))
+            {
+                f.SetValue(c, t == typeof(string) ? "" : t.IsArray ? Array.CreateInstance(t.GetElementType(), 0) : Activator.CreateInstance(t));
+            }
+        }
+        return c;
+    }
+
+    static T Load<T>(string path) where T : UnityEngine.Object
+    {
+        return (T)Resources.Load(path, typeof(T));
+    }
+}
