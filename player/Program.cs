@@ -1,12 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using UnityEngine;
 
 // The start: plays the part of Unity's player and of the main menu, then runs the steps given on the command line.
 public static class Program
 {
-    const string Usage = "usage: dotnet run --project player -- (new | load SLOT) [frames N | click X Y | key NAME]...";
+    const string Usage = "usage: dotnet run --project player -- (new | load SLOT) [frames N | click X Y | rclick X Y | key NAME]...";
 
     public static int Main(string[] args)
     {
@@ -23,9 +24,10 @@ public static class Program
                 steps.Add(() => Engine.Run(frames));
                 i += 2;
             }
-            else if (args[i] == "click" && i + 2 < args.Length && TryParse(args[i + 1], out x) && TryParse(args[i + 2], out y))
+            else if ((args[i] == "click" || args[i] == "rclick") && i + 2 < args.Length && TryParse(args[i + 1], out x) && TryParse(args[i + 2], out y))
             {
-                steps.Add(() => Engine.Click(x, y));
+                int button = args[i] == "rclick" ? 1 : 0;
+                steps.Add(() => Engine.Click(x, y, button));
                 i += 3;
             }
             else if (args[i] == "key" && i + 1 < args.Length && Enum.TryParse(args[i + 1], true, out key) && Enum.IsDefined(key))
@@ -67,7 +69,49 @@ public static class Program
         {
             step();
         }
+        if (Game.World != null && Game.World.Parties != null)
+        {
+            Console.WriteLine("[State] mode " + Game.CurrentMode + ", turn " + Game.World.Turn + ", gold " + Game.World.Resources.Gold + ", crystal " + Game.World.Resources.Crystal + ", items " + Game.Inventory.Items.Sum(item => item.StackCount + 1));
+            foreach (WorldParty wp in Game.World.Parties)
+            {
+                Console.WriteLine("[State] party " + wp.Index + " at " + wp.Position + ", MP " + wp.MovementPoints + "/" + wp.MaxMovementPoints + (wp.Path != null ? ", path to " + wp.Path.Path[wp.Path.Path.Count - 1] : ""));
+            }
+            foreach (Quest q in QuestManager.Instance.Quests)
+            {
+                Console.WriteLine("[State] quest " + Describe(q));
+            }
+            foreach (Town town in Game.World.Towns.Where(t => t.Owned))
+            {
+                Console.WriteLine("[State] town " + town.Name + " at " + town.Position + ": " + string.Join(", ", town.Buildings.Select(b => b == null ? "-" : b.Type.Name + " Lv" + b.Level)));
+                foreach (Character c in Game.World.FindParties(town.Position).SelectMany(wp => wp.Party.ActiveMembers).Concat(town.Heroes.Where(h => h != null)))
+                {
+                    Console.WriteLine("[State] hero " + c.Name + " (" + c.Class.Name + " Lv" + c.Level + ") HP " + c.Stats.HP + "/" + c.Stats.MaxHP + " ATK " + c.Stats.Attack + " DEF " + c.Stats.Defense + ", wears " + string.Join(", ", Enumerable.Range(0, (int)EquipmentSlots.Count).Select(i => c.Equipment.GetItem((EquipmentSlots)i)).Where(item => item != null).Select(item => item.Name)) + ", skills " + string.Join(", ", c.Skills.Select(sk => sk.Name)));
+                }
+            }
+            HexTileRenderer renderer = GameObject.Find("World Renderer").GetComponent<HexTileRenderer>();
+            if (Game.CurrentMode == GameMode.World)
+                Console.WriteLine("[State] world screen " + (GameObject.Find("WorldUI").GetComponent<WorldUI>().enabled ? "on" : "off") + ", view " + renderer.View.x + "," + renderer.View.y + " zoom " + renderer.Magnification + ", open: " + string.Join(", ", UnityEngine.Object.FindSceneObjectsOfType(typeof(MonoBehaviour)).Cast<MonoBehaviour>()
+                    .Where(b => b.enabled && b.gameObject.name.EndsWith("(Clone)") && !(b is UIDialog)).Select(b => b.GetType().Name + (b is PlayerHud ? " " + ((PlayerHud)b).Mode : ""))));
+            if (Game.CurrentMode == GameMode.Town)
+                Console.WriteLine("[State] town screen " + (GameObject.Find("TownUI").GetComponent<TownUI>().enabled ? "on" : "off") + ", camera at " + Camera.main.transform.position.x + "," + Camera.main.transform.position.z);
+            foreach (UIDialog dialog in UnityEngine.Object.FindSceneObjectsOfType(typeof(UIDialog)))
+            {
+                Console.WriteLine("[State] dialog " + dialog.name + (dialog.enabled ? "" : " (disabled)"));
+            }
+        }
         return 0;
+    }
+
+    // A quest as the quest log would show it: its text, the stage it is at, the phases done, the turns left.
+    static string Describe(Quest q)
+    {
+        MultiStageQuest stages = q as MultiStageQuest;
+        MultiPhaseQuest phases = q as MultiPhaseQuest;
+        TimedWorldQuest timed = q as TimedWorldQuest;
+        return q.Description + " at " + q.End
+            + (stages != null ? ", stage " + (stages.CurrentStage + 1) + "/" + stages.Stages.Count + ": " + Describe(stages.Stages[stages.CurrentStage]) : "")
+            + (phases != null ? ", " + phases.Phases.Count(p => p.Completed) + "/" + phases.Phases.Count + " done" : "")
+            + (timed != null ? ", " + timed.TimeLimit + " turns left" : "");
     }
 
     static bool TryParse(string s, out float value)

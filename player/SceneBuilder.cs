@@ -48,7 +48,13 @@ public static class SceneBuilder
         worldUI.enabled = false;
 
         GameObject town = Create("TownUI", "Town");
-        Add<TownUI>(town).enabled = false;
+        TownUI townUI = Add<TownUI>(town);
+        townUI.PartyInventoryUI = Load<Transform>("UI/Town/PartyInventoryUI");
+        townUI.enabled = false;
+        TownRenderer townRenderer = Add<TownRenderer>(town);
+        townRenderer.DrawOrder = 10;
+        townRenderer.Background = Load<Texture>("UI/Town/Background");
+        townRenderer.enabled = false;
 
         GameObject dungeonObject = Create("Dungeon", "Untagged");
         Dungeon dungeon = Add<Dungeon>(dungeonObject);

@@ -41,12 +41,12 @@ public class WorldPartyInventoryUI : MonoBehaviour
 				if (profile.Active)
 				{
 					if (OnDone != null) OnDone("Ok");
-					foreach (var p in party.LivingMembers) p.Active = false;
+					foreach (var p in party.ActiveMembers) p.Active = false;
 					Destroy(gameObject);
 				}
 				else
 				{
-					foreach(var p in party.LivingMembers) p.Active = false;					
+					foreach(var p in party.ActiveMembers) p.Active = false;					
 					m_inventory.SelectedCharacter = profile;
 					profile.Active = true;
 				}
@@ -58,7 +58,7 @@ public class WorldPartyInventoryUI : MonoBehaviour
 			GameUI.IconTypes.Ok))
 		{
 			if (OnDone != null) OnDone("Ok");
-			foreach (var p in party.LivingMembers) p.Active = false;
+			foreach (var p in party.ActiveMembers) p.Active = false;
 			Destroy(gameObject);
 		}
 		

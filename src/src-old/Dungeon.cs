@@ -693,7 +693,7 @@ public class Dungeon : MonoBehaviour
                     Point startLocation = new Point(0, 0);
                     if (floor > 0)
                     {
-                        SpecialCell sc = m_floors[floor - 1].SpecialCells.Find(sc1 => sc1.Type == SpecialCellType.Exit);
+                        SpecialCell sc = m_floors[tower * NumFloors + floor - 1].SpecialCells.Find(sc1 => sc1.Type == SpecialCellType.Exit);
                         startLocation = sc.Location;
                     }
 
@@ -965,7 +965,7 @@ public class Dungeon : MonoBehaviour
                     Point startLocation = new Point(0, 0);
                     if (floor > 0)
                     {
-                        var sc = m_floors[floor - 1].SpecialCells.Find(sc1 => sc1.Type == SpecialCellType.Exit);
+                        var sc = m_floors[tower * NumFloors + floor - 1].SpecialCells.Find(sc1 => sc1.Type == SpecialCellType.Exit);
                         startLocation = sc.Location;
                     }
 
@@ -1044,6 +1044,7 @@ public class Dungeon : MonoBehaviour
                     {
                         case SpecialCellType.Entrance:
                             {
+                                DestroyImmediate(dynamic.GetComponentInChildren<DungeonEntrance>().gameObject);
                                 CreateEntrance(0, dynamic, position, sc.Orientation);
                             }
                             break;
@@ -1469,7 +1470,7 @@ public class Dungeon : MonoBehaviour
                     break;
 
                 case SpecialCellType.Exit:
-                    if (NumFloors > 1 && iFloor < NumFloors)
+                    if (NumFloors > 1 && iFloor < NumFloors - 1)
                     {
                         Transform stairsPrefab = Style.Settings.floorsGoDown ? Style.Parts.StairsDown : Style.Parts.StairsUp;
                         Transform t = Instantiate(stairsPrefab) as Transform;

@@ -15,13 +15,14 @@ namespace UnityEngine
             get { return new Vector3(Screen.width / 2f, Screen.height / 2f, 0f); }
         }
 
-        public static void Click(float x, float y)
+        // button: 0 left, 1 right
+        public static void Click(float x, float y, int button = 0)
         {
             Vector2 at = new Vector2(x, y);
             s_input.Enqueue(new Event[]
             {
-                new Event { type = EventType.MouseDown, m_mouse = at },
-                new Event { type = EventType.MouseUp, m_mouse = at },
+                new Event { type = EventType.MouseDown, m_mouse = at, button = button },
+                new Event { type = EventType.MouseUp, m_mouse = at, button = button },
             });
         }
 
@@ -56,6 +57,7 @@ namespace UnityEngine
                     Input.mousePosition = new Vector3(e.m_mouse.x, Screen.height - e.m_mouse.y, 0f);
                 }
             }
+            SendMouseEvents(events);
             List<MonoBehaviour> behaviours = GameObject.SceneBehaviours();
             foreach (MonoBehaviour b in behaviours)
             {
@@ -82,6 +84,17 @@ namespace UnityEngine
             Event.current = null;
             Object.PerformDestroys();
             Input.s_keys.Clear();
+        }
+
+        // As Unity does before Update: a click (down and up at one place) on a collider seen by the main camera.
+        static void SendMouseEvents(Event[] events)
+        {
+            Camera camera = Camera.main;
+            RaycastHit hit;
+            if (events.Any(e => e.type == EventType.MouseUp && e.button == 0) && camera != null && Physics.Raycast(camera.ScreenPointToRay(Input.mousePosition), out hit, float.PositiveInfinity))
+            {
+                hit.collider.gameObject.SendMessage("OnMouseUpAsButton", null, SendMessageOptions.DontRequireReceiver);
+            }
         }
 
         static void OnGUI(Event e, bool frontFirst)

@@ -237,7 +237,7 @@ public class BattleManager : MonoBehaviour
         {
             int ad = (int)defendDir;
             int aa = (int)attackDir; 
-            if ( Mathf.Max(ad,aa) - Mathf.Min(ad,aa) == 1  )
+            if ( ( Mathf.Max(ad,aa) - Mathf.Min(ad,aa) ) % 2 == 1  )
             {
                 flankMod = 1; // flank
             }
@@ -648,6 +648,10 @@ public class BattleManager : MonoBehaviour
                 }
                 break;
             case BattlePhases.EnqueueAction:
+                if ( m_selectedSkill is UseItemSkill )
+                {
+                    Game.Inventory.Remove( ( m_selectedSkill as UseItemSkill ).Item );
+                }
                 m_selectedSkill.PreExecute( this, m_currentEvent.Owner.Level, m_currentEvent.Owner, m_selectedTargets );
 
                 BattleEventSkill skill = new BattleEventSkill( m_currentEvent.Owner, m_selectedTargets, m_selectedSkill );
@@ -935,7 +939,6 @@ public class BattleManager : MonoBehaviour
                             m_activeMenu = itemUI.gameObject;
                             itemUI.OnUsed += (( item ) =>
                                 {
-                                    Game.Inventory.Remove( item );
                                     UseItemSkill skill = ScriptableObject.CreateInstance<UseItemSkill>();
                                     skill.Item = (item as UsableItem);
                                     m_selectedSkill = skill;

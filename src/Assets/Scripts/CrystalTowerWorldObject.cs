@@ -110,6 +110,8 @@ public class CrystalTowerWorldObject : DungeonWorldObject
 		if (this != c0)
 		{
 			c0.DungeonExited(party, result);
+			m_interacting = false;
+			ActiveParty = -1;
 		}
 		else
 		{

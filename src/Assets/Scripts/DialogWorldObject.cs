@@ -38,7 +38,8 @@ public class DialogWorldObject : WorldObject
 			{
 				ui.enabled = true;
 				m_interacting = false;
-				Game.World.RemoveObject(this);
+				if (Game.World.Objects.Contains(this))
+					Game.World.RemoveObject(this);
 			}				
 		};
 		

@@ -268,7 +268,7 @@ public class DungeonWorldObject : WorldObject
 			var parties = Game.World.FindParties(Position);
 			
 			// Deny party if not enough parties		
-			if (parties.Count < DungeonType.Style.Settings.towers)
+			if (parties.Count < NumTowers)
 			{
 				m_enoughHeroes = false;
 			}
@@ -280,6 +280,8 @@ public class DungeonWorldObject : WorldObject
 	protected virtual void SelectPartyAndEnterDungeon()
 	{
 		var parties = Game.World.FindParties(Position);
+		parties.Remove(InteractingParty);
+		parties.Insert(0, InteractingParty);
 		ActiveParty = Game.World.Parties.IndexOf(InteractingParty);
 			
 		EnterDungeon(parties, ActiveParty);
@@ -316,6 +318,7 @@ public class DungeonWorldObject : WorldObject
 						var type = WorldObjectType.FindType("Monster");					
 						var monster = new MonsterWorldObject(type, target);									
 						monster.Level = Level;
+						monster.Creator = Position;
 						Game.World.SpawnObject(monster);
 						
 						SpawnCount++;
@@ -437,10 +440,6 @@ public class DungeonWorldObject : WorldObject
 			w.Formatting = Formatting.Indented;
 			w.IndentChar = ' ';
 			w.Indentation = 3;
-			w.Settings.Indent = true;
-			w.Settings.NewLineChars = "\n\r";
-			w.Settings.NewLineHandling = NewLineHandling.Replace;
-			w.Settings.NewLineOnAttributes = true;					
 			
 			m_dungeon.SaveDungeon(w, saveStateOnly);
 						

@@ -27,6 +27,8 @@ public class SaveData
     public TileMap WorldTerrain;
     public byte[] WorldTileState;
     public WorldObjectList WorldObjects;
+    [XmlArrayItem("NotificationWorldEvent", typeof(NotificationWorldEvent))]
+    [XmlArrayItem("WorldEvent", typeof(WorldEvent))]
     public List<WorldEvent> WorldEvents;
     public List<WorldParty> WorldParties;
 
@@ -128,12 +130,12 @@ public class SaveData
     public class WorldObjectList
     {
         [XmlElement("ForgeWorldObject", typeof(ForgeWorldObject))]
-        [XmlElement("InteractiveWorldObject", typeof(InteractiveWorldObject))]
         [XmlElement("MonsterWorldObject", typeof(MonsterWorldObject))]
         [XmlElement("TrainerWorldObject", typeof(TrainerWorldObject))]
         [XmlElement("TownProxy", typeof(TownProxy))]
         [XmlElement("CapturableTown", typeof(CapturableTown))]
         [XmlElement("ThievesGuildWorldObject", typeof(ThievesGuildWorldObject))]
+        [XmlElement("InteractiveWorldObject", typeof(InteractiveWorldObject))]
         [XmlElement("VoidWorldObject", typeof(VoidWorldObject))]
         [XmlElement("QuestWorldObject", typeof(QuestWorldObject))]
         [XmlElement("CrystalTowerWorldObject", typeof(CrystalTowerWorldObject))]
@@ -146,11 +148,11 @@ public class SaveData
 
     public class QuestList
     {
-        [XmlElement("Quest", typeof(Quest))]
         [XmlElement("TimedWorldQuest", typeof(TimedWorldQuest))]
         [XmlElement("MultiStageQuest", typeof(MultiStageQuest))]
         [XmlElement("WorldQuest", typeof(WorldQuest))]
         [XmlElement("MultiPhaseQuest", typeof(MultiPhaseQuest))]
+        [XmlElement("Quest", typeof(Quest))]
         public List<Quest> Quests;
     }
 }

@@ -143,7 +143,7 @@ public class SpriteAnimator : MonoBehaviour
             rear = front;
         }
 
-        if (null != action)
+        if (null != front)
         {
             SpriteAnimationState state = new SpriteAnimationState
             {

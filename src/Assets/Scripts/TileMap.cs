@@ -40,12 +40,12 @@ public class TileMap : ITileMap
     /// <summary>
     /// The width of the grid
     /// </summary>
-    public int Width { get; private set; }
+    public int Width { get; set; }
 
     /// <summary>
     /// The height of the grid
     /// </summary>
-    public int Height { get; private set; }
+    public int Height { get; set; }
 
     /// <summary>
     /// Default constructor

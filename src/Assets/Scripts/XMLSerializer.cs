@@ -38,10 +38,6 @@ public class XMLSerializer
             t.Formatting = Formatting.Indented;
             t.IndentChar = ' ';
             t.Indentation = 3;
-            t.Settings.Indent = true;
-            t.Settings.NewLineChars = "\n\r";
-            t.Settings.NewLineHandling = NewLineHandling.Replace;
-            t.Settings.NewLineOnAttributes = true;
             XmlSerializerNamespaces namespaces = new XmlSerializerNamespaces();
             namespaces.Add(string.Empty, string.Empty);
 

@@ -246,8 +246,8 @@ public class TurnManager : MonoBehaviour
 			foreach (GameObject monster in monsters)
 			{
 			
-				int x = (int)monster.transform.position.x + (int)monster.transform.forward.x;
-				int z = (int)monster.transform.position.z + (int)monster.transform.forward.z;
+				int x = (int)monster.transform.position.x + Mathf.RoundToInt(monster.transform.forward.x);
+				int z = (int)monster.transform.position.z + Mathf.RoundToInt(monster.transform.forward.z);
 				Point forward = new Point (x, z);
 				List<GameObject> objects = m_grid.FindObjects (forward, GameManager.Layers.Creature);
 				if(objects.Count > 0)
@@ -437,7 +437,7 @@ public class TurnManager : MonoBehaviour
 					DungeonWorldObject dungeonObj = obj as DungeonWorldObject;
 					dungeonObj.AdventureEnded(participants, success);
 					
-					if(dungeonObj.DestroyOnExit && dungeonObj.Cleared)
+					if(dungeonObj.DestroyOnExit && dungeonObj.Cleared && !Game.World.Objects.Contains(obj))
 					{
 						--i;
 					}
@@ -471,7 +471,7 @@ public class TurnManager : MonoBehaviour
 			{
 				party = hud.Party;
 			}
-			if(party != null)
+			if(party != null && party.NumLivingMembers > 0)
 			{
 				Party p = party;
 				//XP is awarded by splitting among the surviving party members.  If there is a remainder, the living party members will round up it seems
@@ -562,6 +562,7 @@ public class TurnManager : MonoBehaviour
 						buff.OnEnd(buff, member);
 					}
 				}
+				member.Buffs.RemoveAll(b => b.CombatOnly);
 			}
 		}
 
@@ -597,6 +598,7 @@ public class TurnManager : MonoBehaviour
 							maxLevel += 1;
 						}
 						Item item = ItemGenerator.GenerateRandomItem(minLevel, maxLevel);
+						enemyItems.Add(item);
 					}
 					foreach(var droppableItem in monster.MonsterClass.DroppableItems)
 					{

@@ -11,7 +11,7 @@ public class StunSkill : Skill
 	{
 		base.Execute(manager, skillLevel, executor, targets);
 		
-		int stunTime = 100 + StunTimePerLevel*skillLevel;
+		int stunTime = StunTime + StunTimePerLevel*skillLevel;
 		
 		foreach(Creature target in targets)
 		{

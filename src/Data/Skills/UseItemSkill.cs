@@ -24,6 +24,6 @@ public class UseItemSkill : Skill
 	
 	public override void Execute(BattleManager manager, int skillLevel, Creature executor, List<Creature> targets)
 	{
-		this.Item.Skill.Execute(manager, m_item.SkillLevel, null, targets);
+		this.Item.Skill.Execute(manager, m_item.SkillLevel, executor, targets);
 	}
 }

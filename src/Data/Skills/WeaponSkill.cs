@@ -19,7 +19,7 @@ public class WeaponSkill : BaseAttackSkill
 			Debug.LogWarning(executor + " attacked with out a weapon");
 		}
 
-		DamageTypes damageType = DamageTypes.Neutral;
+		DamageTypes damageType = weapon.DamageType;
 
 		if(OverrideDamageType)
 		{

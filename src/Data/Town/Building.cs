@@ -101,6 +101,12 @@ public class Building : IXmlSerializable
 	{
 		return null;
 	}
+
+	void IXmlSerializable.ReadXml(XmlReader reader)
+	{
+		ReadXml(reader);
+		reader.ReadEndElement();
+	}
 	
 	public virtual void ReadXml(XmlReader reader)
 	{

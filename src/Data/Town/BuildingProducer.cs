@@ -21,7 +21,7 @@ public class BuildingProducer : Building
 
 	public override bool OnSelected(TownUI ui)
 	{
-		Transform invObj = GameObject.Instantiate(Type.Dialog) as Transform;
+		Transform invObj = (GameObject.Instantiate(Type.Dialog) as UIDialog).transform;
 		ui.enabled = false;
 		invObj.GetComponent<FarmUI>().OnGuiCallback = delegate() {
 			if(DefaultBuildingUI(ui))

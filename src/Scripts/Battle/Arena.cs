@@ -63,7 +63,7 @@ public class ArenaTab : BuildingTab
 
                 //raise,use,inspect,remove
                 GameUI.ProfileButtonMode mode = (c != null) ? GameUI.ProfileButtonMode.Normal : GameUI.ProfileButtonMode.None;
-                bool enabled = (c != null);
+                bool enabled = (c != null && Game.World.Resources >= Cost);
 
                 float xPos = a * x;
 
@@ -72,7 +72,9 @@ public class ArenaTab : BuildingTab
                     m_originalParty = c.Party;
                     m_party = new Party(6);
                     m_party.AddToParty(c, 0);
+                    Game.World.Resources -= Cost;
                     EnterDungeon();
+                    GameUI.EndGroup();
                     return;
                 }
                 if (c != null)

@@ -35,12 +35,12 @@ public class Creature
 
     [XmlIgnore] public List<Buff> Buffs = new List<Buff>();
 
-    public List<BattleEffect> Effects { get; private set; }
+    [XmlIgnore] public List<BattleEffect> Effects { get; private set; }
 
 	// -----------------------------------------------------------------------
     public Creature()
     {
-
+        Effects = new List<BattleEffect>();
     }
 
 

@@ -144,6 +144,7 @@ public class FlowController : MonoBehaviour
             Game.World.Generate(WorldSettings, WorldTextures);
             Game.SetMode(GameMode.World);
         }
-        GoogleAnalytics.LogEvent("game", LoadGame ? "load" : "new", Game.World.GenerationSettings.Id.ToString());
+        if (Game.World != null)
+            GoogleAnalytics.LogEvent("game", LoadGame ? "load" : "new", Game.World.GenerationSettings.Id.ToString());
     }
 }

@@ -149,6 +149,8 @@ public class Game
     public static void NewGame()
     {
         CurrentMode = GameMode.Start;
+        Fame = 0;
+        FameLv = 0;
         World = new World();
 		Inventory = new PartyInventory();
 		QuestManager.CreateQuestManager();

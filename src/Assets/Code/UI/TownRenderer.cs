@@ -5,4 +5,21 @@ public class TownRenderer : MonoBehaviour
 {
     public int DrawOrder;
     public Texture Background;
+
+    void OnGUI()
+    {
+        GameUI.Setup();
+        GUI.depth = DrawOrder;
+        GUI.DrawTexture(new Rect(0, 0, GameUI.ScreenWidth, GameUI.ScreenHeight), Background);
+
+        // each lot's building, drawn with its world map icon where the town camera sees the lot
+        AnimatedTextureAtlas atlas = FlowController.Instance.WorldTextures;
+        foreach (BuildingUI lot in GetComponentsInChildren<BuildingUI>())
+        {
+            TextureAtlasEntry entry = atlas.Entries[atlas.FindAnimation(lot.Building.Type.WorldIconName).Frames[0]];
+            Vector3 pos = Camera.main.WorldToScreenPoint(lot.transform.position);
+            Rect r = new Rect(pos.x - entry.Rect.width / 2, GameUI.ScreenHeight - pos.y - entry.Rect.height / 2, entry.Rect.width, entry.Rect.height);
+            GUI.DrawTextureWithTexCoords(r, atlas.Texture, entry.UvRect);
+        }
+    }
 }

@@ -35,7 +35,7 @@ public class Town : WorldObject
     {
         if (bt.Unique)
         {
-            var e = Buildings.Find(b => b.Type == bt);
+            var e = Buildings.Find(b => b != null && b.Type == bt);
             if (e != null)
                 return false;
         }
@@ -43,7 +43,7 @@ public class Town : WorldObject
         {
             foreach (var req in bt.Requires)
             {
-                if (Buildings.Find(b => b.Type == req) == null)
+                if (Buildings.Find(b => b != null && b.Type == req) == null)
                     return false;
             }
         }
@@ -86,10 +86,10 @@ public class Town : WorldObject
 
     public Building DestroyBuilding(Building building)
     {
-        TownResources refund = building.Type.Costs[0];
+        TownResources refund = building.Type.Costs[0] + new TownResources();
 
         // refund all upgrades
-        for(int i = 1; i < building.Level; ++i)
+        for(int i = 1; i <= building.Level; ++i)
             refund += building.Type.Costs[i];
 
         // dissassemble half
@@ -200,7 +200,8 @@ public class Town : WorldObject
         if (Owned)
         {
             foreach (var b in Buildings)
-                b.UpdateTurn();
+                if (b != null)
+                    b.UpdateTurn();
         }
     }
 
@@ -265,7 +266,6 @@ public class Town : WorldObject
 
     public class BuildingListWrapper
     {
-        [XmlElement("Building", typeof(Building))]
         [XmlElement("BuildingProducer", typeof(BuildingProducer))]
         [XmlElement("BuildingTownHall", typeof(BuildingTownHall))]
         [XmlElement("BuildingGuardTower", typeof(BuildingGuardTower))]
@@ -273,6 +273,7 @@ public class Town : WorldObject
         [XmlElement("BuildingEnchanter", typeof(BuildingEnchanter))]
         [XmlElement("BuildingStore", typeof(BuildingStore))]
         [XmlElement("BuildingEmpty", typeof(BuildingEmpty))]
+        [XmlElement("Building", typeof(Building))]
         public List<Building> Buildings;
     }
 

@@ -381,8 +381,9 @@ public struct EquipmentSet : IXmlSerializable
 	public void ReadXml(XmlReader reader)
 	{
 		reader.MoveToContent();
+		bool empty = reader.IsEmptyElement;
 		reader.ReadStartElement();
-		if (!reader.IsEmptyElement)
+		if (!empty)
 		{
 			List<string> list = XmlReaderEx.Read<List<string>>(reader);
 			for (int i = 0; i < 7; i++)
@@ -393,6 +394,7 @@ public struct EquipmentSet : IXmlSerializable
 					SetItem((EquipmentSlots)i, item);
 				}
 			}
+			reader.ReadEndElement();
 		}
 	}
 

@@ -16,11 +16,13 @@ public class SkillList : IXmlSerializable
 	public void ReadXml(XmlReader reader)
 	{
 		reader.MoveToContent();
+		bool empty = reader.IsEmptyElement;
 		reader.ReadStartElement();
-		if (!reader.IsEmptyElement)
+		if (!empty)
 		{
 			List<string> list = XmlReaderEx.Read<List<string>>(reader);
 			Skills = list.ConvertAll((string skill) => Array.Find(Skill.GetSkills(), (Skill s) => s.Name == skill));
+			reader.ReadEndElement();
 		}
 	}
 

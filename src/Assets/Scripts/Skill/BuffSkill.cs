@@ -58,6 +58,7 @@ public class BuffSkill : Skill
 			            {
 				Skill = Name,
 				Duration = duration,
+				CombatOnly = true,
 				OnApply = (Buff b, Creature c) =>
 				{
 					c.ModStats += buffState;

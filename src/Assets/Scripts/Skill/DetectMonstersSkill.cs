@@ -10,7 +10,7 @@ public class DetectMonstersSkill : Skill
 	{
 		base.Execute(manager, skillLevel, executor, targets);
 
-		int duration = Duration * skillLevel;
+		int duration = Duration + DurationPerLevel * skillLevel;
 		
 		foreach(Creature tgt in targets)
 		{

@@ -33,8 +33,47 @@ public class HexTileRenderer : MonoBehaviour
 
     public void DrawTile(int x, int y, int frame)
     {
-        TextureAtlasEntry entry = TileSet.Entries[frame];
+        DrawTile(x, y, TileSet.Entries[frame]);
+    }
+
+    void DrawTile(int x, int y, TextureAtlasEntry entry)
+    {
         Vector2 pos = s_screenCenter + Magnification * (TileToWorld(x, y) - View);
         GUI.DrawTextureWithTexCoords(new Rect(pos.x, pos.y, entry.Rect.width * Magnification, entry.Rect.height * Magnification), TileSet.Texture, entry.UvRect);
+    }
+
+    // The map as the world camera shows it, behind the world screen's buttons: the tiles in view (shrouded ones dimmed,
+    // hidden ones and clouds left out), then the objects on seen tiles, then the parties (by boat on water).
+    void OnGUI()
+    {
+        World world = Game.World;
+        if (world == null || world.Tiles == null || Game.CurrentMode != GameMode.World)
+            return;
+
+        GUI.depth = 10;
+        Point topLeft = ScreenToTilePoint(new Vector2(0f, 0f));
+        Point bottomRight = ScreenToTilePoint(new Vector2(Screen.width, Screen.height));
+        for (int y = Mathf.Max(0, topLeft.Y - 2); y <= Mathf.Min(world.Height - 1, bottomRight.Y + 1); ++y)
+        {
+            for (int x = Mathf.Max(0, topLeft.X - 1); x <= Mathf.Min(world.Width - 1, bottomRight.X + 1); ++x)
+            {
+                Point p = new Point(x, y);
+                if (world.Tiles[p] == 255 || !world.IsTileVisible(p))
+                    continue;
+                GUI.color = world.TileState[x + world.Width * y] == (byte)WorldTileState.Shrouded ? Color.gray : Color.white;
+                DrawTile(x, y, world.Tiles[p]);
+            }
+        }
+        GUI.color = Color.white;
+
+        foreach (WorldObject wo in world.Objects)
+        {
+            if (world.IsTileVisible(wo.Position))
+                wo.Draw(this);
+        }
+        foreach (WorldParty wp in world.Parties)
+        {
+            DrawTile(wp.Position.X, wp.Position.Y, world.Terrain[wp.Position] == (byte)TerrainType.Water ? wp.BoatIcon : wp.Icon);
+        }
     }
 }

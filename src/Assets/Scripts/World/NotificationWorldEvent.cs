@@ -2,6 +2,10 @@ using UnityEngine;
 
 public class NotificationWorldEvent : WorldEvent
 {
+    public NotificationWorldEvent()
+    {
+    }
+
     public NotificationWorldEvent(Point position, WorldEventType type) : base(position, type, null)
     {
     }

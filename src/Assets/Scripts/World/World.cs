@@ -498,8 +498,8 @@ public class World
         Point point = new Point(closeTo.X + (int)x, closeTo.Y + (int)y);
 
         Point result = point;
-        while ((!allowWater && Terrain[result] == (byte)TerrainType.Water) ||
-            Objects.FindIndex(o => o.Position == result) != -1 || !Tiles.IsPointValid(result)) {
+        while (!Tiles.IsPointValid(result) || (!allowWater && Terrain[result] == (byte)TerrainType.Water) ||
+            Objects.FindIndex(o => o.Position == result) != -1) {
             result += new Point(UnityEngine.Random.Range(-1,2), UnityEngine.Random.Range(-1, 2));
             if (!Tiles.IsPointValid(result)) {
                 ymod++;
@@ -662,7 +662,7 @@ public class World
             int numTemples = 0;
             foreach (var town in Towns) {
                 if (town.Owned) {
-                    numTemples += town.Buildings.Sum(b => b is BuildingTemple ? 1 : 0);
+                    numTemples = town.Buildings.Sum(b => b is BuildingTemple ? 1 : 0);
                     for (int i = 0; i < numTemples; ++i)
                         healRateDiv *= 0.75f;
 

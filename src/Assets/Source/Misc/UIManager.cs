@@ -92,7 +92,8 @@ public class UIManager : MonoBehaviour
                 case GameMode.Adventure:
                     {
                         TurnManager tm = GameObject.Find("AdventureManager").GetComponent<TurnManager>();
-                        tm.Mode = TurnManager.TurnModes.Adventure;
+                        if (tm.Mode == TurnManager.TurnModes.InteractUI)
+                            tm.Mode = TurnManager.TurnModes.Adventure;
                     } break;
                 case GameMode.World:
                     {

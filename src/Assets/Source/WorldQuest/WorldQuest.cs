@@ -5,6 +5,8 @@ using System.Xml.Serialization;
 [System.Serializable]
 public class WorldQuest : Quest
 {
+    public bool ReachedEnd;
+
     public WorldQuest()
     {
 
@@ -40,7 +42,7 @@ public class WorldQuest : Quest
 
     public override void PartyMoved( WorldParty wp, Point point )
     {
-        if (Type.Goal != QuestGoal.GoTo && Type.Goal != QuestGoal.ReturnTo)
+        if (Type.Goal == QuestGoal.None || Type.Goal == QuestGoal.GoAndDo)
             return;
         
         switch (Type.Goal)
@@ -51,7 +53,11 @@ public class WorldQuest : Quest
                 break;
 
             case QuestGoal.ReturnTo:
-                if (point != Start)
+                ReachedEnd = ReachedEnd || point == End;
+                goto case QuestGoal.ReturnAndDo;
+
+            case QuestGoal.ReturnAndDo:
+                if (point != Start || !ReachedEnd)
                     return;
                 break;
         }
@@ -75,7 +81,8 @@ public class WorldQuest : Quest
 
             case QuestGoal.ReturnAndDo:
             case QuestGoal.ReturnTo:
-                if (point != Start)
+                ReachedEnd = ReachedEnd || point == End;
+                if (point != Start || !ReachedEnd)
                     return Completed;
                 break;
 
@@ -89,6 +96,18 @@ public class WorldQuest : Quest
 
         Completed = true;
         return Completed;
+    }
+
+    public override void ReadXml(System.Xml.XmlReader reader)
+    {
+        base.ReadXml(reader);
+        ReachedEnd = XmlReaderEx.Read<bool>(reader);
+    }
+
+    public override void WriteXml(System.Xml.XmlWriter writer)
+    {
+        base.WriteXml(writer);
+        XmlWriterEx.Write<bool>(writer, ReachedEnd);
     }
 
 

@@ -31,6 +31,8 @@ public class Quest : IXmlSerializable
 
     public virtual void Begin()
     {
+        Description = FixString(Type.Description);
+        Info = FixString(Type.Info);
     }
 
     public virtual void NextTurn()
@@ -55,7 +57,7 @@ public class Quest : IXmlSerializable
             wo.QuestComplete(this);
         }
         wo = Game.World.FindObject(End);
-        if ( wo != null )
+        if ( wo != null && End != Start )
         {
             wo.QuestComplete(this);
         }
@@ -104,6 +106,12 @@ public class Quest : IXmlSerializable
 	public XmlSchema GetSchema() 
 	{
 		return null;
+	}
+
+	void IXmlSerializable.ReadXml(XmlReader reader)
+	{
+		ReadXml(reader);
+		reader.ReadEndElement();
 	}
 
 	public virtual void ReadXml(XmlReader reader)

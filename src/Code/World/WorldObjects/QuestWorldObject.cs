@@ -156,7 +156,7 @@ public class QuestWorldObject : WorldObject
             {
                 Game.World.Resources += m_rewardResources;
                 Game.Inventory.AddRange(m_rewardItems);
-                m_state = QuestState.Idle;
+                QuestComplete(null);
             }
         }
     }
@@ -184,6 +184,11 @@ public class QuestWorldObject : WorldObject
                 m_questTimer = Random.Range(12, 25);
                 break;
         }
+    }
+
+    public override void QuestFailed(Quest q)
+    {
+        m_state = QuestState.HasMission;
     }
 
     public override void NextTurn()

@@ -6,6 +6,7 @@ using UnityEngine;
 public class BlockGridManager : MonoBehaviour
 {
 	public bool[] Visibility { get; set; }
+	public int Width { get; private set; }
 
 	public event Action<GridTransform, Point> OnEnter;
 	public event Action<GridTransform, Point> OnEntered;
@@ -14,6 +15,7 @@ public class BlockGridManager : MonoBehaviour
 	private List<GridTransform> m_objects = new List<GridTransform>();
 
 	public void Reset(int width, int height) {
+		Width = width;
 		Visibility = new bool[width * height];
 	}
 

@@ -42,9 +42,6 @@ public class MissionManager : MonoBehaviour
 			if(m_dungeon.GetMonsters(m_dungeon.NumFloors-1).GetChildCount() == 0) {
 				CompleteMission();
 			}
-			if(m_missionComplete) {
-				m_turnManager.EndAdventure(AdventureResult.Completed);
-			}
 			break;
 		}
 	}
@@ -63,7 +60,8 @@ public class MissionManager : MonoBehaviour
 			
 			int goldReward = reward * (dungeonLevel * dungeonLevel);
 			
-			m_turnManager.ShowReward("Mission Complete!", string.Empty, "Congratulations, word of your deeds will spread!\n\nHead to the exit when ready.", null, null, goldReward);
+			m_turnManager.ShowReward("Mission Complete!", string.Empty, "Congratulations, word of your deeds will spread!\n\nHead to the exit when ready.", new TownResources { Gold = goldReward }, null, 0,
+				() => { if(CurrentMission == MissionType.KillCreature) m_turnManager.EndAdventure(AdventureResult.Completed); });
 			
 			Game.AddFame(goldReward * multiplier);
 			GoogleAnalytics.LogEvent("questComplete", CurrentMission.ToString() + "_" + goldReward);

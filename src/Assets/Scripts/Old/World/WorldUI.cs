@@ -250,7 +250,7 @@ public class WorldUI : MonoBehaviour
 
                     if (m_autoNextTurn)
                     {
-                        Game.Stats.Write();
+                        Game.UniverseStats.Write();
                         Game.World.NextTurn();
                         m_autoNextTurn = false;
                         if (Mode != UIMode.ShowViewPoints)
@@ -272,7 +272,8 @@ public class WorldUI : MonoBehaviour
     {
         var pos = m_renderer.TileToWorld(focus);
         m_viewPoints.Add(new ViewPoint { Position = pos, Message = msg });
-        m_preViewMode = Mode;
+        if (Mode != UIMode.ShowViewPoints)
+            m_preViewMode = Mode;
         Mode = UIMode.ShowViewPoints;
     }
 

@@ -1,6 +1,47 @@
 using System;
+using UnityEngine;
 
 public class GameMenuUI : UIDialog
 {
     public Action OnLoad;
+
+    const int NumSlots = 3;
+
+    void OnGUI()
+    {
+        GameUI.Setup();
+
+        float rowHeight = GameUI.ButtonHeight + GameUI.ButtonSpacing;
+        Rect r = GameUI.CenterRect(208, rowHeight * (NumSlots + 1) + GameUI.ButtonSpacing);
+
+        GUI.Box(r, string.Empty);
+
+        for (int slot = 1; slot <= NumSlots; ++slot)
+        {
+            float y = r.y + GameUI.ButtonSpacing + rowHeight * (slot - 1);
+            string info = SaveLoadXml.GetSaveGameInfo(slot);
+
+            GameUI.Label(new Rect(r.x + GameUI.ButtonSpacing, y + 8, 120, 20), info);
+
+            if (GameUI.Button(r.xMax - rowHeight * 2, y, GameUI.IconTypes.Save))
+            {
+                SaveLoadXml.SaveGame(slot);
+            }
+            else if (GameUI.Button(r.xMax - rowHeight, y, GameUI.IconTypes.Load, info != string.Empty))
+            {
+                SaveLoadXml.LoadGame(slot);
+                if (OnLoad != null)
+                    OnLoad();
+                Destroy(gameObject);
+                return;
+            }
+        }
+
+        if (GameUI.Button(r.xMax - rowHeight, r.yMax - rowHeight, GameUI.IconTypes.Cancel))
+        {
+            if (OnDone != null)
+                OnDone();
+            Destroy(gameObject);
+        }
+    }
 }

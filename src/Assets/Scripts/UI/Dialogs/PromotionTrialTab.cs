@@ -62,7 +62,7 @@ public class PromotionTrialTab : BuildingTab
                 int hero = i + wrap * row;
                 Character c = hero < m_activeHeroes.Count ? (Character)m_activeHeroes[hero] : null;
                 GameUI.ProfileButtonMode mode = c != null ? GameUI.ProfileButtonMode.Normal : GameUI.ProfileButtonMode.None;
-                bool enabled = (c != null);
+                bool enabled = (c != null && Game.World.Resources >= Cost);
                 float x = i * profileWidth;
                 if (GameUI.DrawProfile(c, x, y, mode, enabled))
                 {
@@ -74,6 +74,7 @@ public class PromotionTrialTab : BuildingTab
 
                     EnterDungeon();
 
+                    GameUI.EndGroup();
                     return;
                 }
 

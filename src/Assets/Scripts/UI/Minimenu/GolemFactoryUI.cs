@@ -109,17 +109,31 @@ public class GolemFactoryUI : BuildingDialogUI
 		if(attr.Mod > 0)
 		{
 			attr.Mod--;
+			ChangeStat(attr.Name, -1);
 			StatPoints--;
 			
 		}
 	}
 	private void IncrementStat(ModifiedState attr)
 	{
-		if(attr.Mod < MaxAttribute && StatsCost+GetCost() <= Game.World.Resources.Gold)
+		if(attr.Mod < MaxStat && StatsCost+GetCost() <= Game.World.Resources.Gold)
 		{
 			attr.Mod++;
+			ChangeStat(attr.Name, 1);
 			StatPoints++;
 		}
+	}
+	private void ChangeStat(string stat, int delta)
+	{
+		switch(stat)
+		{
+		case "HP": Character.BaseStats.MaxHP += delta; break;
+		case "MP": Character.BaseStats.MaxMP += delta; break;
+		case "ATK": Character.BaseStats.Attack += delta; break;
+		case "DEF": Character.BaseStats.Defense += delta; break;
+		case "EVD": Character.BaseStats.Dodge += delta; break;
+		}
+		Character.UpdateStats();
 	}
 
 	private TextureAtlasEntry AttributeIcons(HeaderColumn column, ModifiedAttribute attr)
@@ -144,7 +158,7 @@ public class GolemFactoryUI : BuildingDialogUI
 	{
 		if(column.Name == "+")
 		{
-			if(attr.Mod < MaxAttribute && GetCost()+StatsCost <= Game.World.Resources.Gold)
+			if(attr.Mod < MaxStat && GetCost()+StatsCost <= Game.World.Resources.Gold)
 				return GameUI.FindIcon(GameUI.IconTypes.Plus);
 			else
 				return GameUI.FindIcon(GameUI.IconTypes.PlusDisabled);
@@ -166,6 +180,8 @@ public class GolemFactoryUI : BuildingDialogUI
 		c.BaseAttributes = Character.BaseAttributes;
         c.UpdateStats();
         Character = c;
+        foreach (ModifiedState stat in m_stats.Attributes)
+            ChangeStat(stat.Name, stat.Mod);
 
         m_attributes.m_player = Character;
         m_stats.m_player = Character;
@@ -277,16 +293,19 @@ public class GolemFactoryUI : BuildingDialogUI
 		GameUI.CenteredLabel(UnderviewArea.x + UnderviewArea.width * 0.5f,UnderviewArea.y + UnderviewArea.height * 0.5f,  cost + " G");
 		GUI.color = Color.white;
 
-        if(GameUI.Button(320-GameUI.ButtonWidth - GameUI.ButtonSpacing, 240-(GameUI.ButtonSpacing+GameUI.ButtonHeight)*2, "Recruit", enoughResources))
+        if(GameUI.Button(320-GameUI.ButtonWidth - GameUI.ButtonSpacing, 240-(GameUI.ButtonSpacing+GameUI.ButtonHeight)*3, "Recruit", enoughResources))
 		{
 			Game.World.Resources.Gold -= cost;
+			Character.Heal();
 
-            Town t = Game.World.Towns.First();
+            Town t = Building.GetTown();
 			int open = t.Heroes.IndexOf(null);
 			if(open != -1)
 				t.Heroes[open] = Character;
 			else
 				t.Heroes.Add(Character);
+			Game.HeroRecruited();
+			Start();
         }
 
         if (null != OnGuiCallback)

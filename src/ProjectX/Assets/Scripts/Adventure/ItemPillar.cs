@@ -22,7 +22,7 @@ public class ItemPillar : AdventureDialog
             MissionManager m = GameObject.Find("AdventureManager").GetComponent<MissionManager>();
             m.FoundArtifact();
             List<Item> drops = new List<Item>();
-            drops.Add(Item);
+            drops.Add(ItemGenerator.Instantiate<Item>(Item));
             m_turnManager.ShowReward("Treasure!", null, drops, 0);
             Game.TreasureFound();
             UnityEngine.Object.DestroyObject(gameObject);
