@@ -7,12 +7,13 @@ using UnityEngine;
 // The start: plays the part of Unity's player and of the main menu, then runs the steps given on the command line.
 public static class Program
 {
-    const string Usage = "usage: dotnet run --project player -- (new | load SLOT) [frames N | click X Y | rclick X Y | key NAME]...";
+    const string Usage = "usage: dotnet run --project player -- (new [WORLD_ID] | load SLOT) [frames N | click X Y | rclick X Y | key NAME]...";
 
     public static int Main(string[] args)
     {
-        int slot = 0;
-        int i = args.Length > 0 && args[0] == "new" ? 1 : args.Length > 1 && args[0] == "load" && int.TryParse(args[1], out slot) ? 2 : -1;
+        int slot = 0, world = 0;
+        bool seeded = args.Length > 1 && args[0] == "new" && int.TryParse(args[1], out world);
+        int i = args.Length > 0 && args[0] == "new" ? (seeded ? 2 : 1) : args.Length > 1 && args[0] == "load" && int.TryParse(args[1], out slot) ? 2 : -1;
         List<Action> steps = new List<Action>();
         while (i > 0 && i < args.Length)
         {
@@ -52,6 +53,10 @@ public static class Program
         {
             if (args[0] == "new")
             {
+                if (seeded)
+                {
+                    FlowController.Instance.WorldSettings.Id = world;
+                }
                 FlowController.Instance.NewGame();
             }
             else
@@ -97,6 +102,18 @@ public static class Program
             foreach (UIDialog dialog in UnityEngine.Object.FindSceneObjectsOfType(typeof(UIDialog)))
             {
                 Console.WriteLine("[State] dialog " + dialog.name + (dialog.enabled ? "" : " (disabled)"));
+            }
+            Dungeon dungeon = Dungeon.Instance;
+            if (dungeon.Players != null)
+            {
+                GameObject adventure = GameObject.Find("AdventureManager");
+                Console.WriteLine("[State] dungeon " + dungeon.Style.name + " Lv" + dungeon.Level + ", " + dungeon.NumTowers + " tower(s) x " + dungeon.NumFloors + " floor(s), " + dungeon.GetMonsterCount() + " monster group(s), mission " + adventure.GetComponent<MissionManager>().CurrentMission + " (" + adventure.GetComponent<MissionManager>().GetMissionText() + "), turn mode " + adventure.GetComponent<TurnManager>().Mode);
+                foreach (Transform t in dungeon.Players)
+                {
+                    GridTransform g = t.GetComponent<GridTransform>();
+                    Point ahead = g.Position + GridTransform.DirectionToPoint(g.Direction);
+                    Console.WriteLine("[State] dungeon party at " + g.Position + " facing " + g.Direction + " on floor " + dungeon.GetFloorIndex(g.Position) + (t.GetComponent<PlayerHud>().enabled ? " (active)" : "") + ", HP " + string.Join("/", t.GetComponent<PartyComponent>().Party.ActiveMembers.Select(c => c.Stats.HP)) + ", ahead: " + string.Join(", ", dungeon.GetComponent<BlockGridManager>().FindObjects(ahead).Select(o => o.name)));
+                }
             }
         }
         return 0;

@@ -91,7 +91,9 @@ namespace UnityEngine
         {
             Camera camera = Camera.main;
             RaycastHit hit;
-            if (events.Any(e => e.type == EventType.MouseUp && e.button == 0) && camera != null && Physics.Raycast(camera.ScreenPointToRay(Input.mousePosition), out hit, float.PositiveInfinity))
+            if (events.Any(e => e.type == EventType.MouseUp && e.button == 0) && camera != null
+                && camera.rect.Contains(new Vector2(Input.mousePosition.x / Screen.width, Input.mousePosition.y / Screen.height))
+                && Physics.Raycast(camera.ScreenPointToRay(Input.mousePosition), out hit, float.PositiveInfinity))
             {
                 hit.collider.gameObject.SendMessage("OnMouseUpAsButton", null, SendMessageOptions.DontRequireReceiver);
             }

@@ -140,7 +140,13 @@ namespace UnityEngine
                 string type = child.Name.LocalName;
                 if (type == "GameObject")
                 {
-                    ReadObject(child, (string)child.Attribute("name") ?? "GameObject", file, null).transform.parent = go.transform;
+                    Transform ct = ReadObject(child, (string)child.Attribute("name") ?? "GameObject", file, null).transform;
+                    Vector3 position = ct.localPosition, scale = ct.localScale;
+                    Quaternion rotation = ct.localRotation;
+                    ct.parent = go.transform;
+                    ct.localPosition = position;
+                    ct.localRotation = rotation;
+                    ct.localScale = scale;
                     continue;
                 }
                 Type t = type == "Transform" ? typeof(Transform) : FindType(type, file);

@@ -118,10 +118,28 @@ public class QuestTests : IDisposable
         Assert.Equal("Clear " + dungeon.Name, quest.Description);
         Assert.Equal(type.TextHasQuest, giver.Description);
 
-        // The cave's mission, completed in the dungeon (MissionManager reports the dungeon's world position).
-        QuestManager.MissionComplete(dungeon.Position);
+        // The cave's mission: the party enters, the monsters fall, a turn passes (MissionManager reports the cave's position).
+        Reach(dungeon.Position);
+        ClickParty();
+        Click(278, 208);
+        Assert.Equal(GameMode.Adventure, Game.CurrentMode);
+        foreach (MonsterWander group in UnityEngine.Object.FindSceneObjectsOfType(typeof(MonsterWander)))
+        {
+            foreach (Creature c in group.GetComponent<PartyComponent>().Party.Members)
+            {
+                c.Stats.HP = 0;
+            }
+        }
+        Engine.Click(258, 138);
+        Engine.Run(20);
         Assert.DoesNotContain(quest, QuestManager.Instance.Quests);
         Assert.Equal(type.TextRewardInfo, giver.Description);
+        Engine.Click(158, 188);
+        Engine.Run(20);
+        GameObject.Find("AdventureManager").GetComponent<MissionManager>().ExitDungeon(null);
+        Engine.Run(5);
+        Assert.Equal(GameMode.World, Game.CurrentMode);
+        Assert.DoesNotContain(dungeon, World.Objects);
 
         int gold = World.Resources.Gold;
         int items = Game.Inventory.Items.Sum(i => i.StackCount + 1);

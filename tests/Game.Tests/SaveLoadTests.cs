@@ -27,19 +27,31 @@ public class SaveLoadTests : IDisposable
         Engine.Frame();
     }
 
-    // The world screen's menu button, then a button of the game menu: slot rows at y 60, 100, 140; save x 200, load x 240.
+    // The menu button (world screen, or the party panel in a dungeon), then a button of the game menu:
+    // slot rows at y 60, 100, 140; save x 78, load x 118.
     static void Menu(float x, float y)
     {
-        Click(290, 130);
+        if (Game.CurrentMode == GameMode.Adventure)
+            Click(218, 138);
+        else
+            Click(290, 130);
         Assert.IsType<GameMenuUI>(UIManager.CurrentDialog);
         Click(x, y);
     }
 
     static void SaveFromMenu(int slot)
     {
-        Menu(200, 20 + slot * 40);
-        Click(240, 180);
+        Menu(78, 20 + slot * 40);
+        Click(78, 180);
         Assert.Null(UIManager.CurrentDialog);
+    }
+
+    static void ClickTile(Point p, int button)
+    {
+        HexTileRenderer r = GameObject.Find("World Renderer").GetComponent<HexTileRenderer>();
+        Vector2 at = new Vector2(160f, 120f) + r.Magnification * (r.TileCenterToWorld(p) - r.View);
+        Engine.Click(at.x, at.y, button);
+        Engine.Frame();
     }
 
     static void EndTurn()
@@ -102,6 +114,50 @@ public class SaveLoadTests : IDisposable
     }
 
     [Fact]
+    public void SaveInsideADungeonAndLoadItResumesTheAdventure()
+    {
+        World world = Game.World;
+        Point home = world.Towns.First().Position;
+        Point cave = world.Terrain.Neighbours(home).SelectMany(n => world.Terrain.Neighbours(n))
+            .First(n => n != home && world.FindObject(n) == null && world.Terrain[n] != (byte)TerrainType.Water && !world.Terrain.Neighbours(home).Contains(n));
+        world.AddObject(WorldObject.CreateObject(WorldObjectType.FindType("Cave"), cave));
+        SaveFromMenu(3);
+        ClickTile(cave, 1);
+        ClickTile(cave, 1);
+        Engine.Run(20);
+        ClickTile(cave, 0);
+        Engine.Frame();
+        Click(278, 208);
+        Engine.Run(8);
+        Assert.Equal(GameMode.Adventure, Game.CurrentMode);
+        Click(218, 178);
+        Engine.Run(20);
+        GridTransform at = Dungeon.Instance.GetActivePlayer().GetComponent<GridTransform>();
+        Point position = at.Position;
+        GridDirection facing = at.Direction;
+        SaveFromMenu(1);
+
+        StartWithLoad(1);
+
+        Assert.Equal(GameMode.Adventure, Game.CurrentMode);
+        Assert.Equal(cave, Dungeon.Instance.WorldPosition);
+        Transform player = Dungeon.Instance.GetActivePlayer();
+        Assert.Equal(position, player.GetComponent<GridTransform>().Position);
+        Assert.Equal(facing, player.GetComponent<GridTransform>().Direction);
+        Assert.Same(Game.World.Parties[0].Party, player.GetComponent<PlayerHud>().Party);
+        Assert.Equal(TurnManager.TurnModes.Adventure, GameObject.Find("AdventureManager").GetComponent<TurnManager>().Mode);
+        SaveFromMenu(2);
+        Assert.Equal(Saved(1), Saved(2));
+
+        // Back to the world save from inside the dungeon: the dungeon goes.
+        Menu(118, 140);
+        Engine.Frame();
+        Assert.Equal(GameMode.World, Game.CurrentMode);
+        Assert.True(GameObject.Find("WorldUI").GetComponent<WorldUI>().enabled);
+        Assert.Equal(0, Dungeon.Instance.transform.childCount);
+    }
+
+    [Fact]
     public void LoadFromTheGameMenuDuringAGame()
     {
         SaveFromMenu(1);
@@ -109,7 +165,7 @@ public class SaveLoadTests : IDisposable
         EndTurn();
         Assert.Equal(1, Game.World.Turn);
 
-        Menu(240, 60);
+        Menu(118, 60);
         Engine.Frame();
 
         Assert.Null(UIManager.CurrentDialog);
@@ -120,12 +176,33 @@ public class SaveLoadTests : IDisposable
     }
 
     [Fact]
+    public void StatsAreKeptForThisGameInItsSaveAndForAllGamesInTheirKeys()
+    {
+        double before = 2 * 86400 + 3725;
+        Game.UniverseStats.TimePlayed = before;
+        Game.HeroRecruited();
+        int recruited = Game.UniverseStats.HerosRecruited;
+        EndTurn();
+
+        GameStats all = new GameStats();
+        all.Read();
+        Assert.InRange(all.TimePlayed, before, Game.UniverseStats.TimePlayed);
+        Assert.Equal(recruited, all.HerosRecruited);
+
+        SaveFromMenu(1);
+        double played = Game.Stats.TimePlayed;
+        StartWithLoad(1);
+        Assert.Equal(1, Game.Stats.HerosRecruited);
+        Assert.InRange(Game.Stats.TimePlayed, played, played + 1);
+    }
+
+    [Fact]
     public void AnEmptySlotShowsNothingAndCannotBeLoaded()
     {
         PlayerPrefs.DeleteKey("game_3.game");
         World world = Game.World;
 
-        Menu(240, 140);
+        Menu(118, 140);
 
         Assert.Equal("", SaveLoadXml.GetSaveGameInfo(3));
         Assert.IsType<GameMenuUI>(UIManager.CurrentDialog);

@@ -31,7 +31,7 @@ public class GameStats
         PlayerPrefs.SetInt("Stats", 1);
 
         System.TimeSpan ts = System.TimeSpan.FromSeconds(TimePlayed);
-        PlayerPrefs.SetInt("HoursPlayed", ts.Hours);
+        PlayerPrefs.SetInt("HoursPlayed", (int)ts.TotalHours);
         PlayerPrefs.SetInt("MinutesPlayed", ts.Minutes);
         PlayerPrefs.SetInt("SecondsPlayed", ts.Seconds);
 

@@ -47,6 +47,8 @@ public class PlayerHud : MonoBehaviour
         {
             case PlayerHudMode.Default:
                 DrawMenu();
+                if (Game.CurrentMode == GameMode.Adventure)
+                    DrawDungeonControls();
                 break;
             case PlayerHudMode.Inventory:
                 DrawInventory();
@@ -112,6 +114,29 @@ public class PlayerHud : MonoBehaviour
             Open(PlayerHudMode.Item);
         else if (GameUI.Button(ButtonsLeft, GameUI.ButtonSpacing * 3 + GameUI.ButtonHeight * 2, GameUI.IconTypes.Skill))
             Open(PlayerHudMode.Skill);
+    }
+
+    // In a dungeon: each button is the active party's action for the next turn (PlayerController), the map button shows MapUI.
+    void DrawDungeonControls()
+    {
+        PlayerController pc = GetComponent<PlayerController>();
+        float step = GameUI.ButtonWidth + GameUI.ButtonSpacing;
+        float x = ButtonsLeft - step, y = 240f - step;
+        GameUI.Label(GameUI.ButtonSpacing, GameUI.ButtonSpacing, GameObject.Find("AdventureManager").GetComponent<MissionManager>().GetMissionText());
+        if (DungeonButton(x - step, y - step, GameUI.IconTypes.LeftTurn, KeyCode.A)) pc.ActTurn(1);
+        if (DungeonButton(x, y - step, GameUI.IconTypes.Up, KeyCode.W)) pc.ActMove(GridDirection.North);
+        if (DungeonButton(x + step, y - step, GameUI.IconTypes.RightTurn, KeyCode.D)) pc.ActTurn(-1);
+        if (DungeonButton(x - step, y, GameUI.IconTypes.Left, KeyCode.None)) pc.ActMove(GridDirection.West);
+        if (DungeonButton(x, y, GameUI.IconTypes.Down, KeyCode.S)) pc.ActMove(GridDirection.South);
+        if (DungeonButton(x + step, y, GameUI.IconTypes.Right, KeyCode.None)) pc.ActMove(GridDirection.East);
+        if (DungeonButton(x, y - 2 * step, GameUI.IconTypes.Hourglass, KeyCode.None)) pc.ActIdle();
+        if (DungeonButton(x + step, y - 2 * step, GameUI.IconTypes.Map, KeyCode.None)) GetComponent<MapUI>().enabled = !GetComponent<MapUI>().enabled;
+        if (GameUI.Button(x - step, y - 2 * step, GameUI.IconTypes.Settings)) UIManager.ShowDialog(UIManager.Instance.GameMenu);
+    }
+
+    static bool DungeonButton(float x, float y, GameUI.IconTypes icon, KeyCode key)
+    {
+        return GameUI.Button(x, y, GameUI.CreateButtonInfo(icon.ToString(), icon, key), GameUI.ButtonOptions.Normal);
     }
 
     void Open(PlayerHudMode mode)

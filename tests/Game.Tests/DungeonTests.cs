@@ -1,0 +1,512 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using DungeonGenerator;
+using UnityEngine;
+using Xunit;
+
+// The dungeon jobs as the start runs them: a new game, a dungeon next to the home town, the party routed onto it
+// with right clicks, Enter in its dialog, then the party panel's buttons and clicks on what the camera shows.
+public class DungeonTests : IDisposable
+{
+    public DungeonTests()
+    {
+        Engine.Reset();
+        SceneBuilder.Build();
+        FlowController.Instance.WorldSettings.Id = 7;
+        FlowController.Instance.NewGame();
+        Engine.Run(2);
+    }
+
+    public void Dispose()
+    {
+        Engine.Reset();
+    }
+
+    // Counts the turn broadcasts (Game.BroadcastMessage reaches every root object).
+    class TurnCounter : MonoBehaviour
+    {
+        public int Player, Begin, Update, End;
+        void UpdatePlayerTurn() { Player++; }
+        void BeginTurn() { Begin++; }
+        void UpdateTurn() { Update++; }
+        void EndTurn() { End++; }
+    }
+
+    static World World { get { return Game.World; } }
+    static WorldParty Party { get { return World.Parties[0]; } }
+    static Dungeon Dungeon { get { return Dungeon.Instance; } }
+    static TurnManager Turns { get { return GameObject.Find("AdventureManager").GetComponent<TurnManager>(); } }
+    static MissionManager Mission { get { return GameObject.Find("AdventureManager").GetComponent<MissionManager>(); } }
+    static Transform Player { get { return Dungeon.GetActivePlayer(); } }
+    static GridTransform At { get { return Player.GetComponent<GridTransform>(); } }
+
+    static T[] Find<T>() where T : UnityEngine.Object
+    {
+        return UnityEngine.Object.FindSceneObjectsOfType(typeof(T)).Cast<T>().ToArray();
+    }
+
+    static void ClickTile(Point p, int button)
+    {
+        HexTileRenderer r = GameObject.Find("World Renderer").GetComponent<HexTileRenderer>();
+        Vector2 at = new Vector2(160f, 120f) + r.Magnification * (r.TileCenterToWorld(p) - r.View);
+        Engine.Click(at.x, at.y, button);
+        Engine.Frame();
+    }
+
+    static WorldParty NewParty(Point at)
+    {
+        Party party = new Party(6);
+        party.AddToParty(Character.CreatePlayer(ClassManager.Instance.FindClass("Fighter"), 1, null, PortraitManager.Instance.CreateSettings("Human", "Male")), 0);
+        return World.AssembleParty(party, at);
+    }
+
+    // A dungeon of the type next to the home town (or the given one), the party routed onto it, its dialog's Enter.
+    static WorldObject Enter(string type, int parties = 1, WorldObject target = null)
+    {
+        Point home = World.Towns.First().Position;
+        Point p = target != null ? target.Position : World.Terrain.Neighbours(home).SelectMany(n => World.Terrain.Neighbours(n))
+            .First(n => n != home && World.FindObject(n) == null && World.Terrain[n] != (byte)TerrainType.Water && !World.Terrain.Neighbours(home).Contains(n));
+        if (target != null)
+        {
+            Party.Position = p;
+            World.RemoveShroud(p, 1, false);
+            HexTileRenderer r = GameObject.Find("World Renderer").GetComponent<HexTileRenderer>();
+            r.View = r.TileToWorld(p);
+        }
+        WorldObject wo = target ?? World.AddObject(WorldObject.CreateObject(WorldObjectType.FindType(type), p));
+        for (int i = 1; i < parties; ++i)
+            NewParty(p);
+        ClickTile(p, 1);
+        ClickTile(p, 1);
+        Engine.Run(20);
+        if (GameObject.Find("WorldUI").GetComponent<WorldUI>().SelectedParty != Party)
+        {
+            Engine.Click(24, 216);
+            Engine.Frame();
+        }
+        ClickTile(p, 0);
+        Engine.Frame();
+        Engine.Click(278, 208);
+        Engine.Run(8);
+        return wo;
+    }
+
+    // The party panel's dungeon buttons; each action is played out as a turn.
+    const float Forward = 178, Back = 218, Wait = 138;
+    static void Button(float x, float y)
+    {
+        Engine.Click(x, y);
+        Engine.Run(20);
+    }
+
+    static Map FloorMap(Point p, out Point cell)
+    {
+        Point local = Dungeon.WorldToFloor(p);
+        cell = new Point(local.X, Dungeon.Height - 1 - local.Y);
+        return Dungeon.GetFloor(p);
+    }
+
+    // Turns the party (LeftTurn button) until no wall is ahead.
+    static void FaceOpenSide()
+    {
+        Point cell;
+        Map map = FloorMap(At.Position, out cell);
+        Direction[] toMap = { Direction.North, Direction.West, Direction.South, Direction.East };
+        while (map[cell].HasWall(toMap[(int)At.Direction]))
+            Button(218, Forward);
+    }
+
+
+    // A click where the dungeon camera shows the point.
+    static void ClickOn(Vector3 p)
+    {
+        Camera camera = Camera.main;
+        Vector3 v = Quaternion.Inverse(camera.transform.rotation) * (p - camera.transform.position);
+        Rect r = camera.rect;
+        float tan = 0.57735f, w = r.width * 320, h = r.height * 240;
+        Button(r.x * 320 + (v.x / v.z / (tan * w / h) + 1) / 2 * w, 240 - r.y * 240 - (v.y / v.z / tan + 1) / 2 * h);
+    }
+
+    static Point Ahead { get { return At.Position + GridTransform.DirectionToPoint(At.Direction); } }
+
+    // One of the style's parts (or a prefab of the Dungeon) put on a cell, as the dungeon builder places them.
+    static T Spawn<T>(Transform part, Point cell) where T : Component
+    {
+        Transform t = (Transform)UnityEngine.Object.Instantiate(part, new Vector3(cell.X, 0, cell.Y), Quaternion.identity);
+        t.parent = Dungeon.transform.FindChild("Tower 0").FindChild("Floor 0").FindChild("DynamicObjects");
+        Engine.Frame();
+        return t.GetComponent<T>();
+    }
+
+    // The dialog's buttons (GameUI.ShowDialog): Ok alone, or two options.
+    const float Ok = 158, First = 138, Second = 178, DialogRow = 188;
+
+    [Theory]
+    [InlineData("Cave", 1, 1, MissionType.Clear)]
+    [InlineData("Tower", 3, 1, MissionType.FindArtifact)]
+    [InlineData("TwinTowers", 3, 2, MissionType.Clear)]
+    [InlineData("Crystal Mine", 1, 1, MissionType.Clear)]
+    [InlineData("Monster", 1, 1, MissionType.ClearMini)]
+    public void EnteringBuildsTheDungeonAndStartsTheAdventure(string type, int floors, int towers, MissionType mission)
+    {
+        Enter(type, towers);
+
+        Assert.Equal(GameMode.Adventure, Game.CurrentMode);
+        Assert.Equal(new[] { floors, towers }, new[] { Dungeon.NumFloors, Dungeon.NumTowers });
+        Assert.Equal(towers, Dungeon.Players.Count);
+        Assert.All(Dungeon.Players, t => Assert.NotNull(t.GetComponent<PartyComponent>().Party));
+        Assert.Same(Party.Party, Player.GetComponent<PlayerHud>().Party);
+        Assert.Equal(mission, Mission.CurrentMission);
+        Assert.Equal(TurnManager.TurnModes.Adventure, Turns.Mode);
+        Assert.True(Dungeon.GetMonsterCount() > 0);
+        Staircase[] stairs = Find<Staircase>();
+        Assert.Equal((floors - 1) * towers * 2, stairs.Length);
+        Assert.All(stairs, s => Assert.Contains(stairs, o => Vector3.Distance(o.transform.position, s.Destination) < 0.01f));
+        Assert.Equal(type == "TwinTowers" ? 1 : 0, Dungeon.GetMonsters(floors - 1).Cast<Transform>().Count(t => t.GetComponent<MonsterWander>().GroupType == 1));
+    }
+
+    [Fact]
+    public void CrystalTowersAreClimbedTogetherOnePartyPerTower()
+    {
+        List<CrystalTowerWorldObject> crystals = World.Objects.OfType<CrystalTowerWorldObject>().ToList();
+        foreach (CrystalTowerWorldObject c in crystals)
+        {
+            c.Cleared = false;
+            if (c != crystals[1])
+                NewParty(c.Position);
+        }
+        Enter(null, 1, crystals[1]);
+
+        Assert.Equal(GameMode.Adventure, Game.CurrentMode);
+        Assert.Equal(crystals.Count, Dungeon.NumTowers);
+        Assert.Equal(crystals.Select(c => World.FindParty(c.Position).Party), Dungeon.Players.Select(t => t.GetComponent<PartyComponent>().Party));
+        Assert.Same(Party.Party, Player.GetComponent<PlayerHud>().Party);
+        Assert.Equal(MissionType.FindArtifact, Mission.CurrentMission);
+    }
+
+    [Fact]
+    public void EachMoveTurnOrWaitIsATurnAndMonstersWander()
+    {
+        Enter("Cave");
+        TurnCounter turns = new GameObject("Counter").AddComponent<TurnCounter>();
+        Point start = At.Position;
+        GridDirection facing = At.Direction;
+        Button(218, Forward);
+        Assert.Equal((GridDirection)(((int)facing + 1) % 4), At.Direction);
+        Assert.Equal(start, At.Position);
+
+        FaceOpenSide();
+        Point ahead = At.Position + GridTransform.DirectionToPoint(At.Direction);
+        Button(258, Forward);
+        Assert.Equal(ahead, At.Position);
+        Assert.Equal(new Vector2(ahead.X, ahead.Y), new Vector2(Player.position.x, Player.position.z));
+        Button(258, Back);
+        Assert.Equal(start, At.Position);
+        Assert.Equal(TurnManager.TurnModes.Interact, Turns.Mode);
+        Button(138, 188);
+        Assert.Equal(TurnManager.TurnModes.Adventure, Turns.Mode);
+
+        var before = Find<MonsterWander>().Select(m => m.GetComponent<GridTransform>()).ToDictionary(g => g, g => g.Position + " " + g.Direction);
+        int actions = turns.Player;
+        for (int i = 0; i < 4; ++i)
+            Button(258, Wait);
+        Assert.Equal(actions + 4, turns.Player);
+        Assert.Equal(new[] { turns.Player, turns.Player, turns.Player }, new[] { turns.Begin, turns.Update, turns.End });
+        Assert.Contains(before, m => m.Value != m.Key.Position + " " + m.Key.Direction);
+        Assert.Equal(start, At.Position);
+    }
+
+    [Fact]
+    public void AMonsterFacingThePartyStartsABattle()
+    {
+        Enter("Cave");
+        FaceOpenSide();
+        Point ahead = At.Position + GridTransform.DirectionToPoint(At.Direction);
+        MonsterWander monster = Find<MonsterWander>().First();
+        monster.MoveRate = 1000;
+        GridTransform m = monster.GetComponent<GridTransform>();
+        Dungeon.GetComponent<BlockGridManager>().MoveTo(m, m.Position, ahead);
+        monster.transform.position = new Vector3(ahead.X, 0, ahead.Y);
+        monster.GetComponent<BlockMoveController>().ForceDirectionImmediate((GridDirection)(((int)At.Direction + 2) % 4));
+
+        Button(258, Wait);
+        Assert.Equal(TurnManager.TurnModes.Battle, Turns.Mode);
+        Assert.Contains(monster.gameObject, Turns.BattleManager.EnemyObjects);
+    }
+
+    // Onto a cell, as the stairs move a party.
+    static void MoveParty(Point cell)
+    {
+        Dungeon.GetComponent<BlockGridManager>().MoveTo(At, At.Position, cell);
+        Player.position = new Vector3(cell.X, 0, cell.Y);
+        Engine.Frame();
+    }
+
+    // Steps off the entrance and back onto it: its dialog; Leave.
+    static void LeaveThroughTheEntrance()
+    {
+        FaceOpenSide();
+        Button(258, Forward);
+        Button(258, Back);
+        Button(Second, DialogRow);
+        Engine.Run(3);
+    }
+
+    [Fact]
+    public void TrapsSpringUnderfootOrAreDisarmedWithAClick()
+    {
+        Enter("Cave");
+        FaceOpenSide();
+        Func<int> hp = () => Party.Party.LivingMembers.Sum(c => c.Stats.HP);
+        int full = hp();
+        Trap trap = Spawn<Trap>(Dungeon.Style.FindPartByName("SpikeTrap"), Ahead);
+        Button(258, Forward);
+        Assert.True(trap.Sprung);
+        Assert.True(hp() < full);
+
+        Button(218, Forward);
+        Button(218, Forward);
+        Trap other = Spawn<Trap>(Dungeon.Style.FindPartByName("SpikeTrap"), Ahead);
+        int before = hp();
+        ClickOn(other.transform.position);
+        Assert.NotEqual(other.Sprung, other.Disarmed);
+        Assert.Equal(other.Sprung, hp() < before);
+    }
+
+    [Fact]
+    public void ChestsAndClutterGiveTheirTreasureOnAClick()
+    {
+        Enter("Cave");
+        FaceOpenSide();
+        Treasure chest = Spawn<Treasure>(Dungeon.TreasureMedium, Ahead);
+        chest.ChooseTreasure(1, 1);
+        int gold = World.Resources.Gold;
+        ClickOn(chest.transform.position + new Vector3(0, 0.4f, 0));
+        Assert.Equal("Treasure!", ((AdventureDialogUI)UIManager.CurrentDialog).Title);
+        Button(Ok, DialogRow);
+        Assert.True(World.Resources.Gold > gold);
+        Assert.True(chest == null);
+
+        Clutter barrel = Spawn<Clutter>(Dungeon.Style.Clutter[0], Ahead);
+        gold = World.Resources.Gold;
+        int items = Game.Inventory.Items.Sum(i => i.StackCount + 1);
+        ClickOn(barrel.transform.position + new Vector3(0, 0.15f, 0));
+        Button(Ok, DialogRow);
+        Assert.True(World.Resources.Gold > gold);
+        Assert.Equal(items + 1, Game.Inventory.Items.Sum(i => i.StackCount + 1));
+        Assert.Equal(TurnManager.TurnModes.Adventure, Turns.Mode);
+    }
+
+    [Fact]
+    public void DoorsOpenWithAClickAndASwitchUnlocksItsDoor()
+    {
+        Enter("Cave");
+        FaceOpenSide();
+        Quaternion across = Quaternion.AngleAxis((int)At.Direction % 2 == 0 ? 90 : 0, Vector3.up);
+        Vector3 between = Player.position + Player.forward * 0.5f + new Vector3(0, 0.5f, 0);
+        Door door = Spawn<Door>(Dungeon.Style.Parts.PartDoor, At.Position);
+        door.transform.position = between;
+        door.transform.rotation = across;
+        Point start = At.Position;
+        Button(258, Forward);
+        Assert.Equal(start, At.Position);
+        ClickOn(between);
+        Assert.True(door.IsOpen);
+        Button(258, Forward);
+        Assert.Equal(start + GridTransform.DirectionToPoint(At.Direction), At.Position);
+
+        MovingDoor locked = Spawn<MovingDoor>(Dungeon.Style.Parts.LockedDoor, At.Position);
+        locked.transform.position = Player.position - Player.forward * 0.5f + new Vector3(0, 0.5f, 0);
+        locked.transform.rotation = across;
+        locked.Locked = true;
+        locked.TriggerId = 5;
+        FaceOpenSide();
+        Switch lever = Spawn<Switch>(Dungeon.Style.Parts.FloorSwitch, Ahead);
+        lever.TriggerId = 5;
+        ClickOn(lever.transform.position);
+        Assert.True(lever.State);
+        Assert.False(locked.Locked);
+        Assert.True(locked.IsOpen);
+    }
+
+    [Fact]
+    public void StairsTakeThePartyToTheNextFloor()
+    {
+        Enter("Tower");
+        Staircase up = Find<Staircase>().First(st => Dungeon.GetFloorIndex(st.transform.position) == 0);
+        Point cell = new Point((int)up.transform.position.x, (int)up.transform.position.z);
+        MoveParty(cell);
+        ClickOn(up.transform.position + new Vector3(0, 0.4f, 0) + Player.forward * 0.2f);
+        Assert.Equal(TurnManager.TurnModes.Interact, Turns.Mode);
+        Button(Second, DialogRow);
+        Assert.Equal(new Point((int)up.Destination.x, (int)up.Destination.z), At.Position);
+        Assert.Equal(1, Dungeon.GetFloorIndex(At.Position));
+        Assert.True(Dungeon.GetMonsters(1).GetChild(0).gameObject.activeSelf);
+        Assert.False(Dungeon.GetMonsters(0).GetChild(0).gameObject.activeSelf);
+        Assert.Equal(TurnManager.TurnModes.Adventure, Turns.Mode);
+    }
+
+    // A misc part ahead, the party steps onto it and clicks it (the pillar and the fountain) or meets its dialog (the jammer).
+    static T StepOnto<T>(string part) where T : AdventureDialog
+    {
+        FaceOpenSide();
+        T t = Spawn<T>(Dungeon.Style.FindPartByName(part), Ahead);
+        Button(258, Forward);
+        if (!t.Active)
+            ClickOn(t.transform.position + new Vector3(0, 0.4f, 0) + Player.forward * 0.2f);
+        return t;
+    }
+
+    [Fact]
+    public void TheFountainRefreshesTheParty()
+    {
+        Enter("Cave");
+        Character hurt = (Character)Party.Party.Leader;
+        hurt.Stats.HP = 1;
+        Fountain fountain = StepOnto<Fountain>("Fountain");
+        Button(Second, DialogRow);
+        Assert.Equal(hurt.Stats.MaxHP, hurt.Stats.HP);
+        Assert.True(fountain == null);
+    }
+
+    [Fact]
+    public void TheItemPillarGivesItsItem()
+    {
+        Enter("Cave");
+        ItemPillar pillar = StepOnto<ItemPillar>("ItemPillar");
+        Button(Second, DialogRow);
+        Button(Ok, DialogRow);
+        Assert.NotSame(pillar.Item, Game.Inventory.Items.Single(i => i.name == pillar.Item.name));
+    }
+
+    [Fact]
+    public void AMapJammerJamsTheMapUntilBroken()
+    {
+        Enter("Cave");
+        MapUI map = Player.GetComponent<MapUI>();
+        Button(298, Wait);
+        Assert.True(map.enabled);
+        Assert.False(map.IsJammed());
+        MapJammer jammer = StepOnto<MapJammer>("MapJammer");
+        Assert.True(map.IsJammed());
+        Button(Second, DialogRow);
+        Assert.False(map.IsJammed());
+    }
+
+    static void KillMonsters()
+    {
+        foreach (MonsterWander group in Find<MonsterWander>())
+        {
+            foreach (Creature c in group.GetComponent<PartyComponent>().Party.Members)
+                c.Stats.HP = 0;
+        }
+    }
+
+    [Theory]
+    [InlineData("Crystal Mine")]
+    [InlineData("Monster")]
+    [InlineData("Crypt")]
+    [InlineData("Tower")]
+    public void CompletingTheMissionRewardsThePartyAndTheWorldMapTakesOver(string type)
+    {
+        WorldObject target = Enter(type);
+        int gold = World.Resources.Gold;
+        switch (Mission.CurrentMission)
+        {
+            case MissionType.KillCreature:
+                UnityEngine.Object.Destroy(Dungeon.GetMonsters(Dungeon.NumFloors - 1).GetChild(0).gameObject);
+                Button(258, Wait);
+                break;
+            case MissionType.FindArtifact:
+                StepOnto<ArtifactPillar>(Dungeon.Style.Artifact.name);
+                Button(Second, DialogRow);
+                Button(Ok, DialogRow);
+                Assert.Contains(Game.Inventory.Items, i => i.name == "Crystal Shard");
+                break;
+            default:
+                KillMonsters();
+                Button(258, Wait);
+                break;
+        }
+        Assert.Equal("Mission Complete!", ((AdventureDialogUI)UIManager.CurrentDialog).Title);
+        Button(Ok, DialogRow);
+        Assert.True(World.Resources.Gold > gold);
+        if (type == "Tower")
+            Button(258, Back);
+        if (type != "Crypt")
+        {
+            Assert.Equal("Mission Completed", Mission.GetMissionText());
+            if (type != "Tower")
+                LeaveThroughTheEntrance();
+            else
+                Button(Second, DialogRow);
+        }
+        Engine.Run(3);
+
+        Assert.Equal(GameMode.World, Game.CurrentMode);
+        Assert.True(GameObject.Find("WorldUI").GetComponent<WorldUI>().enabled);
+        Assert.Null(Dungeon.Players);
+        Assert.Equal(0, Dungeon.transform.childCount);
+        Assert.True(target is DungeonWorldObject ? ((DungeonWorldObject)target).Cleared : !World.Objects.Contains(target));
+        Assert.Equal(target.Position, Party.Position);
+    }
+
+    static string Snapshot()
+    {
+        return string.Join("\n", Dungeon.transform.GetComponentsInChildren<Transform>()
+            .Where(t => t.parent != null && (t.parent.name == "DynamicObjects" || t.parent.name == "Monsters"))
+            .Select(t => t.name + " " + t.position.x + "," + t.position.z + " " + t.rotation.y + " " + (t.GetComponent<PartyComponent>() ? t.GetComponent<PartyComponent>().Party.NumLivingMembers : 0))
+            .OrderBy(n => n));
+    }
+
+    [Fact]
+    public void ADungeonLeftUnfinishedIsTheSameWhenEnteredAgain()
+    {
+        WorldObject cave = Enter("Cave");
+        MonsterWander killed = Find<MonsterWander>().First();
+        foreach (Creature c in killed.GetComponent<PartyComponent>().Party.Members)
+            c.Stats.HP = 0;
+        FaceOpenSide();
+        Button(258, Forward);
+        Button(258, Back);
+        string before = Snapshot();
+        bool[] explored = (bool[])Dungeon.GetComponent<BlockGridManager>().Visibility.Clone();
+        Button(Second, DialogRow);
+        Engine.Run(3);
+        Assert.Equal(GameMode.World, Game.CurrentMode);
+        Assert.False(((DungeonWorldObject)cave).Cleared);
+
+        Enter(null, 1, cave);
+        Assert.Equal(GameMode.Adventure, Game.CurrentMode);
+        Assert.Equal(before, Snapshot());
+        Assert.Equal(explored, Dungeon.GetComponent<BlockGridManager>().Visibility);
+    }
+
+    [Fact]
+    public void AWipedPartyLeavesATombstoneThatReturnsItsHeroesToTown()
+    {
+        WorldObject cave = Enter("Cave");
+        WorldParty lost = Party;
+        List<string> heroes = lost.Party.ActiveMembers.Select(c => c.Name).ToList();
+        foreach (Creature c in lost.Party.ActiveMembers)
+            c.Stats.HP = 0;
+        Button(258, Wait);
+        Engine.Run(3);
+        Assert.Equal(GameMode.World, Game.CurrentMode);
+        Assert.DoesNotContain(lost, World.Parties);
+        Assert.IsType<WorldObjectUI>(UIManager.CurrentDialog);
+        Engine.Click(278, 208);
+        Engine.Run(2);
+
+        NewParty(World.Towns.First().Position);
+        Enter(null, 1, cave);
+        Tombstone stone = Find<Tombstone>().Single();
+        Assert.Equal(heroes, stone.Characters.Select(c => c.Name));
+        MoveParty(stone.GetComponent<GridTransform>().Position);
+        Button(258, Wait);
+        Button(Ok, DialogRow);
+        Assert.True(stone == null);
+        Assert.Subset(new HashSet<string>(World.Towns.First().Heroes.Where(h => h != null).Select(h => h.Name)), new HashSet<string>(heroes));
+    }
+}
