@@ -115,6 +115,10 @@ public static class Program
                     Console.WriteLine("[State] dungeon party at " + g.Position + " facing " + g.Direction + " on floor " + dungeon.GetFloorIndex(g.Position) + (t.GetComponent<PlayerHud>().enabled ? " (active)" : "") + ", HP " + string.Join("/", t.GetComponent<PartyComponent>().Party.ActiveMembers.Select(c => c.Stats.HP)) + ", ahead: " + string.Join(", ", dungeon.GetComponent<BlockGridManager>().FindObjects(ahead).Select(o => o.name)));
                 }
             }
+            foreach (DungeonWorldObject d in Game.World.Objects.OfType<DungeonWorldObject>().Where(o => Game.World.FindParty(o.Position) != null))
+            {
+                Console.WriteLine("[State] dungeon site " + d.Name + " at " + d.Position + (d.Cleared ? ", cleared" : ", not cleared") + (d.ActiveParty != -1 ? ", entered" : ""));
+            }
         }
         return 0;
     }

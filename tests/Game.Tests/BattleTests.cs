@@ -85,11 +85,10 @@ public class BattleTests : IDisposable
     {
         Face(side, facing);
         Point cell = At.Position + GridTransform.DirectionToPoint((GridDirection)(((int)At.Direction + side) % 4));
-        Transform group = Dungeon.GetMonsters(0).Cast<Transform>().Last();
         typeof(Dungeon).GetMethod("SpawnMonsterGroup", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Dungeon, new object[] {
             Dungeon.MonsterParty, Dungeon.GetMonsters(0), new Vector3(cell.X, 0, cell.Y), Quaternion.identity,
             monsters.Select(m => level).ToList(), monsters.Select(m => (MonsterClass)Resources.Load("Monsters/" + m, typeof(MonsterClass))).ToList() });
-        group = Dungeon.GetMonsters(0).Cast<Transform>().Last();
+        Transform group = Dungeon.GetMonsters(0).Cast<Transform>().Last();
         group.GetComponent<MonsterWander>().MoveRate = 1000;
         group.GetComponent<BlockMoveController>().ForceDirectionImmediate((GridDirection)(((int)At.Direction + side + 2) % 4));
         Engine.Click(258, 138);
@@ -235,5 +234,271 @@ public class BattleTests : IDisposable
             }
         }
         Assert.True(item && skill && pass && attack);
+    }
+
+    static void Toughen(int levels)
+    {
+        foreach (Character h in Heroes.ActiveMembers)
+        {
+            for (int i = 0; i < levels; ++i)
+                h.LevelUp(null);
+            h.BaseStats.MaxHP += 300;
+            h.BaseStats.MaxMP += 50;
+            h.UpdateStats();
+            h.Heal();
+        }
+    }
+
+    [Fact]
+    public void MonstersChooseByTheirBehaviours()
+    {
+        EnterCave();
+        Toughen(0);
+        List<Creature> m = Monsters(Meet("Rat King", "Lich"));
+        m[1].Stats.HP = m[1].Stats.MaxHP / 2;
+        string log = Log(() =>
+        {
+            for (int i = 0; i < 12 && NextTurn() != null; ++i)
+                Click(216, 220);
+        });
+        // the rat king calls rats (weight 2) while its MP lasts (4 each), then falls back to its base attack
+        Assert.Equal(2, Regex.Matches(log, @"\[Message\] Rat King summons  Rat").Count);
+        Assert.True(m[0].Stats.MP < 4);
+        Assert.Matches(@"(Rat King summons  Rat[\s\S]*){2}\[Message\] Rat King (does \d+ damage to|misses)", log);
+        // the lich, at half health in stage 0, enrages once (stage 1), then only rampages: two bites in one action
+        Assert.Single(Regex.Matches(log, "Lich flies into a rage!"));
+        Assert.Equal(1, Battle.Stage);
+        Assert.Matches(@"Lich flies into a rage![\s\S]*Rampage \(MonsterBehaviour\)\s+(\[Log\].*\n)*\[Message\] Lich (does|misses) .*\n(\[Log\].*\n)*\[Message\] Lich (does|misses) ", log);
+    }
+
+    [Fact]
+    public void SkillsResolve()
+    {
+        EnterCave();
+        Toughen(4);
+        Character fighter = Hero("Fighter"), rogue = Hero("Rogue"), priest = Hero("Priest"), mage = Hero("Mage");
+        mage.Stats.HP = 0;
+        List<Creature> m = Monsters(Meet(0, d => true, new[] { "Slime", "Vampire Bat" }, 3));
+        foreach (Creature x in m)
+        {
+            x.BaseStats.MaxHP *= 3;
+            x.UpdateStats();
+            x.Heal();
+        }
+        int turn = 0;
+        string log = Log(() =>
+        {
+            for (Character c = NextTurn(); c != null && turn < 40; c = NextTurn(), ++turn)
+            {
+                if (c == fighter)
+                    UseSkill(c, turn % 2 == 0 ? "Shield Bash" : "Double Strike");
+                else if (c == rogue)
+                {
+                    UseSkill(c, "Poison Blade");
+                    Engine.Run(20);
+                    Assert.Contains(m, x => x.HasBuff((Skill)Resources.Load("Skills/Poison Blade", typeof(Skill))));
+                }
+                else if (c == mage)
+                    UseSkill(c, new[] { "Ice Storm", "Weaken", "Mana Drain" }[turn % 3]);
+                else
+                {
+                    string skill = mage.Status != CreatureStatus.Alive ? "Raise Dead" : Heroes.LivingMembers.Any(h => h.Stats.HP < h.Stats.MaxHP / 2) ? "Heal" : "Bless";
+                    UseSkill(c, skill);
+                    Target(skill == "Heal" ? Heroes.LivingMembers.OrderBy(h => h.Stats.HP - h.Stats.MaxHP).First() : skill == "Bless" ? fighter : mage);
+                }
+            }
+        });
+        Assert.Contains("[Message] " + mage.Name + " returns from the dead", log);
+        Assert.Contains("[Message] " + fighter.Name + " is strengthened", log);
+        Assert.Contains("[Message] Bless has expired on " + fighter.Name, log);
+        Assert.Matches(@"\[Message\] \w+ is weakened", log);
+        Assert.Matches(@"\[Message\] (" + priest.Name + @" heals \w+|\w+ healed) for \d+ HP", log);
+        Assert.Matches(@"\[Message\] " + fighter.Name + @" stuns (Slime|Vampire Bat)", log);
+        Assert.Matches(@"\[Message\] " + mage.Name + @" absorbs \d+ MP from", log);
+        Assert.Matches(@"\[Message\] " + mage.Name + @" does \d+ damage to Slime\n[\s\S]*?\[Message\] " + mage.Name + @" does \d+ damage to Vampire Bat", log);
+        Assert.Matches(@"\[Message\] Vampire Bat drains \d+ HP from", log);
+        Assert.Contains("[Message] Slime replicates!", log);
+        Assert.Matches(@"\[Message\] " + rogue.Name + @" does \d+ damage to", log);
+        Assert.Null(Turns.BattleManager);
+        Assert.Empty(fighter.Buffs);
+    }
+
+    [Fact]
+    public void VictoryGivesXpGoldAndFameThenTheLevelUpDialog()
+    {
+        EnterCave();
+        Character fighter = Hero("Fighter"), rogue = Hero("Rogue"), mage = Hero("Mage");
+        mage.Stats.HP = 0;
+        fighter.XP = 490;
+        int gold = Game.World.Resources.Gold, fame = Game.Fame;
+        List<Creature> m = Monsters(Meet("Goblin", "Goblin"));
+        foreach (Creature x in m)
+            x.Stats.HP = 1;
+        for (Character c = NextTurn(); c != null; c = NextTurn())
+            Click(102, 220);
+
+        AdventureDialogUI reward = (AdventureDialogUI)UIManager.CurrentDialog;
+        Assert.Equal("Victory!", reward.Title);
+        int xp = m.Sum(x => ((Monster)x).MonsterClass.GetXpValue(x.Level));
+        Assert.StartsWith(xp + " XP\n", reward.Text);
+        int found = int.Parse(Regex.Match(reward.Text, @"(\d+) Gold").Groups[1].Value);
+        Click(158, 188);
+        Assert.Equal(gold + found, Game.World.Resources.Gold);
+        Assert.Equal(fame + xp / 4, Game.Fame);
+        Assert.Equal(0, mage.XP);
+        Assert.Equal((xp + 2) / 3, rogue.XP);
+
+        // the fighter's level-up: the class's 5 points on the "+" column, then OK; the next level is offered at once
+        LevelUpDialogUI dialog = (LevelUpDialogUI)UIManager.CurrentDialog;
+        Assert.Same(fighter, dialog.Character);
+        int strength = fighter.BaseAttributes.Strength, endurance = fighter.BaseAttributes.Endurance, speed = fighter.BaseAttributes.Speed;
+        Click(238, 188);
+        Assert.Equal(1, fighter.Level);
+        for (int i = 0; i < 6; ++i)
+            Click(232, 100);
+        Click(238, 188);
+        Assert.Equal(2, fighter.Level);
+        Assert.Equal(strength + 5, fighter.BaseAttributes.Strength);
+        Assert.Same(dialog, UIManager.CurrentDialog);
+        for (int i = 0; i < 5; ++i)
+            Click(232, 112);
+        Click(208, 112);
+        Click(238, 188);
+        Assert.Equal(2, fighter.Level);
+        Click(232, 136);
+        Click(238, 188);
+        Assert.Equal(3, fighter.Level);
+        Assert.Equal(endurance + 4, fighter.BaseAttributes.Endurance);
+        Assert.Equal(speed + 1, fighter.BaseAttributes.Speed);
+        Assert.Null(UIManager.CurrentDialog);
+        Assert.Equal(TurnManager.TurnModes.Adventure, Turns.Mode);
+    }
+
+    [Fact]
+    public void DefeatEndsTheAdventure()
+    {
+        EnterCave();
+        Party party = Heroes;
+        foreach (Creature h in party.ActiveMembers)
+            h.Stats.HP = 1;
+        Meet("Ogre King");
+        for (Character c = NextTurn(); c != null; c = NextTurn())
+            Click(216, 220);
+        Engine.Run(5);
+        Assert.DoesNotContain(party.ActiveMembers, h => h.Status == CreatureStatus.Alive);
+        Assert.Equal(GameMode.World, Game.CurrentMode);
+        Assert.DoesNotContain(Game.World.Parties, p => p.Party == party);
+    }
+
+    // A click on a lot of the town where the town camera sees it.
+    static void ClickLot(int lot)
+    {
+        Vector3 p = Camera.main.WorldToScreenPoint(GameObject.Find("TownUI").GetComponent<TownUI>().LotLocation[lot]);
+        Click(p.x, Screen.height - p.y);
+    }
+
+    // The town button, the Arena built on lot 2, its dialog (the Trial tab), the first hero; the fight is won, the
+    // trial dungeon cleared and left through its entrance: back in the town with the arena's or the trial's skill.
+    [Theory]
+    [InlineData(false, "Arena Novice")]
+    [InlineData(true, "Toughness")]
+    public void AnArenaOrTrialFightFromTheTownIsWonAndRewarded(bool trial, string reward)
+    {
+        Click(22, 22);
+        ClickLot(2);
+        Click(160, 182);
+        ClickLot(2);
+        if (trial)
+            Click(22, 62);
+        Character hero = (Character)Heroes.Leader;
+        Click(70, 40);
+        Assert.Equal(GameMode.Adventure, Game.CurrentMode);
+        Assert.Equal(new Creature[] { hero }, Dungeon.GetActivePlayer().GetComponent<PartyComponent>().Party.ActiveMembers);
+        foreach (MonsterWander g in UnityEngine.Object.FindSceneObjectsOfType(typeof(MonsterWander)))
+            UnityEngine.Object.DestroyImmediate(g.gameObject);
+
+        Meet("Rat");
+        for (Character c = NextTurn(); c != null; c = NextTurn())
+            Click(102, 220);
+        Assert.Equal("Victory!", ((AdventureDialogUI)UIManager.CurrentDialog).Title);
+        Click(158, 188);
+        Assert.True(hero.XP > 0);
+        Engine.Run(5);
+        Assert.Equal("Mission Complete!", ((AdventureDialogUI)UIManager.CurrentDialog).Title);
+        Click(158, 188);
+
+        Face(0, d => true);
+        Engine.Click(258, 178);
+        Engine.Run(20);
+        Engine.Click(258, 218);
+        Engine.Run(20);
+        Click(178, 188);
+        Assert.Equal(GameMode.Town, Game.CurrentMode);
+        Assert.Contains(hero.Skills, s => s.Name == reward);
+    }
+
+    // Rules on the battle's paths: resistance scales damage, healing stops at MaxHP; an item's skill speaks for its
+    // user; a sprite asked for an animation its atlas lacks keeps the one it plays; Detect Monsters lasts
+    // Duration + DurationPerLevel * level.
+    [Fact]
+    public void ResistanceItemMessagesMissingAnimationsAndDetectMonsters()
+    {
+        EnterCave();
+        Character hero = Hero("Fighter");
+        hero.BaseResistances.SetResistance(DamageTypes.Fire, 50);
+        hero.UpdateStats();
+        int hp = hero.Stats.HP;
+        Assert.Equal(5, hero.Damage(10, DamageTypes.Fire));
+        Assert.Equal(10, hero.Damage(10, DamageTypes.Neutral));
+        Assert.Equal(-15, hero.Damage(-100, DamageTypes.Neutral));
+        Assert.Equal(hp, hero.Stats.HP);
+
+        DirectDamageSkill drink = ScriptableObject.CreateInstance<DirectDamageSkill>();
+        drink.Message = "{Character} drinks";
+        UsableItem potion = ScriptableObject.CreateInstance<UsableItem>();
+        potion.Skill = drink;
+        UseItemSkill use = ScriptableObject.CreateInstance<UseItemSkill>();
+        use.Item = potion;
+        use.Execute(null, 1, hero, new List<Creature> { hero });
+        Assert.Equal(hero.Name + " drinks", MessageLog.Messages.Last().Text);
+
+        SpriteAnimator sprite = UnityEngine.Object.FindSceneObjectsOfType(typeof(SpriteAnimator)).Cast<SpriteAnimator>().First();
+        sprite.PlayAnimation("cast");
+        Assert.DoesNotContain("[Exception]", Log(() => Engine.Run(5)));
+
+        ((Skill)Resources.Load("Skills/Detect Monsters", typeof(Skill))).Execute(null, 2, hero, new List<Creature> { hero });
+        Assert.Equal(150, hero.Buffs.Single().Duration);
+        Assert.True(Dungeon.GetActivePlayer().GetComponent<MapUI>().ShowMonsters);
+    }
+
+    static int CommandTime(string name)
+    {
+        return Regex.Matches(Log(Battle.ShowCommandQueue), @"\t(\d+): \[BattleEventCommand\]: \[Creature: Name=" + name + @"\]").Cast<Match>().Min(m => int.Parse(m.Groups[1].Value));
+    }
+
+    // Shield Bash delays the goblin's command by its StunTime (60, +5 a level); a goblin of a level whose drop rate
+    // reaches 1 leaves a random item in the victory's reward.
+    [Fact]
+    public void StunDelaysByItsStunTimeAndTheRandomDropIsInTheReward()
+    {
+        EnterCave();
+        foreach (Character h in Heroes.ActiveMembers)
+        {
+            h.BaseStats.MaxHP += 1000000;
+            h.UpdateStats();
+            h.Heal();
+            h.TeachSkill((Skill)Resources.Load("Skills/Shield Bash", typeof(Skill)), false);
+        }
+        Monsters(Meet(0, d => true, new[] { "Goblin" }, 7000))[0].Stats.HP = 1;
+        Character c = NextTurn();
+        int before = CommandTime("Goblin");
+        UseSkill(c, "Shield Bash");
+        Engine.Run(10);
+        Assert.Equal(before + 60 + 5 * c.Level, CommandTime("Goblin"));
+
+        for (c = NextTurn(); c != null; c = NextTurn())
+            Click(102, 220);
+        string item = ((AdventureDialogUI)UIManager.CurrentDialog).Text.Split('\n')[2];
+        Assert.Contains(ItemGenerator.GetAllItems(), i => i.Name == item);
     }
 }

@@ -183,6 +183,12 @@ public class DungeonTests : IDisposable
         Assert.Equal(crystals.Select(c => World.FindParty(c.Position).Party), Dungeon.Players.Select(t => t.GetComponent<PartyComponent>().Party));
         Assert.Same(Party.Party, Player.GetComponent<PlayerHud>().Party);
         Assert.Equal(MissionType.FindArtifact, Mission.CurrentMission);
+
+        LeaveThroughTheEntrance();
+        Assert.Equal(GameMode.World, Game.CurrentMode);
+        Assert.All(crystals, c => Assert.Equal(-1, c.ActiveParty));
+        Assert.True(crystals[1].Interact());
+        Assert.True(GameObject.Find("WorldUI").GetComponent<WorldUI>().enabled);
     }
 
     [Fact]

@@ -52,6 +52,8 @@ public class LevelUpDialogUI : UIDialog
 
     void OnGUI()
     {
+        // in front of the party panel, which shares the screen's lower right
+        GUI.depth = -5;
         GameUI.Setup();
 
         Rect r = GameUI.CenterRect(200, 180);
