@@ -70,8 +70,8 @@ public class BattleTests : IDisposable
         return !Dungeon.GetFloor(At.Position)[new Point(local.X, Dungeon.Height - 1 - local.Y)].HasWall(toMap[dir % 4]);
     }
 
-    // The party turns (LeftTurn button) until its side `side` (0 ahead, 1 left, 2 behind, 3 right) is open (and
-    // `facing` holds); the dungeon spawns the monsters there facing the party; a Wait turn.
+    // The party turns (LeftTurn button) until its side `side` (0 ahead, 1 left, 2 behind, 3 right) is open and
+    // `facing` holds.
     static void Face(int side, Func<GridDirection, bool> facing)
     {
         for (int i = 0; i < 8 && !(Open((int)At.Direction + side) && facing(At.Direction)); ++i)
@@ -81,6 +81,7 @@ public class BattleTests : IDisposable
         }
     }
 
+    // Then the dungeon spawns the monsters on that side, facing the party, and a Wait turn starts the battle.
     static Transform Meet(int side, Func<GridDirection, bool> facing, string[] monsters, int level = 1)
     {
         Face(side, facing);

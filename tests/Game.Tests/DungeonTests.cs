@@ -7,22 +7,8 @@ using Xunit;
 
 // The dungeon jobs as the start runs them: a new game, a dungeon next to the home town, the party routed onto it
 // with right clicks, Enter in its dialog, then the party panel's buttons and clicks on what the camera shows.
-public class DungeonTests : IDisposable
+public class DungeonTests : NewGameTest
 {
-    public DungeonTests()
-    {
-        Engine.Reset();
-        SceneBuilder.Build();
-        FlowController.Instance.WorldSettings.Id = 7;
-        FlowController.Instance.NewGame();
-        Engine.Run(2);
-    }
-
-    public void Dispose()
-    {
-        Engine.Reset();
-    }
-
     // Counts the turn broadcasts (Game.BroadcastMessage reaches every root object).
     class TurnCounter : MonoBehaviour
     {

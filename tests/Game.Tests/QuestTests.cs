@@ -6,23 +6,8 @@ using UnityEngine;
 using Xunit;
 
 // The quest jobs as the start runs them: the scene from SceneBuilder, a new game, then the world's own moves, clicks and turns.
-public class QuestTests : IDisposable
+public class QuestTests : NewGameTest
 {
-    public QuestTests()
-    {
-        Engine.Reset();
-        MessageLog.ClearMessages();
-        SceneBuilder.Build();
-        FlowController.Instance.WorldSettings.Id = 7;
-        FlowController.Instance.NewGame();
-        Engine.Run(2);
-    }
-
-    public void Dispose()
-    {
-        Engine.Reset();
-    }
-
     static World World { get { return Game.World; } }
     static WorldParty Party { get { return Game.World.Parties[0]; } }
     static WorldUI UI { get { return GameObject.Find("WorldUI").GetComponent<WorldUI>(); } }

@@ -5,21 +5,11 @@ using UnityEngine;
 using Xunit;
 
 // The town jobs as the start runs them: a new game, the town button, then clicks on the lots and in the dialogs.
-public class TownTests : IDisposable
+public class TownTests : NewGameTest
 {
     public TownTests()
     {
-        Engine.Reset();
-        SceneBuilder.Build();
-        FlowController.Instance.WorldSettings.Id = 7;
-        FlowController.Instance.NewGame();
-        Engine.Run(2);
         Click(22, 22); // the town button: the view starts on the town, so this click opens it
-    }
-
-    public void Dispose()
-    {
-        Engine.Reset();
     }
 
     static TownUI UI { get { return GameObject.Find("TownUI").GetComponent<TownUI>(); } }

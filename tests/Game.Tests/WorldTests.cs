@@ -5,22 +5,8 @@ using UnityEngine;
 using Xunit;
 
 // The world jobs as the start runs them: the scene from SceneBuilder, a new game, then frames, clicks and keys.
-public class WorldTests : IDisposable
+public class WorldTests : NewGameTest
 {
-    public WorldTests()
-    {
-        Engine.Reset();
-        SceneBuilder.Build();
-        FlowController.Instance.WorldSettings.Id = 7;
-        FlowController.Instance.NewGame();
-        Engine.Run(2);
-    }
-
-    public void Dispose()
-    {
-        Engine.Reset();
-    }
-
     static World World { get { return Game.World; } }
     static WorldParty Party { get { return Game.World.Parties[0]; } }
     static Point Home { get { return Game.World.Towns.First().Position; } }
