@@ -46,6 +46,9 @@ public class PlayerHud : MonoBehaviour
         switch (Mode)
         {
             case PlayerHudMode.Default:
+                // In an adventure the menu and the controls are off while a dialog is open or a battle runs (it has its own menus).
+                if (Game.CurrentMode == GameMode.Adventure && (UIManager.CurrentDialog != null || GameObject.Find("AdventureManager").GetComponent<TurnManager>().Mode == TurnManager.TurnModes.Battle))
+                    break;
                 DrawMenu();
                 if (Game.CurrentMode == GameMode.Adventure)
                     DrawDungeonControls();
