@@ -11,22 +11,8 @@ using Xunit;
 // The battle jobs as the start runs them: a new game, a cave next to the home town entered, a monster group met
 // (spawned by the dungeon's own code beside the party, facing it; a Wait turn starts the fight), then the battle
 // buttons (Attack 84, Skill 122, Item 160, Pass 198 at y 202), the menus' rows and the party panel's profiles.
-public class BattleTests : IDisposable
+public class BattleTests : NewGameTest
 {
-    public BattleTests()
-    {
-        Engine.Reset();
-        SceneBuilder.Build();
-        FlowController.Instance.WorldSettings.Id = 7;
-        FlowController.Instance.NewGame();
-        Engine.Run(2);
-    }
-
-    public void Dispose()
-    {
-        Engine.Reset();
-    }
-
     static Party Heroes { get { return Game.World.Parties[0].Party; } }
     static Character Hero(string cls) { return (Character)Heroes.ActiveMembers.First(c => c.ClassName == cls); }
     static Dungeon Dungeon { get { return Dungeon.Instance; } }

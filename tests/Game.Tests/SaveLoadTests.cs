@@ -5,22 +5,8 @@ using UnityEngine;
 using Xunit;
 
 // Saving and loading as the start runs them: the game menu behind the world screen's menu button, and `load SLOT`.
-public class SaveLoadTests : IDisposable
+public class SaveLoadTests : NewGameTest
 {
-    public SaveLoadTests()
-    {
-        Engine.Reset();
-        SceneBuilder.Build();
-        FlowController.Instance.WorldSettings.Id = 7;
-        FlowController.Instance.NewGame();
-        Engine.Run(2);
-    }
-
-    public void Dispose()
-    {
-        Engine.Reset();
-    }
-
     static void Click(float x, float y)
     {
         Engine.Click(x, y);
