@@ -56,11 +56,6 @@ namespace UnityEngine
             return m_gameObject.GetComponentsInChildren<T>();
         }
 
-        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            m_gameObject.SendMessage(methodName, value, options);
-        }
-
         public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
         {
             m_gameObject.BroadcastMessage(methodName, parameter, options);

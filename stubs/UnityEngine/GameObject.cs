@@ -93,22 +93,11 @@ namespace UnityEngine
 
         public Component AddComponent(Type componentType)
         {
-            for (Type t = componentType; t != null; t = t.BaseType)
+            foreach (RequireComponent a in componentType.GetCustomAttributes(typeof(RequireComponent), true))
             {
-                foreach (CustomAttributeData a in t.GetCustomAttributesData())
+                if (GetComponent(a.m_Type0) == null)
                 {
-                    if (a.AttributeType.Name != "RequireComponent")
-                    {
-                        continue;
-                    }
-                    foreach (CustomAttributeTypedArgument arg in a.ConstructorArguments)
-                    {
-                        Type required = arg.Value as Type;
-                        if (required != null && GetComponent(required) == null)
-                        {
-                            AddComponent(required);
-                        }
-                    }
+                    AddComponent(a.m_Type0);
                 }
             }
             Component c = (Component)Activator.CreateInstance(componentType, true);
@@ -157,7 +146,7 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>() where T : Component
         {
             List<T> found = new List<T>();
-            foreach (GameObject go in ActiveTree())
+            foreach (GameObject go in Tree(true))
             {
                 found.AddRange(go.GetComponents<T>());
             }
@@ -171,12 +160,12 @@ namespace UnityEngine
 
         public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
         {
-            Deliver(ActiveTree(), methodName, parameter, options);
+            Deliver(Tree(true), methodName, parameter, options);
         }
 
         public void BroadcastMessage(string methodName, SendMessageOptions options)
         {
-            Deliver(ActiveTree(), methodName, null, options);
+            Deliver(Tree(true), methodName, null, options);
         }
 
         static void Deliver(List<GameObject> targets, string methodName, object value, SendMessageOptions options)
@@ -227,17 +216,17 @@ namespace UnityEngine
             return FindWithTag(tag);
         }
 
-        List<GameObject> ActiveTree()
+        List<GameObject> Tree(bool activeOnly)
         {
             List<GameObject> tree = new List<GameObject>();
-            if (activeInHierarchy)
+            if (!activeOnly || activeInHierarchy)
             {
-                AddTree(tree, true);
+                AddTree(tree, activeOnly);
             }
             return tree;
         }
 
-        internal void AddTree(List<GameObject> tree, bool activeOnly)
+        void AddTree(List<GameObject> tree, bool activeOnly)
         {
             tree.Add(this);
             foreach (Transform child in m_transform.m_children)
@@ -251,9 +240,7 @@ namespace UnityEngine
 
         internal void RefreshTree()
         {
-            List<GameObject> tree = new List<GameObject>();
-            AddTree(tree, false);
-            foreach (GameObject go in tree)
+            foreach (GameObject go in Tree(false))
             {
                 foreach (Component c in go.m_components.ToArray())
                 {
@@ -264,9 +251,7 @@ namespace UnityEngine
 
         internal void MakePrefab()
         {
-            List<GameObject> tree = new List<GameObject>();
-            AddTree(tree, false);
-            foreach (GameObject go in tree)
+            foreach (GameObject go in Tree(false))
             {
                 go.m_prefab = true;
                 s_scene.Remove(go);
@@ -282,8 +267,7 @@ namespace UnityEngine
 
         internal void DestroyTree()
         {
-            List<GameObject> tree = new List<GameObject>();
-            AddTree(tree, false);
+            List<GameObject> tree = Tree(false);
             foreach (GameObject go in tree)
             {
                 foreach (Component c in go.m_components.ToArray())

@@ -30,8 +30,6 @@ namespace UnityEngine
     {
         public Collider collider { get; internal set; }
 
-        public Vector3 point { get; internal set; }
-
         public float distance { get; internal set; }
     }
 
@@ -57,7 +55,6 @@ namespace UnityEngine
                         hit = true;
                         hitInfo.collider = box;
                         hitInfo.distance = d;
-                        hitInfo.point = ray.origin + ray.direction * d;
                     }
                 }
             }

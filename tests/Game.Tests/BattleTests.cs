@@ -22,25 +22,11 @@ public class BattleTests : NewGameTest
     static Character Active { get { return (Character)Heroes.ActiveMembers.FirstOrDefault(c => c.Active); } }
     static int Count(string item) { return Game.Inventory.Where(i => i.Name == item).Sum(i => i.StackCount + 1); }
 
-    static void ClickTile(Point p, int button)
-    {
-        HexTileRenderer r = GameObject.Find("World Renderer").GetComponent<HexTileRenderer>();
-        Vector2 at = new Vector2(160f, 120f) + r.Magnification * (r.TileCenterToWorld(p) - r.View);
-        Engine.Click(at.x, at.y, button);
-        Engine.Frame();
-    }
-
     // A cave next to the home town, the party routed onto it with right clicks, Enter in its dialog.
     static void EnterCave()
     {
-        World w = Game.World;
-        Point home = w.Towns.First().Position;
-        Point p = w.Terrain.Neighbours(home).SelectMany(n => w.Terrain.Neighbours(n))
-            .First(n => n != home && w.FindObject(n) == null && w.Terrain[n] != (byte)TerrainType.Water && !w.Terrain.Neighbours(home).Contains(n));
-        w.AddObject(WorldObject.CreateObject(WorldObjectType.FindType("Cave"), p));
-        ClickTile(p, 1);
-        ClickTile(p, 1);
-        Engine.Run(20);
+        Point p = PlaceNextToHome("Cave").Position;
+        RouteTo(p);
         ClickTile(p, 0);
         Engine.Frame();
         Engine.Click(278, 208);
@@ -108,7 +94,7 @@ public class BattleTests : NewGameTest
         return Turns.BattleManager != null ? Active : null;
     }
 
-    static void Click(float x, float y)
+    new static void Click(float x, float y)
     {
         Engine.Click(x, y);
         Engine.Run(3);

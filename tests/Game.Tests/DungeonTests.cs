@@ -27,19 +27,6 @@ public class DungeonTests : NewGameTest
     static Transform Player { get { return Dungeon.GetActivePlayer(); } }
     static GridTransform At { get { return Player.GetComponent<GridTransform>(); } }
 
-    static T[] Find<T>() where T : UnityEngine.Object
-    {
-        return UnityEngine.Object.FindSceneObjectsOfType(typeof(T)).Cast<T>().ToArray();
-    }
-
-    static void ClickTile(Point p, int button)
-    {
-        HexTileRenderer r = GameObject.Find("World Renderer").GetComponent<HexTileRenderer>();
-        Vector2 at = new Vector2(160f, 120f) + r.Magnification * (r.TileCenterToWorld(p) - r.View);
-        Engine.Click(at.x, at.y, button);
-        Engine.Frame();
-    }
-
     static WorldParty NewParty(Point at)
     {
         Party party = new Party(6);
@@ -50,9 +37,8 @@ public class DungeonTests : NewGameTest
     // A dungeon of the type next to the home town (or the given one), the party routed onto it, its dialog's Enter.
     static WorldObject Enter(string type, int parties = 1, WorldObject target = null)
     {
-        Point home = World.Towns.First().Position;
-        Point p = target != null ? target.Position : World.Terrain.Neighbours(home).SelectMany(n => World.Terrain.Neighbours(n))
-            .First(n => n != home && World.FindObject(n) == null && World.Terrain[n] != (byte)TerrainType.Water && !World.Terrain.Neighbours(home).Contains(n));
+        WorldObject wo = target ?? PlaceNextToHome(type);
+        Point p = wo.Position;
         if (target != null)
         {
             Party.Position = p;
@@ -60,16 +46,12 @@ public class DungeonTests : NewGameTest
             HexTileRenderer r = GameObject.Find("World Renderer").GetComponent<HexTileRenderer>();
             r.View = r.TileToWorld(p);
         }
-        WorldObject wo = target ?? World.AddObject(WorldObject.CreateObject(WorldObjectType.FindType(type), p));
         for (int i = 1; i < parties; ++i)
             NewParty(p);
-        ClickTile(p, 1);
-        ClickTile(p, 1);
-        Engine.Run(20);
+        RouteTo(p);
         if (GameObject.Find("WorldUI").GetComponent<WorldUI>().SelectedParty != Party)
         {
-            Engine.Click(24, 216);
-            Engine.Frame();
+            Click(24, 216);
         }
         ClickTile(p, 0);
         Engine.Frame();

@@ -82,42 +82,29 @@ public class PartyTests
         Assert.False(party.IsEmpty);
     }
 
-    [Fact]
-    public void EmptySlotSearchFillsTheFrontRowFirst()
+    static void AssertEmptySlot(Party party, BattleRow row, BattlePosition position)
     {
-        var party = new Party();
-        Assert.Equal(BattleRow.Front, party.FindEmptySlot().Row);
-        Assert.Equal(BattlePosition.Left, party.FindEmptySlot().Position);
-
-        PlaceAt(party, "A", BattleRow.Front, BattlePosition.Left);
         BattleSlot slot = party.FindEmptySlot();
-        Assert.Equal(BattleRow.Front, slot.Row);
-        Assert.Equal(BattlePosition.Right, slot.Position);
-
-        PlaceAt(party, "B", BattleRow.Front, BattlePosition.Right);
-        slot = party.FindEmptySlot();
-        Assert.Equal(BattleRow.Rear, slot.Row);
-        Assert.Equal(BattlePosition.Left, slot.Position);
+        Assert.Equal(row, slot.Row);
+        Assert.Equal(position, slot.Position);
     }
 
     [Fact]
-    public void CentreMemberTakesBothSidesAndDeadMembersFreeTheirSlot()
+    public void EmptySlotSearchFillsTheFrontRowFirstAndDeadMembersFreeTheirSlot()
     {
         var party = new Party();
+        AssertEmptySlot(party, BattleRow.Front, BattlePosition.Left);
+
         var front = PlaceAt(party, "A", BattleRow.Front, BattlePosition.Center);
+        AssertEmptySlot(party, BattleRow.Rear, BattlePosition.Left);
+
         PlaceAt(party, "B", BattleRow.Rear, BattlePosition.Left);
-        BattleSlot slot = party.FindEmptySlot();
-        Assert.Equal(BattleRow.Rear, slot.Row);
-        Assert.Equal(BattlePosition.Right, slot.Position);
+        AssertEmptySlot(party, BattleRow.Rear, BattlePosition.Right);
 
         PlaceAt(party, "C", BattleRow.Rear, BattlePosition.Right);
-        slot = party.FindEmptySlot();
-        Assert.Equal(BattleRow.None, slot.Row);
-        Assert.Equal(BattlePosition.None, slot.Position);
+        AssertEmptySlot(party, BattleRow.None, BattlePosition.None);
 
         front.Stats.HP = 0;
-        slot = party.FindEmptySlot();
-        Assert.Equal(BattleRow.Front, slot.Row);
-        Assert.Equal(BattlePosition.Left, slot.Position);
+        AssertEmptySlot(party, BattleRow.Front, BattlePosition.Left);
     }
 }

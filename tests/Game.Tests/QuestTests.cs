@@ -22,7 +22,7 @@ public class QuestTests : NewGameTest
         World.MoveParty(Party);
     }
 
-    static void Click(float x, float y)
+    new static void Click(float x, float y)
     {
         Engine.Click(x, y);
         Engine.Run(2);

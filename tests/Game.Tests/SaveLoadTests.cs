@@ -7,12 +7,6 @@ using Xunit;
 // Saving and loading as the start runs them: the game menu behind the world screen's menu button, and `load SLOT`.
 public class SaveLoadTests : NewGameTest
 {
-    static void Click(float x, float y)
-    {
-        Engine.Click(x, y);
-        Engine.Frame();
-    }
-
     // The menu button (world screen, or the party panel in a dungeon), then a button of the game menu:
     // slot rows at y 60, 100, 140; save x 78, load x 118.
     static void Menu(float x, float y)
@@ -30,14 +24,6 @@ public class SaveLoadTests : NewGameTest
         Menu(78, 20 + slot * 40);
         Click(78, 180);
         Assert.Null(UIManager.CurrentDialog);
-    }
-
-    static void ClickTile(Point p, int button)
-    {
-        HexTileRenderer r = GameObject.Find("World Renderer").GetComponent<HexTileRenderer>();
-        Vector2 at = new Vector2(160f, 120f) + r.Magnification * (r.TileCenterToWorld(p) - r.View);
-        Engine.Click(at.x, at.y, button);
-        Engine.Frame();
     }
 
     static void EndTurn()
@@ -102,15 +88,9 @@ public class SaveLoadTests : NewGameTest
     [Fact]
     public void SaveInsideADungeonAndLoadItResumesTheAdventure()
     {
-        World world = Game.World;
-        Point home = world.Towns.First().Position;
-        Point cave = world.Terrain.Neighbours(home).SelectMany(n => world.Terrain.Neighbours(n))
-            .First(n => n != home && world.FindObject(n) == null && world.Terrain[n] != (byte)TerrainType.Water && !world.Terrain.Neighbours(home).Contains(n));
-        world.AddObject(WorldObject.CreateObject(WorldObjectType.FindType("Cave"), cave));
+        Point cave = PlaceNextToHome("Cave").Position;
         SaveFromMenu(3);
-        ClickTile(cave, 1);
-        ClickTile(cave, 1);
-        Engine.Run(20);
+        RouteTo(cave);
         ClickTile(cave, 0);
         Engine.Frame();
         Click(278, 208);

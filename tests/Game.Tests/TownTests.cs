@@ -22,7 +22,7 @@ public class TownTests : NewGameTest
         return Lots.Single(l => l.transform.localPosition.Equals(UI.LotLocation[lot]));
     }
 
-    static void Click(float x, float y)
+    new static void Click(float x, float y)
     {
         Engine.Click(x, y);
         Engine.Run(2);
@@ -50,6 +50,7 @@ public class TownTests : NewGameTest
         Assert.Equal(GameMode.Town, Game.CurrentMode);
         Assert.Same(Home, UI.Town);
         Assert.True(UI.enabled);
+        Assert.False(GameObject.Find("WorldUI").GetComponent<WorldUI>().enabled);
         Assert.Equal(Home.Buildings, Lots.Select(l => l.Building));
         Assert.All(Lots, l => Assert.NotNull(l.GetComponent<BoxCollider>()));
 

@@ -13,34 +13,6 @@ public class WorldTests : NewGameTest
     static WorldUI UI { get { return GameObject.Find("WorldUI").GetComponent<WorldUI>(); } }
     static HexTileRenderer Renderer { get { return GameObject.Find("World Renderer").GetComponent<HexTileRenderer>(); } }
 
-    // Where a tile's centre is on the screen.
-    static Vector2 OnScreen(Point p)
-    {
-        return new Vector2(160f, 120f) + Renderer.Magnification * (Renderer.TileCenterToWorld(p) - Renderer.View);
-    }
-
-    static void Click(Point p, int button)
-    {
-        Vector2 at = OnScreen(p);
-        Engine.Click(at.x, at.y, button);
-        Engine.Frame();
-    }
-
-    // A land tile next to the home town that has nothing on it, with a new object of the given type there.
-    static WorldObject PlaceNextToHome(string type)
-    {
-        Point p = World.Terrain.Neighbours(Home).SelectMany(n => World.Terrain.Neighbours(n))
-            .First(n => World.FindObject(n) == null && World.Terrain[n] != (byte)TerrainType.Water && World.Terrain.Neighbours(Home).Contains(n) == false && n != Home);
-        return World.AddObject(WorldObject.CreateObject(WorldObjectType.FindType(type), p));
-    }
-
-    static void MoveTo(Point p)
-    {
-        Click(p, 1);
-        Click(p, 1);
-        Engine.Run(20);
-    }
-
     [Fact]
     public void NewGameGeneratesTheWorldAndShowsIt()
     {
@@ -86,11 +58,11 @@ public class WorldTests : NewGameTest
     {
         Point target = World.Terrain.Neighbours(World.Terrain.Neighbours(Home)[0])
             .First(p => p != Home && !World.Terrain.Neighbours(Home).Contains(p) && World.Terrain[p] != (byte)TerrainType.Water);
-        Click(target, 1);
+        ClickTile(target, 1);
         Assert.Equal(target, Party.Path.Path.Last());
         Assert.Equal(Home, Party.Position);
 
-        Click(target, 1);
+        ClickTile(target, 1);
         Engine.Run(20);
         Assert.Equal(target, Party.Position);
         Assert.Null(Party.Path);
@@ -102,7 +74,7 @@ public class WorldTests : NewGameTest
     public void EndTurnMovesPartiesAndStartsTheNextTurn()
     {
         Point target = World.Terrain.Neighbours(Home).First(p => World.Terrain[p] != (byte)TerrainType.Water);
-        Click(target, 1);
+        ClickTile(target, 1);
         Creature leader = Party.Party.Leader;
         leader.Stats.HP = 1;
         int gold = World.Resources.Gold;
@@ -123,17 +95,12 @@ public class WorldTests : NewGameTest
         Assert.Same(Party, UI.SelectedParty);
     }
 
-    static T[] Find<T>() where T : UnityEngine.Object
-    {
-        return UnityEngine.Object.FindSceneObjectsOfType(typeof(T)).Cast<T>().ToArray();
-    }
-
     [Fact]
     public void ReachedTreasureIsTakenFromItsDialog()
     {
         WorldObject treasure = PlaceNextToHome("Treasure");
         int gold = World.Resources.Gold;
-        MoveTo(treasure.Position);
+        RouteTo(treasure.Position);
         Assert.Same(treasure, ((WorldObjectUI)UIManager.CurrentDialog).WorldObject);
         Assert.False(UI.enabled);
 
@@ -149,20 +116,17 @@ public class WorldTests : NewGameTest
     {
         WorldObject trainer = PlaceNextToHome("Warrior Trainer");
         TrainerSkill lesson = ((WorldTrainerType)trainer.Type).Skills[0];
-        MoveTo(trainer.Position);
+        RouteTo(trainer.Position);
         int gold = World.Resources.Gold;
-        Click(trainer.Position, 0);
+        ClickTile(trainer.Position, 0);
         Engine.Frame();
         PlayerHud hud = Find<PlayerHud>().Single();
         Assert.Equal(PlayerHudMode.Disable, hud.Mode);
 
-        Engine.Click(100, 90);
-        Engine.Frame();
-        Engine.Click(100, 90);
-        Engine.Frame();
+        Click(100, 90);
+        Click(100, 90);
         Assert.Equal(PlayerHudMode.Target, hud.Mode);
-        Engine.Click(24, 216);
-        Engine.Frame();
+        Click(24, 216);
         Assert.Contains(lesson.Skill, Party.Party.Leader.Skills);
         Assert.Equal(gold - lesson.Cost, World.Resources.Gold);
         Assert.Equal(PlayerHudMode.Disable, hud.Mode);
@@ -177,8 +141,8 @@ public class WorldTests : NewGameTest
     public void ThievesGuildOpensTheTabbedWorldUI()
     {
         WorldObject guild = PlaceNextToHome("Thieves Guild");
-        MoveTo(guild.Position);
-        Click(guild.Position, 0);
+        RouteTo(guild.Position);
+        ClickTile(guild.Position, 0);
         Engine.Frame();
         Assert.Same(guild, Find<TabbedWorldUI>().Single().WorldObject);
         Assert.False(UI.enabled);
@@ -190,21 +154,11 @@ public class WorldTests : NewGameTest
     }
 
     [Fact]
-    public void TownButtonHandsOverToTheTown()
-    {
-        Engine.Click(22, 22);
-        Engine.Run(2);
-        Assert.Equal(GameMode.Town, Game.CurrentMode);
-        Assert.Same(World.Towns.First(), GameObject.Find("TownUI").GetComponent<TownUI>().Town);
-        Assert.False(UI.enabled);
-    }
-
-    [Fact]
     public void CaveHandsOverToTheDungeon()
     {
         WorldObject cave = PlaceNextToHome("Cave");
-        MoveTo(cave.Position);
-        Click(cave.Position, 0);
+        RouteTo(cave.Position);
+        ClickTile(cave.Position, 0);
         Engine.Frame();
         WorldObjectUI dialog = (WorldObjectUI)UIManager.CurrentDialog;
         Assert.Same(cave, dialog.WorldObject);
@@ -220,8 +174,8 @@ public class WorldTests : NewGameTest
     public void CottageGivesAQuest()
     {
         WorldObject cottage = PlaceNextToHome("Cottage");
-        MoveTo(cottage.Position);
-        Click(cottage.Position, 0);
+        RouteTo(cottage.Position);
+        ClickTile(cottage.Position, 0);
         Engine.Frame();
         Engine.Click(278, 208);
         Engine.Run(2);
@@ -235,21 +189,16 @@ public class WorldTests : NewGameTest
     {
         Creature leader = Party.Party.Leader;
         leader.Stats.HP = 1;
-        Engine.Click(24, 216);
-        Engine.Frame();
+        Click(24, 216);
         PlayerHud hud = Find<PlayerHud>().Single();
         Assert.Same(Party.Party, hud.Party);
         Assert.False(UI.enabled);
 
-        Engine.Click(298, 62);
-        Engine.Frame();
-        Engine.Click(100, 24);
-        Engine.Frame();
-        Engine.Click(100, 24);
-        Engine.Frame();
+        Click(298, 62);
+        Click(100, 24);
+        Click(100, 24);
         Assert.Equal(PlayerHudMode.Target, hud.Mode);
-        Engine.Click(24, 216);
-        Engine.Frame();
+        Click(24, 216);
         Assert.True(leader.Stats.HP > 1);
         Assert.Equal(8, Game.Inventory.Items.Sum(i => i.StackCount + 1));
         Assert.Equal(PlayerHudMode.Item, hud.Mode);
@@ -268,16 +217,11 @@ public class WorldTests : NewGameTest
         Item sword = ItemGenerator.Instantiate<Item>((Item)Resources.Load("Items/Weapons/Long Sword", typeof(Item)));
         leader.Equipment.SetItem(EquipmentSlots.MainHand, (EquippableItem)old);
         Game.Inventory.Add(sword);
-        Engine.Click(24, 216);
-        Engine.Frame();
-        Engine.Click(298, 22);
-        Engine.Frame();
-        Engine.Click(62, 22);
-        Engine.Frame();
-        Engine.Click(100, 140);
-        Engine.Frame();
-        Engine.Click(100, 140);
-        Engine.Frame();
+        Click(24, 216);
+        Click(298, 22);
+        Click(62, 22);
+        Click(100, 140);
+        Click(100, 140);
         Assert.Same(sword, leader.Equipment.GetItem(EquipmentSlots.MainHand));
         Assert.DoesNotContain(sword, Game.Inventory.Items);
         Assert.Contains(old, Game.Inventory.Items);

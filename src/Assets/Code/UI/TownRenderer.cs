@@ -16,10 +16,9 @@ public class TownRenderer : MonoBehaviour
         AnimatedTextureAtlas atlas = FlowController.Instance.WorldTextures;
         foreach (BuildingUI lot in GetComponentsInChildren<BuildingUI>())
         {
-            TextureAtlasEntry entry = atlas.Entries[atlas.FindAnimation(lot.Building.Type.WorldIconName).Frames[0]];
+            int frame = atlas.FindAnimation(lot.Building.Type.WorldIconName).Frames[0];
             Vector3 pos = Camera.main.WorldToScreenPoint(lot.transform.position);
-            Rect r = new Rect(pos.x - entry.Rect.width / 2, GameUI.ScreenHeight - pos.y - entry.Rect.height / 2, entry.Rect.width, entry.Rect.height);
-            GUI.DrawTextureWithTexCoords(r, atlas.Texture, entry.UvRect);
+            GameUI.DrawTexture(atlas, frame, pos.x, GameUI.ScreenHeight - pos.y - atlas.Entries[frame].Rect.height / 2, TextAlignment.Center);
         }
     }
 }

@@ -180,13 +180,8 @@ public class PlayerHud : MonoBehaviour
         GameUIEx.DrawInventory(new Rect(x, y + 76, s_contentRect.width, s_contentRect.yMax - y - 76), s_itemColumns, items, ref m_firstItem, m_selectedItem, null,
             i => m_selectedItem = i, i => true, i =>
             {
-                EquippableItem item = (EquippableItem)i;
-                Item current = c.Equipment.GetItem(item.GetSlot());
-                Game.Inventory.Remove(item);
-                if (current != null)
-                    Game.Inventory.Add(current);
-                c.Equipment.SetItem(item.GetSlot(), item);
-                c.UpdateStats();
+                Game.Inventory.Remove(i);
+                c.EquipItem((EquippableItem)i);
                 m_selectedItem = -1;
             });
     }

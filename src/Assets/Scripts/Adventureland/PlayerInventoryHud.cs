@@ -62,9 +62,7 @@ public class PlayerInventoryHud : MonoBehaviour
     void Equip(EquippableItem item)
     {
         Game.Inventory.Remove(item);
-        Unequip(item.GetSlot());
-        SelectedCharacter.Equipment.SetItem(item.GetSlot(), item);
-        SelectedCharacter.UpdateStats();
+        SelectedCharacter.EquipItem(item);
     }
 
     void Unequip(EquipmentSlots slot)

@@ -65,7 +65,7 @@ public class Character : Creature
 		Heal();
 	}
 
-	private void EquipItem(EquippableItem item)
+	public void EquipItem(EquippableItem item)
 	{
 		if (item.CanEquip(this, item.GetSlot()))
 		{

@@ -13,20 +13,15 @@ public class EquippableItem : Item
 	{
 		switch(Location)
 		{
-		case EquipmentType.Head:
-			return EquipmentSlots.Head;
-		case EquipmentType.Torso:
-			return EquipmentSlots.Torso;
-		case EquipmentType.Hands:
-			return EquipmentSlots.Hands;
-		case EquipmentType.Feet:
-			return EquipmentSlots.Feet;
+		case EquipmentType.Weapon:
+		case EquipmentType.Weapon2H:
+			return EquipmentSlots.MainHand;
 		case EquipmentType.Shield:
 			return EquipmentSlots.OffHand;
 		case EquipmentType.Accessory:
 			return EquipmentSlots.Accessory;
 		default:
-			return EquipmentSlots.MainHand;
+			return (EquipmentSlots)Location; // Head, Torso, Hands and Feet have the same values in both
 		}
 	}
 
