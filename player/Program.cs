@@ -7,13 +7,13 @@ using UnityEngine;
 // The start: plays the part of Unity's player and of the main menu, then runs the steps given on the command line.
 public static class Program
 {
-    const string Usage = "usage: dotnet run --project player -- (new [WORLD_ID] | load SLOT) [frames N | click X Y | rclick X Y | key NAME]...";
+    const string Usage = "usage: dotnet run --project player -- (new [WORLD_ID] | load SLOT | randomizer | intro) [frames N | click X Y | rclick X Y | key NAME]...";
 
     public static int Main(string[] args)
     {
         int slot = 0, world = 0;
         bool seeded = args.Length > 1 && args[0] == "new" && int.TryParse(args[1], out world);
-        int i = args.Length > 0 && args[0] == "new" ? (seeded ? 2 : 1) : args.Length > 1 && args[0] == "load" && int.TryParse(args[1], out slot) ? 2 : -1;
+        int i = args.Length > 0 && args[0] == "new" ? (seeded ? 2 : 1) : args.Length > 0 && (args[0] == "randomizer" || args[0] == "intro") ? 1 : args.Length > 1 && args[0] == "load" && int.TryParse(args[1], out slot) ? 2 : -1;
         List<Action> steps = new List<Action>();
         while (i > 0 && i < args.Length)
         {
@@ -45,6 +45,34 @@ public static class Program
         {
             Console.Error.WriteLine(Usage);
             return 1;
+        }
+        if (args[0] == "randomizer")
+        {
+            SceneBuilder.BuildRandomizer();
+            foreach (Action step in steps)
+            {
+                step();
+            }
+            Dungeon dungeon = Dungeon.Instance;
+            Vector3 camera = Camera.main.transform.position;
+            Console.WriteLine("[State] dungeon " + dungeon.Style + " " + dungeon.Width + " x " + dungeon.Height + ", camera at " + camera.x + "," + camera.y + "," + camera.z);
+            return 0;
+        }
+        if (args[0] == "intro")
+        {
+            IntroAnimationPlayer intro = SceneBuilder.BuildIntro();
+            foreach (Action step in steps)
+            {
+                step();
+            }
+            foreach (IntroEvent e in intro.GetComponentsInChildren<IntroEvent>())
+            {
+                Console.WriteLine("[State] playing " + e.GetType().Name + (e is IntroEventText ? " \"" + ((IntroEventText)e).Text + "\"" : e is IntroEventImage ? " " + ((IntroEventImage)e).ImageName : ""));
+            }
+            int read = (int)typeof(IntroAnimationPlayer).GetField("m_currentCommand", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(intro);
+            int lines = intro.Script.text.Split('\n').Length;
+            Console.WriteLine("[State] intro script: " + read + "/" + lines + " lines played" + (read == lines ? ", ended" : intro.Paused ? ", waiting" : ""));
+            return 0;
         }
 
         SceneBuilder.Build();
@@ -96,7 +124,7 @@ public static class Program
             HexTileRenderer renderer = GameObject.Find("World Renderer").GetComponent<HexTileRenderer>();
             if (Game.CurrentMode == GameMode.World)
                 Console.WriteLine("[State] world screen " + (GameObject.Find("WorldUI").GetComponent<WorldUI>().enabled ? "on" : "off") + ", view " + renderer.View.x + "," + renderer.View.y + " zoom " + renderer.Magnification + ", open: " + string.Join(", ", UnityEngine.Object.FindSceneObjectsOfType(typeof(MonoBehaviour)).Cast<MonoBehaviour>()
-                    .Where(b => b.enabled && b.gameObject.name.EndsWith("(Clone)") && !(b is UIDialog)).Select(b => b.GetType().Name + (b is PlayerHud ? " " + ((PlayerHud)b).Mode : ""))));
+                    .Where(b => b.enabled && b.gameObject.name.EndsWith("(Clone)") && !(b is UIDialog) && b.camera == null).Select(b => b.GetType().Name + (b is PlayerHud ? " " + ((PlayerHud)b).Mode : ""))));
             if (Game.CurrentMode == GameMode.Town)
                 Console.WriteLine("[State] town screen " + (GameObject.Find("TownUI").GetComponent<TownUI>().enabled ? "on" : "off") + ", camera at " + Camera.main.transform.position.x + "," + Camera.main.transform.position.z);
             foreach (UIDialog dialog in UnityEngine.Object.FindSceneObjectsOfType(typeof(UIDialog)))

@@ -11,20 +11,14 @@ public static class SceneBuilder
     {
         GameObject root = Create("Game", "Untagged");
         root.AddComponent<AudioSource>();
+        Add<SoundManager>(root);
         FlowController flow = Add<FlowController>(root);
         flow.WorldTextures = Load<AnimatedTextureAtlas>("World/WorldTextures");
         flow.MainMenuCamera = Load<Camera>("Cameras/MainMenu");
         flow.AdventureCamera = Load<Camera>("Cameras/Adventure");
         flow.TownCamera = Load<Camera>("Cameras/Town");
         flow.WorldCamera = Load<Camera>("Cameras/World");
-        GameUI ui = Add<GameUI>(root);
-        ui.IconTextures = Load<TextureAtlas>("UI/Icons");
-        ui.ItemTextures = Load<TextureAtlas>("UI/Items");
-        ui.PortraitAtlasTexture = Load<TextureAtlas>("UI/Portraits");
-        ui.ButtonClick = Load<AudioClip>("Audio/Click");
-        ui.UISkin = Load<GUISkin>("UI/Skin");
-        ui.WhiteTexture = Load<Texture>("UI/White");
-        ui.DamageText = Load<Transform>("UI/DamageText");
+        AddGameUI(root);
         Add<GameUIEx>(root);
         UIManager uiManager = Add<UIManager>(root);
         uiManager.GameMenu = Load<UIDialog>("UI/GameMenu");
@@ -82,6 +76,44 @@ public static class SceneBuilder
         {
             go.SetActive(true);
         }
+    }
+
+    // The dungeon randomizer's tool scene: a dungeon, a camera orbiting it and the randomizer with every dungeon style.
+    public static void BuildRandomizer()
+    {
+        GameObject dungeon = Create("Dungeon", "Untagged");
+        Add<Dungeon>(dungeon);
+        GameObject camera = Create("Main Camera", "MainCamera");
+        Add<Camera>(camera);
+        Add<CameraOrbiter>(camera).Distance = 8f;
+        GameObject randomizer = Create("DungeonRandomizer", "Untagged");
+        Add<DungeonRandomizer>(randomizer).Styles = Array.ConvertAll(Resources.LoadAll("DungeonStyles", typeof(DungeonStyle)), o => (DungeonStyle)o);
+        foreach (GameObject go in new[] { dungeon, camera, randomizer })
+        {
+            go.SetActive(true);
+        }
+    }
+
+    // The intro's scene: the root object with GameUI, and the intro player from its prefab.
+    public static IntroAnimationPlayer BuildIntro()
+    {
+        GameObject root = Create("Game", "Untagged");
+        AddGameUI(root);
+        root.SetActive(true);
+        return (IntroAnimationPlayer)UnityEngine.Object.Instantiate(Load<IntroAnimationPlayer>("Intro/IntroPlayer"));
+    }
+
+    // GameUI with its inspector references, as the game's root object holds it.
+    static void AddGameUI(GameObject root)
+    {
+        GameUI ui = Add<GameUI>(root);
+        ui.IconTextures = Load<TextureAtlas>("UI/Icons");
+        ui.ItemTextures = Load<TextureAtlas>("UI/Items");
+        ui.PortraitAtlasTexture = Load<TextureAtlas>("UI/Portraits");
+        ui.ButtonClick = Load<AudioClip>("Audio/Click");
+        ui.UISkin = Load<GUISkin>("UI/Skin");
+        ui.WhiteTexture = Load<Texture>("UI/White");
+        ui.DamageText = Load<Transform>("UI/DamageText");
     }
 
     static GameObject Create(string name, string tag)

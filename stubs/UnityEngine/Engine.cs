@@ -75,6 +75,17 @@ namespace UnityEngine
                 }
             }
             Coroutine.ResumeAll();
+            // The main camera "renders": scripts on objects with a renderer get OnWillRenderObject.
+            if (Camera.main != null)
+            {
+                foreach (MonoBehaviour b in GameObject.SceneBehaviours())
+                {
+                    if (b.m_live && b.GetComponent<Renderer>() != null)
+                    {
+                        b.Call("OnWillRenderObject", null);
+                    }
+                }
+            }
             foreach (Event e in events)
             {
                 OnGUI(e, true);

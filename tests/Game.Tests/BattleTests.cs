@@ -231,7 +231,7 @@ public class BattleTests : NewGameTest
         m[1].Stats.HP = m[1].Stats.MaxHP / 2;
         string log = Log(() =>
         {
-            for (int i = 0; i < 12 && NextTurn() != null; ++i)
+            for (int i = 0; i < 20 && NextTurn() != null; ++i)
                 Click(216, 220);
         });
         // the rat king calls rats (weight 2) while its MP lasts (4 each), then falls back to its base attack
