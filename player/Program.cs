@@ -46,61 +46,59 @@ public static class Program
             Console.Error.WriteLine(Usage);
             return 1;
         }
+        IntroAnimationPlayer intro = null;
         if (args[0] == "randomizer")
         {
             SceneBuilder.BuildRandomizer();
-            foreach (Action step in steps)
-            {
-                step();
-            }
-            Dungeon dungeon = Dungeon.Instance;
-            Vector3 camera = Camera.main.transform.position;
-            Console.WriteLine("[State] dungeon " + dungeon.Style + " " + dungeon.Width + " x " + dungeon.Height + ", camera at " + camera.x + "," + camera.y + "," + camera.z);
-            return 0;
         }
-        if (args[0] == "intro")
+        else if (args[0] == "intro")
         {
-            IntroAnimationPlayer intro = SceneBuilder.BuildIntro();
-            foreach (Action step in steps)
-            {
-                step();
-            }
-            foreach (IntroEvent e in intro.GetComponentsInChildren<IntroEvent>())
-            {
-                Console.WriteLine("[State] playing " + e.GetType().Name + (e is IntroEventText ? " \"" + ((IntroEventText)e).Text + "\"" : e is IntroEventImage ? " " + ((IntroEventImage)e).ImageName : ""));
-            }
-            int read = (int)typeof(IntroAnimationPlayer).GetField("m_currentCommand", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(intro);
-            int lines = intro.Script.text.Split('\n').Length;
-            Console.WriteLine("[State] intro script: " + read + "/" + lines + " lines played" + (read == lines ? ", ended" : intro.Paused ? ", waiting" : ""));
-            return 0;
+            intro = SceneBuilder.BuildIntro();
         }
-
-        SceneBuilder.Build();
-        // What the main menu would do; like any exception thrown from a script, a failure is logged and play goes on.
-        try
+        else
         {
-            if (args[0] == "new")
+            SceneBuilder.Build();
+            // What the main menu would do; like any exception thrown from a script, a failure is logged and play goes on.
+            try
             {
-                if (seeded)
+                if (args[0] == "new")
                 {
-                    FlowController.Instance.WorldSettings.Id = world;
+                    if (seeded)
+                    {
+                        FlowController.Instance.WorldSettings.Id = world;
+                    }
+                    FlowController.Instance.NewGame();
                 }
-                FlowController.Instance.NewGame();
+                else
+                {
+                    FlowController.Instance.LoadGame = true;
+                    FlowController.Instance.SaveSlot = slot;
+                    FlowController.Instance.StartGame();
+                }
             }
-            else
+            catch (Exception e)
             {
-                FlowController.Instance.LoadGame = true;
-                FlowController.Instance.SaveSlot = slot;
-                FlowController.Instance.StartGame();
+                Debug.LogException(e);
             }
-        }
-        catch (Exception e)
-        {
-            Debug.LogException(e);
         }
         foreach (Action step in steps)
         {
             step();
+        }
+        if (args[0] == "randomizer")
+        {
+            Dungeon dungeon = Dungeon.Instance;
+            Vector3 camera = Camera.main.transform.position;
+            Console.WriteLine("[State] dungeon " + dungeon.Style + " " + dungeon.Width + " x " + dungeon.Height + ", camera at " + camera.x + "," + camera.y + "," + camera.z);
+        }
+        if (intro != null)
+        {
+            IntroEvent[] playing = intro.GetComponentsInChildren<IntroEvent>();
+            foreach (IntroEvent e in playing)
+            {
+                Console.WriteLine("[State] playing " + e.GetType().Name + (e is IntroEventText ? " \"" + ((IntroEventText)e).Text + "\"" : e is IntroEventImage ? " " + ((IntroEventImage)e).ImageName : ""));
+            }
+            Console.WriteLine("[State] intro " + (intro.Paused ? "waiting" : playing.Length == 0 ? "ended" : "playing"));
         }
         if (Game.World != null && Game.World.Parties != null)
         {
