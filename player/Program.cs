@@ -105,7 +105,7 @@ public static class Program
             Console.WriteLine("[State] mode " + Game.CurrentMode + ", turn " + Game.World.Turn + ", gold " + Game.World.Resources.Gold + ", crystal " + Game.World.Resources.Crystal + ", items " + Game.Inventory.Items.Sum(item => item.StackCount + 1));
             foreach (WorldParty wp in Game.World.Parties)
             {
-                Console.WriteLine("[State] party " + wp.Index + " at " + wp.Position + ", MP " + wp.MovementPoints + "/" + wp.MaxMovementPoints + (wp.Path != null ? ", path to " + wp.Path.Path[wp.Path.Path.Count - 1] : ""));
+                Console.WriteLine("[State] party " + wp.Index + " at " + wp.Position + ", MP " + wp.MovementPoints + "/" + wp.MaxMovementPoints + (wp.Path != null ? ", path to " + wp.Path.Path[wp.Path.Path.Count - 1] : "") + ", heroes " + string.Join(", ", wp.Party.ActiveMembers.Select(c => c.Name)));
             }
             foreach (Quest q in QuestManager.Instance.Quests)
             {
@@ -113,7 +113,7 @@ public static class Program
             }
             foreach (Town town in Game.World.Towns.Where(t => t.Owned))
             {
-                Console.WriteLine("[State] town " + town.Name + " at " + town.Position + ": " + string.Join(", ", town.Buildings.Select(b => b == null ? "-" : b.Type.Name + " Lv" + b.Level)));
+                Console.WriteLine("[State] town " + town.Name + " at " + town.Position + ": " + string.Join(", ", town.Buildings.Select(b => b == null ? "-" : b.Type.Name + " Lv" + b.Level)) + "; in town " + string.Join(", ", town.Heroes.Where(h => h != null).Select(h => h.Name)) + "; recruits " + string.Join(", ", town.Buildings.OfType<BuildingTownHall>().SelectMany(h => h.Recruits).Select(h => h.Name)));
                 foreach (Character c in Game.World.FindParties(town.Position).SelectMany(wp => wp.Party.ActiveMembers).Concat(town.Heroes.Where(h => h != null)))
                 {
                     Console.WriteLine("[State] hero " + c.Name + " (" + c.Class.Name + " Lv" + c.Level + ") HP " + c.Stats.HP + "/" + c.Stats.MaxHP + " ATK " + c.Stats.Attack + " DEF " + c.Stats.Defense + ", wears " + string.Join(", ", Enumerable.Range(0, (int)EquipmentSlots.Count).Select(i => c.Equipment.GetItem((EquipmentSlots)i)).Where(item => item != null).Select(item => item.Name)) + ", skills " + string.Join(", ", c.Skills.Select(sk => sk.Name)));

@@ -61,6 +61,20 @@ public class WorldPartyInventoryUI : MonoBehaviour
 			foreach (var p in party.ActiveMembers) p.Active = false;
 			Destroy(gameObject);
 		}
-		
+
+		// the caller's options, left of Ok: each ends the dialog, then hands its name on as the result
+		for (var i = 0; Options != null && i < Options.Length; i++)
+		{
+			if (GameUI.Button(
+				320.0f - (GameUI.ButtonSpacing + GameUI.ButtonWidth) * (i + 2) - GameUI.BattleProfileWidth, 0.0f,
+				Options[i]))
+			{
+				foreach (var p in party.ActiveMembers) p.Active = false;
+				enabled = false;
+				Destroy(gameObject);
+				if (OnDone != null) OnDone(Options[i]);
+				return;
+			}
+		}
 	}
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
@@ -9,6 +10,7 @@ public class TownUI : MonoBehaviour
     public Transform PartyInventoryUI;
 
     private Building m_selected;
+    private List<Character> m_picked = new List<Character>();
 
     public Town Town { get; set; }
 
@@ -17,6 +19,7 @@ public class TownUI : MonoBehaviour
         foreach (Transform t in transform)
             Destroy(t.gameObject);
         m_selected = null;
+        m_picked.Clear();
 
         if (Game.CurrentMode != GameMode.Town)
             return;
@@ -73,7 +76,13 @@ public class TownUI : MonoBehaviour
         Transform inventory = Instantiate(PartyInventoryUI) as Transform;
         WorldPartyInventoryUI ui = inventory.GetComponent<WorldPartyInventoryUI>();
         ui.Party = party;
-        ui.OnDone = result => enabled = true;
+        ui.Options = new[] { "Disband" };
+        ui.OnDone = result =>
+        {
+            enabled = true;
+            if (result == "Disband")
+                Game.World.DisassembleParty(party, Town);
+        };
     }
 
     void OnGUI()
@@ -105,6 +114,35 @@ public class TownUI : MonoBehaviour
                 return;
             }
             left += GameUI.ProfileWidth + GameUI.ButtonSpacing;
+        }
+
+        // the town's heroes above them, down the left side, clear of the lots and of the town button's place:
+        // a click picks a hero for a new party
+        Character[] heroes = Town.Heroes.Where(h => h != null).ToArray();
+        for (int i = 0; i < heroes.Length; ++i)
+        {
+            bool picked = m_picked.Contains(heroes[i]);
+            if (GameUI.DrawProfile(heroes[i], GameUI.ButtonSpacing + i / 3 * (GameUI.ProfileWidth + GameUI.ButtonSpacing), GameUI.ButtonSpacing + (1 + i % 3) * (GameUI.ProfileHeight + GameUI.ButtonSpacing), picked ? GameUI.ProfileButtonMode.Normal : GameUI.ProfileButtonMode.NormalDark))
+            {
+                if (picked)
+                    m_picked.Remove(heroes[i]);
+                else if (m_picked.Count < 6)
+                    m_picked.Add(heroes[i]);
+                return;
+            }
+        }
+
+        // the picked heroes leave the town as a new party, which needs one living hero
+        if (GameUI.Button(320f - GameUI.ButtonWidth - GameUI.ButtonSpacing, 28f + GameUI.ButtonHeight + GameUI.ButtonSpacing, "Party", m_picked.Any(h => h.Status == CreatureStatus.Alive)))
+        {
+            Party party = new Party(6);
+            foreach (Character hero in m_picked)
+            {
+                Town.Heroes[Town.Heroes.IndexOf(hero)] = null;
+                party.AddToParty(hero);
+            }
+            Game.World.AssembleParty(party, Town.Position);
+            m_picked.Clear();
         }
     }
 }
