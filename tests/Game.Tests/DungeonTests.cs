@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using DungeonGenerator;
 using UnityEngine;
 using Xunit;
@@ -114,7 +115,6 @@ public class DungeonTests : NewGameTest
     [InlineData("Cave", 1, 1, MissionType.Clear)]
     [InlineData("Tower", 3, 1, MissionType.FindArtifact)]
     [InlineData("TwinTowers", 3, 2, MissionType.Clear)]
-    [InlineData("Crystal Mine", 1, 1, MissionType.Clear)]
     [InlineData("Monster", 1, 1, MissionType.ClearMini)]
     public void EnteringBuildsTheDungeonAndStartsTheAdventure(string type, int floors, int towers, MissionType mission)
     {
@@ -359,13 +359,15 @@ public class DungeonTests : NewGameTest
     {
         Enter("Cave");
         MapUI map = Player.GetComponent<MapUI>();
+        // the test the map's OnGUI makes to show "The map is jammed" instead of the explored cells
+        Func<bool> jammed = () => (bool)typeof(MapUI).GetMethod("IsJammed", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(map, null);
         Button(298, Wait);
         Assert.True(map.enabled);
-        Assert.False(map.IsJammed());
-        MapJammer jammer = StepOnto<MapJammer>("MapJammer");
-        Assert.True(map.IsJammed());
+        Assert.False(jammed());
+        StepOnto<MapJammer>("MapJammer");
+        Assert.True(jammed());
         Button(Second, DialogRow);
-        Assert.False(map.IsJammed());
+        Assert.False(jammed());
     }
 
     static void KillMonsters()

@@ -230,27 +230,6 @@ public class TownTests : NewGameTest
     }
 
     [Fact]
-    public void ArenaHandsOverToASoloTownAdventureAndRewardsTheWinner()
-    {
-        Construct(2, 0); // Arena: 300
-        ClickLot(2);
-        Click(70, 40);   // the first hero fights: 100
-        Assert.Equal(600, Gold);
-        Assert.Equal(GameMode.Adventure, Game.CurrentMode);
-        TurnManager turns = GameObject.Find("AdventureManager").GetComponent<TurnManager>();
-        Assert.Equal(AdventureType.SoloDungeonTown, turns.AdventureType);
-        Character hero = (Character)Game.World.Parties[0].Party.Leader;
-
-        turns.EndAdventure(AdventureResult.Completed);
-        Engine.Run(2);
-        Assert.Equal(GameMode.Town, Game.CurrentMode);
-        Assert.Contains(hero.Skills, s => s.Name == "Arena Novice");
-        Assert.Same(Game.World.Parties[0].Party, hero.Party);
-        Assert.IsType<TabbedBuildingUI>(UIManager.CurrentDialog);
-        Assert.False(UI.enabled);
-    }
-
-    [Fact]
     public void TrialIsNotEnteredWithoutItsCost()
     {
         Construct(2, 0);

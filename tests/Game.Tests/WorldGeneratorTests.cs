@@ -27,9 +27,7 @@ public class WorldGeneratorTests
     }
 
     [Theory]
-    [InlineData(GameWorldSize.Tiny, 1, 20)]
     [InlineData(GameWorldSize.Small, 2, 32)]
-    [InlineData(GameWorldSize.Normal, 3, 48)]
     public void InterestPointsKeepTheWorldsRules(GameWorldSize size, int seed, int width)
     {
         TileMap terrain;

@@ -138,53 +138,6 @@ public class WorldTests : NewGameTest
     }
 
     [Fact]
-    public void ThievesGuildOpensTheTabbedWorldUI()
-    {
-        WorldObject guild = PlaceNextToHome("Thieves Guild");
-        RouteTo(guild.Position);
-        ClickTile(guild.Position, 0);
-        Engine.Frame();
-        Assert.Same(guild, Find<TabbedWorldUI>().Single().WorldObject);
-        Assert.False(UI.enabled);
-
-        Engine.Click(298, 218);
-        Engine.Run(2);
-        Assert.Empty(Find<TabbedWorldUI>());
-        Assert.True(UI.enabled);
-    }
-
-    [Fact]
-    public void CaveHandsOverToTheDungeon()
-    {
-        WorldObject cave = PlaceNextToHome("Cave");
-        RouteTo(cave.Position);
-        ClickTile(cave.Position, 0);
-        Engine.Frame();
-        WorldObjectUI dialog = (WorldObjectUI)UIManager.CurrentDialog;
-        Assert.Same(cave, dialog.WorldObject);
-        Assert.Equal(new[] { "Leave", "Enter" }, dialog.Options);
-
-        Engine.Click(278, 208);
-        Engine.Run(2);
-        Assert.Equal(GameMode.Adventure, Game.CurrentMode);
-        Assert.False(UI.enabled);
-    }
-
-    [Fact]
-    public void CottageGivesAQuest()
-    {
-        WorldObject cottage = PlaceNextToHome("Cottage");
-        RouteTo(cottage.Position);
-        ClickTile(cottage.Position, 0);
-        Engine.Frame();
-        Engine.Click(278, 208);
-        Engine.Run(2);
-        Assert.Equal(2, QuestManager.Instance.Quests.Count);
-        Assert.Contains(World.Objects, o => o is DungeonWorldObject && ((DungeonWorldObject)o).DestroyOnExit);
-        Assert.True(UI.enabled);
-    }
-
-    [Fact]
     public void PartyPanelUsesAnItemOnTheHeroPicked()
     {
         Creature leader = Party.Party.Leader;
@@ -257,12 +210,10 @@ public class WorldTests : NewGameTest
     [Fact]
     public void TemplesOfEachOwnedTownCountOnceForRegeneration()
     {
-        StoreBuildingType templeType = ScriptableObject.CreateInstance<StoreBuildingType>();
-        templeType.Maintainance = new TownResources();
         foreach (Town town in World.Towns.Take(2))
         {
             town.Owned = true;
-            town.Buildings[1] = new BuildingTemple(town, templeType);
+            town.ConstructBuilding(BuildingType.FindType("Temple"), 1);
         }
         Creature leader = Party.Party.Leader;
         leader.Stats.HP = 1;

@@ -40,7 +40,7 @@ public class MapUI : MonoBehaviour
         }
     }
 
-    public bool IsJammed()
+    bool IsJammed()
     {
         return Dungeon.Instance.Jammers.Any(j => j != null && (j.GetComponent<GridTransform>().Position - PlayerTransform.Position).GetLength() <= j.Range);
     }

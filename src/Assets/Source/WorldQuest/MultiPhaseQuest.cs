@@ -33,14 +33,6 @@ public class MultiPhaseQuest : Quest
         }
     }
 
-    public override void NextTurn()
-    {
-        foreach (Quest quest in Phases)
-        {
-            quest.NextTurn();
-        }
-    }
-
     public override void PartyMoved(WorldParty wp, Point worldPoint)
     {
         foreach (Quest quest in Phases)

@@ -5,8 +5,6 @@ using System.Xml.Serialization;
 [System.Serializable]
 public class WorldQuest : Quest
 {
-    public bool ReachedEnd;
-
     public WorldQuest()
     {
 
@@ -42,7 +40,7 @@ public class WorldQuest : Quest
 
     public override void PartyMoved( WorldParty wp, Point point )
     {
-        if (Type.Goal == QuestGoal.None || Type.Goal == QuestGoal.GoAndDo)
+        if (Type.Goal != QuestGoal.GoTo && Type.Goal != QuestGoal.ReturnTo)
             return;
         
         switch (Type.Goal)
@@ -53,11 +51,7 @@ public class WorldQuest : Quest
                 break;
 
             case QuestGoal.ReturnTo:
-                ReachedEnd = ReachedEnd || point == End;
-                goto case QuestGoal.ReturnAndDo;
-
-            case QuestGoal.ReturnAndDo:
-                if (point != Start || !ReachedEnd)
+                if (point != Start)
                     return;
                 break;
         }
@@ -81,8 +75,7 @@ public class WorldQuest : Quest
 
             case QuestGoal.ReturnAndDo:
             case QuestGoal.ReturnTo:
-                ReachedEnd = ReachedEnd || point == End;
-                if (point != Start || !ReachedEnd)
+                if (point != Start)
                     return Completed;
                 break;
 
@@ -96,18 +89,6 @@ public class WorldQuest : Quest
 
         Completed = true;
         return Completed;
-    }
-
-    public override void ReadXml(System.Xml.XmlReader reader)
-    {
-        base.ReadXml(reader);
-        ReachedEnd = XmlReaderEx.Read<bool>(reader);
-    }
-
-    public override void WriteXml(System.Xml.XmlWriter writer)
-    {
-        base.WriteXml(writer);
-        XmlWriterEx.Write<bool>(writer, ReachedEnd);
     }
 
 
