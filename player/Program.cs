@@ -146,6 +146,7 @@ public static class Program
                 Console.WriteLine("[State] dungeon site " + d.Name + " at " + d.Position + (d.Cleared ? ", cleared" : ", not cleared") + (d.ActiveParty != -1 ? ", entered" : ""));
             }
         }
+        PlayerPrefs.Save(); // as Unity's player writes them on quit
         return 0;
     }
 

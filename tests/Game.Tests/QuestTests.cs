@@ -68,8 +68,11 @@ public class QuestTests : NewGameTest
         }
 
         Assert.Equal(1, quest.CurrentStage);
-        Reach(World.Objects.Single(o => o.Name == "The Forge").Position);
+        var forge = (ForgeWorldObject)World.Objects.Single(o => o.Name == "The Forge");
+        Assert.True(forge.Cleared);
+        Reach(forge.Position);
         Assert.Equal(2, quest.CurrentStage);
+        Assert.False(forge.Cleared); // its dungeon opens
 
         var towers = (MultiPhaseQuest)quest.Stages[2];
         var first = World.Objects.OfType<CrystalTowerWorldObject>().First();

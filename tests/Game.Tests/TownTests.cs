@@ -174,7 +174,10 @@ public class TownTests : NewGameTest
     public void MonsterAttackLowersAllianceAndDamagesTheTown()
     {
         CapturableTown outpost = Game.World.Towns.OfType<CapturableTown>().First();
-        Assert.True(outpost.Interact()); // visiting an outpost wins it over
+        Assert.True(outpost.Interact()); // a look from afar does not win it over
+        Assert.False(outpost.Owned);
+        outpost.BeginInteraction(Game.World.Parties[0]);
+        Assert.True(outpost.Interact()); // a party's visit does
         Assert.True(outpost.Owned);
         for (int i = 1; i < outpost.Buildings.Count; i++)
             outpost.ConstructBuilding(BuildingType.FindType("Guard Tower"), i).Level = 1;

@@ -45,13 +45,13 @@ public class CapturableTown : Town
 
     public override bool Interact()
     {
-        if (!Owned)
+        if (!Owned && InteractingParty != null)
         {
             Owned = true;
             Alliance = (int)TownAllianceLevel.Neutral * AlliancePerLevel;
             MessageLog.AddMessage(Name + " has joined you");
         }
-        return base.Interact();
+        return base.Interact() || InteractingParty == null;
     }
 
     public override void ReadXml(XmlReader reader)

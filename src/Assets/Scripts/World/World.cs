@@ -157,7 +157,7 @@ public class World
                 availablePillars.RemoveAt(0);
                 break;
             case WorldInterestPointType.Forge:
-                AddObject(WorldObject.CreateObject(WorldObjectType.FindType("The Forge"), location.Location));
+                AddObject(new ForgeWorldObject(WorldObjectType.FindType("The Forge"), location.Location));
                 break;
             case WorldInterestPointType.Mine:
                 AddObject(WorldObject.CreateObject(WorldObjectType.FindType("Crystal Mine"), location.Location));
