@@ -114,7 +114,6 @@ public class DungeonTests : NewGameTest
     [Theory]
     [InlineData("Cave", 1, 1, MissionType.Clear)]
     [InlineData("Tower", 3, 1, MissionType.FindArtifact)]
-    [InlineData("TwinTowers", 3, 2, MissionType.Clear)]
     [InlineData("Monster", 1, 1, MissionType.ClearMini)]
     public void EnteringBuildsTheDungeonAndStartsTheAdventure(string type, int floors, int towers, MissionType mission)
     {
@@ -131,7 +130,39 @@ public class DungeonTests : NewGameTest
         Staircase[] stairs = Find<Staircase>();
         Assert.Equal((floors - 1) * towers * 2, stairs.Length);
         Assert.All(stairs, s => Assert.Contains(stairs, o => Vector3.Distance(o.transform.position, s.Destination) < 0.01f));
-        Assert.Equal(type == "TwinTowers" ? 1 : 0, Dungeon.GetMonsters(floors - 1).Cast<Transform>().Count(t => t.GetComponent<MonsterWander>().GroupType == 1));
+        Assert.Equal(0, Dungeon.GetMonsters(floors - 1).Cast<Transform>().Count(t => t.GetComponent<MonsterWander>().GroupType == 1));
+    }
+
+    [Fact]
+    public void TwoPartiesFormedInTownEnterTheTwinTowersTogetherOnePerTower()
+    {
+        Point p = PlaceNextToHome("TwinTowers").Position;
+        Click(22, 22);   // the town
+        Engine.Run(2);
+        Click(24, 216);  // the party's inventory
+        Click(218, 18);  // Disband
+        for (int i = 0; i < 2; ++i)
+        {
+            Click(24, 68);   // the first two heroes in town
+            Click(24, 112);
+            Click(298, 86);  // Party
+        }
+        Click(298, 46);  // World
+        Engine.Run(2);
+        Click(24, 216);
+        RouteTo(p);
+        Click(68, 216);
+        RouteTo(p);
+        ClickTile(p, 0); // the first party on the tile
+        ClickTile(p, 0); // interacts
+        Engine.Click(278, 208);
+        Engine.Run(8);
+
+        Assert.Equal(GameMode.Adventure, Game.CurrentMode);
+        Assert.Equal(new[] { 3, 2 }, new[] { Dungeon.NumFloors, Dungeon.NumTowers });
+        Assert.Equal(World.Parties.Select(wp => wp.Party), Dungeon.Players.Select(t => t.GetComponent<PartyComponent>().Party));
+        Assert.Equal(MissionType.Clear, Mission.CurrentMission);
+        Assert.Equal(1, Dungeon.GetMonsters(2).Cast<Transform>().Count(t => t.GetComponent<MonsterWander>().GroupType == 1));
     }
 
     [Fact]

@@ -54,6 +54,14 @@ public class SaveLoadTests : NewGameTest
     [Fact]
     public void SaveQuitAndStartWithLoadBringsTheWorldBack()
     {
+        Click(22, 22);   // the town
+        Engine.Run(2);
+        Click(24, 216);  // the party's inventory: Disband
+        Click(218, 18);
+        Click(24, 68);   // the first hero forms a party; the others stay in town
+        Click(298, 86);
+        Click(298, 46);  // World
+        Engine.Run(2);
         EndTurn();
         Character hero = (Character)Game.World.Parties[0].Party.ActiveMembers.First();
         hero.Skills.Clear();
@@ -80,6 +88,11 @@ public class SaveLoadTests : NewGameTest
         Assert.Empty(loaded.Skills);
         Assert.Equal(hero.Stats.HP, loaded.Stats.HP);
         Assert.NotNull(loaded.Effects);
+        Func<World, string> heroes = w => string.Join(";", w.Parties.Select(wp => string.Join(",", wp.Party.Members.Select(c => c == null ? "-" : c.Name))))
+            + "|" + string.Join(",", w.Towns.First().Heroes.Select(c => c == null ? "-" : c.Name))
+            + "|" + string.Join(",", ((BuildingTownHall)w.Towns.First().Buildings[0]).Recruits.Select(c => c.Name));
+        Assert.Equal(heroes(before), heroes(world));
+        Assert.Matches(@"^\w+,-,-,-,-,-\|-,\w+,\w+,\w+\|\w+,\w+$", heroes(world));
 
         SaveFromMenu(2);
         Assert.Equal(Saved(1), Saved(2));

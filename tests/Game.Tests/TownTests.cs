@@ -171,6 +171,70 @@ public class TownTests : NewGameTest
     }
 
     [Fact]
+    public void TownHallHiresTheSelectedRecruitIntoTheTownsHeroes()
+    {
+        BuildingTownHall hall = (BuildingTownHall)Home.Buildings[0];
+        Character first = hall.Recruits[0], second = hall.Recruits[1];
+        Home.Heroes.Add(null);
+        ClickLot(0);
+        Assert.IsType<PlayerRecruitUI>(UIManager.CurrentDialog);
+        int recruited = Game.Stats.HerosRecruited;
+        Click(298, 138); // Recruit: nobody selected
+        Assert.Equal(new[] { first, second }, hall.Recruits);
+
+        Click(26, 26);   // the first recruit
+        Click(298, 138); // Recruit: into the empty slot
+        Assert.Equal(new[] { second }, hall.Recruits);
+        Assert.Equal(new[] { first }, Home.Heroes);
+        Assert.Equal(recruited + 1, Game.Stats.HerosRecruited);
+        Click(26, 26);
+        Click(298, 138); // then appended
+        Assert.Empty(hall.Recruits);
+        Assert.Equal(new[] { first, second }, Home.Heroes);
+        Click(298, 218); // Ok
+        Assert.True(UI.enabled);
+    }
+
+    [Fact]
+    public void APartyInTownBreaksUpIntoTheTownsHeroes()
+    {
+        WorldParty party = Game.World.Parties.Single();
+        Creature[] members = party.Party.ActiveMembers.ToArray();
+        Click(24, 216);  // the party in town: its inventory
+        Click(218, 18);  // Disband
+        Assert.Empty(Game.World.Parties);
+        Assert.Equal(members, Home.Heroes);
+        Assert.Null(GameObject.Find("PartyInventoryUI(Clone)"));
+        Assert.True(UI.enabled);
+    }
+
+    [Fact]
+    public void TheTownsHeroesFormASecondPartyThatMovesOnTheWorldMap()
+    {
+        ClassManager classes = ClassManager.Instance;
+        Character dead = Character.CreatePlayer(classes.FindClass("Fighter"), 1, null, PortraitManager.Instance.CreateSettings("Human", "Male"));
+        Character living = Character.CreatePlayer(classes.FindClass("Mage"), 1, null, PortraitManager.Instance.CreateSettings("Human", "Male"));
+        dead.Stats.HP = 0;
+        Home.Heroes.AddRange(new[] { dead, living });
+        Click(24, 68);   // the first hero in town
+        Click(298, 86);  // Party: none of the picked heroes lives
+        Assert.Single(Game.World.Parties);
+        Click(24, 112);  // the second
+        Click(298, 86);  // Party
+        WorldParty formed = Game.World.Parties[1];
+        Assert.Equal(new Creature[] { dead, living, null, null, null, null }, formed.Party.Members);
+        Assert.Equal(new Character[] { null, null }, Home.Heroes);
+        Assert.Equal(Home.Position, formed.Position);
+
+        Click(298, 46);  // World
+        Click(68, 216);  // the second party
+        Point dest = Home.Position + new Point(0, 2); // two rows down
+        RouteTo(dest);
+        Assert.Equal(dest, formed.Position);
+        Assert.Equal(Home.Position, Game.World.Parties[0].Position);
+    }
+
+    [Fact]
     public void MonsterAttackLowersAllianceAndDamagesTheTown()
     {
         CapturableTown outpost = Game.World.Towns.OfType<CapturableTown>().First();
