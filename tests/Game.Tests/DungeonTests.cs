@@ -166,6 +166,8 @@ public class DungeonTests : NewGameTest
         TurnCounter turns = new GameObject("Counter").AddComponent<TurnCounter>();
         Point start = At.Position;
         GridDirection facing = At.Direction;
+        Button(258, Back);
+        Assert.Equal(start, At.Position);
         Button(218, Forward);
         Assert.Equal((GridDirection)(((int)facing + 1) % 4), At.Direction);
         Assert.Equal(start, At.Position);
