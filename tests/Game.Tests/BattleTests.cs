@@ -118,10 +118,11 @@ public class BattleTests : NewGameTest
         Pick(178, Game.Inventory.Where(i => i is UsableItem && (((UsableItem)i).Skill.Type & SkillType.Combat) != 0).ToList().FindIndex(i => i.Name == item));
     }
 
-    // A profile on the party panel (Target mode).
+    // A profile on the party panel (Target mode): two columns at the screen's sides, rows from the top.
     static void Target(Creature c)
     {
-        Click(24 + 44 * Heroes.Members.IndexOf(c), 216);
+        int i = Heroes.Members.IndexOf(c);
+        Click(20 + i % 2 * 280, 30 + i / 2 * 60);
     }
 
     [Fact]
@@ -167,7 +168,7 @@ public class BattleTests : NewGameTest
                 int vials = Count("Healing Vial");
                 UseItem("Healing Vial");
                 Assert.Equal(PlayerHudMode.Target, Dungeon.GetActivePlayer().GetComponent<PlayerHud>().Mode);
-                Click(298, 22);
+                Click(298, 218);
                 Assert.Same(c, Active);
                 Assert.Equal(vials, Count("Healing Vial"));
                 UseItem("Healing Vial");

@@ -28,6 +28,10 @@ public class PlayerHud : MonoBehaviour
 
     float ButtonsLeft { get { return 320f - GameUI.ButtonSpacing - GameUI.ButtonWidth; } }
 
+    // While a battle runs the members stand in two columns at the screen's sides, rows from the top (as BattleSkillUI
+    // draws the executor's profile), clear of the battle's buttons along the bottom; Cancel moves to the bottom right.
+    bool InBattle { get { return Game.CurrentMode == GameMode.Adventure && GameObject.Find("AdventureManager").GetComponent<TurnManager>().Mode == TurnManager.TurnModes.Battle; } }
+
     // Skills and items usable here: world skills on the world map, adventure skills elsewhere; none that target enemies.
     bool IsUsable(Skill s)
     {
@@ -47,7 +51,7 @@ public class PlayerHud : MonoBehaviour
         {
             case PlayerHudMode.Default:
                 // In an adventure the menu and the controls are off while a dialog is open or a battle runs (it has its own menus).
-                if (Game.CurrentMode == GameMode.Adventure && (UIManager.CurrentDialog != null || GameObject.Find("AdventureManager").GetComponent<TurnManager>().Mode == TurnManager.TurnModes.Battle))
+                if ((Game.CurrentMode == GameMode.Adventure && UIManager.CurrentDialog != null) || InBattle)
                     break;
                 DrawMenu();
                 if (Game.CurrentMode == GameMode.Adventure)
@@ -75,7 +79,7 @@ public class PlayerHud : MonoBehaviour
 
         if (Mode == PlayerHudMode.SelectPlayer || Mode == PlayerHudMode.Target)
         {
-            if (GameUI.Button(ButtonsLeft, GameUI.ButtonSpacing, GameUI.IconTypes.Cancel))
+            if (GameUI.Button(ButtonsLeft, InBattle ? 240f - GameUI.ButtonSpacing - GameUI.ButtonHeight : GameUI.ButtonSpacing, GameUI.IconTypes.Cancel))
                 OnSelectionCancel();
         }
         else if (Mode == PlayerHudMode.Inventory || Mode == PlayerHudMode.Item || Mode == PlayerHudMode.Skill)
@@ -94,11 +98,13 @@ public class PlayerHud : MonoBehaviour
     {
         bool selecting = Mode == PlayerHudMode.SelectPlayer || Mode == PlayerHudMode.Target;
         float x = GameUI.ButtonSpacing;
+        int i = 0;
         foreach (Creature c in Party.Members)
         {
             bool enabled = Mode != PlayerHudMode.Disable && (!selecting || CanPlayerSelect == null || (c != null && CanPlayerSelect(c)));
             GameUI.ProfileButtonMode opt = selecting || c == m_selected ? GameUI.ProfileButtonMode.Normal : GameUI.ProfileButtonMode.NormalDark;
-            if (GameUI.DrawProfile(c as Character, x, 240f - GameUI.ButtonSpacing - GameUI.ProfileHeight, opt, enabled))
+            if (InBattle ? GameUI.DrawBattleProfile(c as Character, (i % 2) * (320f - GameUI.BattleProfileWidth), (i / 2) * GameUI.BattleProfileHeight, enabled)
+                : GameUI.DrawProfile(c as Character, x, 240f - GameUI.ButtonSpacing - GameUI.ProfileHeight, opt, enabled))
             {
                 if (selecting)
                     OnPlayerSelected(c);
@@ -106,6 +112,7 @@ public class PlayerHud : MonoBehaviour
                     m_selected = (Character)c;
             }
             x += GameUI.ProfileWidth + GameUI.ButtonSpacing;
+            ++i;
         }
     }
 
