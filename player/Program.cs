@@ -89,7 +89,7 @@ public static class Program
         {
             Dungeon dungeon = Dungeon.Instance;
             Vector3 camera = Camera.main.transform.position;
-            Console.WriteLine("[State] dungeon " + dungeon.Style + " " + dungeon.Width + " x " + dungeon.Height + ", camera at " + camera.x + "," + camera.y + "," + camera.z);
+            Console.WriteLine("[State] dungeon " + dungeon.Style + " " + dungeon.Width + " x " + dungeon.Height + " x " + dungeon.NumFloors + " floor(s), " + (dungeon.GetComponentsInChildren<Transform>().Length - 1) + " parts, camera at " + camera.x + "," + camera.y + "," + camera.z);
         }
         if (intro != null)
         {

@@ -51,15 +51,7 @@ public static class SceneBuilder
         townRenderer.enabled = false;
 
         GameObject dungeonObject = Create("Dungeon", "Untagged");
-        Dungeon dungeon = Add<Dungeon>(dungeonObject);
-        dungeon.PlayerSpawner = Load<Transform>("Dungeon/PlayerSpawner");
-        dungeon.MonsterParty = Load<Transform>("Dungeon/MonsterParty");
-        dungeon.BossMonsterParty = Load<Transform>("Dungeon/BossMonsterParty");
-        dungeon.TreasureSmall = Load<Transform>("Dungeon/TreasureChestSm");
-        dungeon.TreasureMedium = Load<Transform>("Dungeon/TreasureChestMd");
-        dungeon.TreasureLarge = Load<Transform>("Dungeon/TreasureChestLg");
-        dungeon.TombstoneTemplate = Load<Transform>("Dungeon/Tombstone");
-        Add<BlockGridManager>(dungeonObject);
+        AddDungeon(dungeonObject);
 
         GameObject adventure = Create("AdventureManager", "Adventure");
         BattleManager battle = Add<BattleManager>(adventure);
@@ -82,13 +74,17 @@ public static class SceneBuilder
     public static void BuildRandomizer()
     {
         GameObject dungeon = Create("Dungeon", "Untagged");
-        Add<Dungeon>(dungeon);
+        Dungeon built = AddDungeon(dungeon);
+        built.SettingsFromStyle = false;
+        built.NumFloors = 2; // a boss floor needs a floor below it
+        GameObject adventure = Create("AdventureManager", "Adventure");
+        Add<TurnManager>(adventure).enabled = false;
         GameObject camera = Create("Main Camera", "MainCamera");
         Add<Camera>(camera);
         Add<CameraOrbiter>(camera).Distance = 8f;
         GameObject randomizer = Create("DungeonRandomizer", "Untagged");
         Add<DungeonRandomizer>(randomizer).Styles = Array.ConvertAll(Resources.LoadAll("DungeonStyles", typeof(DungeonStyle)), o => (DungeonStyle)o);
-        foreach (GameObject go in new[] { dungeon, camera, randomizer })
+        foreach (GameObject go in new[] { dungeon, adventure, camera, randomizer })
         {
             go.SetActive(true);
         }
@@ -101,6 +97,21 @@ public static class SceneBuilder
         AddGameUI(root);
         root.SetActive(true);
         return (IntroAnimationPlayer)UnityEngine.Object.Instantiate(Load<IntroAnimationPlayer>("Intro/IntroPlayer"));
+    }
+
+    // The dungeon with its inspector references and its grid.
+    static Dungeon AddDungeon(GameObject go)
+    {
+        Dungeon dungeon = Add<Dungeon>(go);
+        dungeon.PlayerSpawner = Load<Transform>("Dungeon/PlayerSpawner");
+        dungeon.MonsterParty = Load<Transform>("Dungeon/MonsterParty");
+        dungeon.BossMonsterParty = Load<Transform>("Dungeon/BossMonsterParty");
+        dungeon.TreasureSmall = Load<Transform>("Dungeon/TreasureChestSm");
+        dungeon.TreasureMedium = Load<Transform>("Dungeon/TreasureChestMd");
+        dungeon.TreasureLarge = Load<Transform>("Dungeon/TreasureChestLg");
+        dungeon.TombstoneTemplate = Load<Transform>("Dungeon/Tombstone");
+        Add<BlockGridManager>(go);
+        return dungeon;
     }
 
     // GameUI with its inspector references, as the game's root object holds it.

@@ -42,7 +42,7 @@ public class ComponentsTests : NewGameTest
     }
 
     [Fact]
-    public void TheRandomizerPicksAStyleAndASizeAndTheCameraLooksOverIt()
+    public void TheRandomizerBuildsADungeonOfARandomStyleAndSizeAndTheCameraLooksOverIt()
     {
         Engine.Reset();
         SceneBuilder.BuildRandomizer();
@@ -51,10 +51,13 @@ public class ComponentsTests : NewGameTest
         Assert.Contains(dungeon.Style, GameObject.Find("DungeonRandomizer").GetComponent<DungeonRandomizer>().Styles);
         Assert.InRange(dungeon.Width, 12, 31);
         Assert.InRange(dungeon.Height, 12, 31);
+        var map = dungeon.GetFloor(0, 0);
+        Assert.Equal(new[] { dungeon.Width, dungeon.Height }, new[] { map.Width, map.Height });
         Vector3 first = Camera.main.transform.position;
         Assert.Equal(new Vector3(dungeon.Width / 2, Mathf.Max(dungeon.Width, dungeon.Height), dungeon.Height / 2 + 8f), first);
 
         Engine.Run(300); // a new dungeon every 10 units of 1/30 a frame
         Assert.NotEqual(first, Camera.main.transform.position);
+        Assert.NotSame(map, dungeon.GetFloor(0, 0));
     }
 }

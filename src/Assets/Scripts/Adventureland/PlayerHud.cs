@@ -41,6 +41,8 @@ public class PlayerHud : MonoBehaviour
 
     void OnGUI()
     {
+        if (Party == null) // a dungeon built with no party (the randomizer's)
+            return;
         GameUI.Setup();
         if (m_selected == null || !Party.ActiveMembers.Contains(m_selected))
             m_selected = Party.Leader as Character;

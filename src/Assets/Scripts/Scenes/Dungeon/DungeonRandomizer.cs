@@ -40,6 +40,7 @@ public class DungeonRandomizer : MonoBehaviour
 		dungeon.Seed = Random.Range(int.MinValue, int.MaxValue);
 		dungeon.Width = Random.Range(12, 32);
 		dungeon.Height = Random.Range(12, 32);
+		dungeon.CreateDungeon();
 
 		// look at center
 		Camera.main.GetComponent<CameraOrbiter>().Target = new Vector3(dungeon.Width/2, 0.0f, dungeon.Height/2);
