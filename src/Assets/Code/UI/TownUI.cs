@@ -132,8 +132,8 @@ public class TownUI : MonoBehaviour
             }
         }
 
-        // the picked heroes leave the town as a new party, which needs one living hero
-        if (GameUI.Button(320f - GameUI.ButtonWidth - GameUI.ButtonSpacing, 28f + GameUI.ButtonHeight + GameUI.ButtonSpacing, "Party", m_picked.Any(h => h.Status == CreatureStatus.Alive)))
+        // the picked heroes leave the town as a new party, which needs one living hero and one of the six party icons
+        if (GameUI.Button(320f - GameUI.ButtonWidth - GameUI.ButtonSpacing, 28f + GameUI.ButtonHeight + GameUI.ButtonSpacing, "Party", m_picked.Any(h => h.Status == CreatureStatus.Alive) && Game.World.Parties.Count < 6))
         {
             Party party = new Party(6);
             foreach (Character hero in m_picked)
