@@ -85,15 +85,9 @@ public class PlayerRecruitUI : BuildingDialogUI
 
         if (GameUI.Button(320 - GameUI.ButtonWidth - GameUI.ButtonSpacing, 240 - (GameUI.ButtonSpacing + GameUI.ButtonHeight) * 3, "Recruit", m_selected != -1))
         {
-            Character character = Hall.Recruits[m_selected];
+            // into the town's first empty hero slot, else appended, as the town takes heroes back
+            Building.GetTown().DisassembleParty(new Creature[] { Hall.Recruits[m_selected] });
             Hall.Recruits.RemoveAt(m_selected);
-
-            Town t = Building.GetTown();
-            int open = t.Heroes.IndexOf(null);
-            if (open != -1)
-                t.Heroes[open] = character;
-            else
-                t.Heroes.Add(character);
             Game.HeroRecruited();
             Select(-1);
             return;
