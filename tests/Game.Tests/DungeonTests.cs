@@ -20,6 +20,13 @@ public class DungeonTests : NewGameTest
         void EndTurn() { End++; }
     }
 
+    // Counts the left clicks that no GUI drawn before it took.
+    class ClickProbe : MonoBehaviour
+    {
+        public int Clicks;
+        void OnGUI() { if (Event.current.type == EventType.MouseUp) Clicks++; }
+    }
+
     static World World { get { return Game.World; } }
     static WorldParty Party { get { return World.Parties[0]; } }
     static Dungeon Dungeon { get { return Dungeon.Instance; } }
@@ -62,7 +69,7 @@ public class DungeonTests : NewGameTest
     }
 
     // The party panel's dungeon buttons; each action is played out as a turn.
-    const float Forward = 178, Back = 218, Wait = 138;
+    const float Forward = 178, Back = 218, Wait = 138, Swap = 98;
     static void Button(float x, float y)
     {
         Engine.Click(x, y);
@@ -131,6 +138,11 @@ public class DungeonTests : NewGameTest
         Assert.Equal((floors - 1) * towers * 2, stairs.Length);
         Assert.All(stairs, s => Assert.Contains(stairs, o => Vector3.Distance(o.transform.position, s.Destination) < 0.01f));
         Assert.Equal(0, Dungeon.GetMonsters(floors - 1).Cast<Transform>().Count(t => t.GetComponent<MonsterWander>().GroupType == 1));
+
+        // With one party there is no Swap: nothing takes a click at its place.
+        ClickProbe probe = new GameObject("Probe").AddComponent<ClickProbe>();
+        Button(258, Swap);
+        Assert.Equal(1, probe.Clicks);
     }
 
     [Fact]
@@ -163,6 +175,20 @@ public class DungeonTests : NewGameTest
         Assert.Equal(World.Parties.Select(wp => wp.Party), Dungeon.Players.Select(t => t.GetComponent<PartyComponent>().Party));
         Assert.Equal(MissionType.Clear, Mission.CurrentMission);
         Assert.Equal(1, Dungeon.GetMonsters(2).Cast<Transform>().Count(t => t.GetComponent<MonsterWander>().GroupType == 1));
+
+        // Swap hands the controls to the other party; its step moves it alone. A second Swap hands them back.
+        Transform first = Player, second = Dungeon.Players[1];
+        string firstAt = At.Position + " " + At.Direction;
+        Button(258, Swap);
+        Assert.Same(second, Player);
+        Assert.True(Vector3.Distance(second.position, Camera.main.transform.position) < 1);
+        Point from = At.Position;
+        FaceOpenSide();
+        Button(258, Forward);
+        Assert.NotEqual(from, At.Position);
+        Assert.Equal(firstAt, first.GetComponent<GridTransform>().Position + " " + first.GetComponent<GridTransform>().Direction);
+        Button(258, Swap);
+        Assert.Same(first, Player);
     }
 
     [Fact]
