@@ -146,7 +146,7 @@ public class DungeonTests : NewGameTest
     }
 
     [Fact]
-    public void TwoPartiesFormedInTownEnterTheTwinTowersTogetherOnePerTower()
+    public void TwoPartiesFormedInTownEnterTheTwinTowersOnePerTowerAndSwapTheControls()
     {
         Point p = PlaceNextToHome("TwinTowers").Position;
         Click(22, 22);   // the town
@@ -189,6 +189,27 @@ public class DungeonTests : NewGameTest
         Assert.Equal(firstAt, first.GetComponent<GridTransform>().Position + " " + first.GetComponent<GridTransform>().Direction);
         Button(258, Swap);
         Assert.Same(first, Player);
+
+        // With the second party brought onto the first one's floor, the first climbs its stairs: the floor left behind
+        // stays active, so after a Swap its walls still stop the second party.
+        Staircase up = Find<Staircase>().First(st => Dungeon.GetTowerFloorIndex(st.transform.position) == 0 && Dungeon.GetFloorIndex(st.Destination) == 1);
+        up.Locked = false;
+        FaceOpenSide();
+        Point spot = Ahead;
+        MoveParty(new Point((int)up.transform.position.x, (int)up.transform.position.z));
+        Button(258, Swap);
+        MoveParty(spot);
+        Button(258, Swap);
+        ClickOn(up.transform.position + new Vector3(0, 0.4f, 0) + Player.forward * 0.2f);
+        Button(Second, DialogRow);
+        Assert.Equal(1, Dungeon.GetFloorIndex(At.Position));
+        Button(258, Swap);
+        Point cell;
+        Map map = FloorMap(spot, out cell);
+        while (!map[cell].HasWall(new[] { Direction.North, Direction.West, Direction.South, Direction.East }[(int)At.Direction]))
+            Button(218, Forward);
+        Button(258, Forward);
+        Assert.Equal(spot, At.Position);
     }
 
     [Fact]

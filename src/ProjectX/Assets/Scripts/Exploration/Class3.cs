@@ -45,7 +45,9 @@ public class Staircase : InteractiveObject
             Dungeon.Instance.ActivateFloor(destinationFloor);
             Debug.Log("Climb to " + Destination);
             m_grid.MoveTo(p, p.Position, destinationPoint);
-            Dungeon.Instance.DeactivateFloor(currentFloor);
+            // another party may still stand on the floor left behind
+            if (!Dungeon.Instance.Players.Exists(t => Dungeon.Instance.GetTowerFloorIndex(t.GetComponent<GridTransform>().Position) == currentFloor))
+                Dungeon.Instance.DeactivateFloor(currentFloor);
 
             p.transform.position = new Vector3(Destination.x, 0, Destination.z);
         }
