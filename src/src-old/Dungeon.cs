@@ -2097,7 +2097,7 @@ public class Dungeon : MonoBehaviour
         }
     }
 
-    void SetActiveFloors()
+    public void SetActiveFloors()
     {
         bool[] active = new bool[m_floors.Count];
 

@@ -83,13 +83,15 @@ public class DungeonTests : NewGameTest
         return Dungeon.GetFloor(p);
     }
 
+    // The map's side for each GridDirection.
+    static readonly Direction[] ToMap = { Direction.North, Direction.West, Direction.South, Direction.East };
+
     // Turns the party (LeftTurn button) until no wall is ahead.
     static void FaceOpenSide()
     {
         Point cell;
         Map map = FloorMap(At.Position, out cell);
-        Direction[] toMap = { Direction.North, Direction.West, Direction.South, Direction.East };
-        while (map[cell].HasWall(toMap[(int)At.Direction]))
+        while (map[cell].HasWall(ToMap[(int)At.Direction]))
             Button(218, Forward);
     }
 
@@ -206,7 +208,7 @@ public class DungeonTests : NewGameTest
         Button(258, Swap);
         Point cell;
         Map map = FloorMap(spot, out cell);
-        while (!map[cell].HasWall(new[] { Direction.North, Direction.West, Direction.South, Direction.East }[(int)At.Direction]))
+        while (!map[cell].HasWall(ToMap[(int)At.Direction]))
             Button(218, Forward);
         Button(258, Forward);
         Assert.Equal(spot, At.Position);

@@ -300,13 +300,7 @@ public class TurnManager : MonoBehaviour
 										if(Dungeon.Instance.GetActivePlayer() == player.transform)
 										{
 											//must switch active player
-											int index = Dungeon.Instance.Players.IndexOf(player.transform);
-											do
-											{
-												index = (index + 1) % Dungeon.Instance.Players.Count;
-											}
-											while(!Dungeon.Instance.Players[index].GetComponent<PlayerController>().enabled);
-											SetFocusPlayer(Dungeon.Instance.Players[index].transform);
+											FocusNextPlayer(player.transform);
 										}
 										continue;
 									}
@@ -705,6 +699,18 @@ public class TurnManager : MonoBehaviour
 				io.OnObjectExited(obj);
 			}
 		}
+	}
+
+	// Hands the controls to the next party after this one whose controller is on.
+	public void FocusNextPlayer(Transform player)
+	{
+		int index = Dungeon.Instance.Players.IndexOf(player);
+		do
+		{
+			index = (index + 1) % Dungeon.Instance.Players.Count;
+		}
+		while(!Dungeon.Instance.Players[index].GetComponent<PlayerController>().enabled);
+		SetFocusPlayer(Dungeon.Instance.Players[index].transform);
 	}
 
 	public void SetFocusPlayer(Transform focusPlayer)

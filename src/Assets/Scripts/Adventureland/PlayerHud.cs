@@ -144,18 +144,9 @@ public class PlayerHud : MonoBehaviour
         if (DungeonButton(x, y - 2 * step, GameUI.IconTypes.Hourglass, KeyCode.None)) pc.ActIdle();
         if (DungeonButton(x + step, y - 2 * step, GameUI.IconTypes.Map, KeyCode.None)) GetComponent<MapUI>().enabled = !GetComponent<MapUI>().enabled;
         if (GameUI.Button(x - step, y - 2 * step, GameUI.IconTypes.Settings)) UIManager.ShowDialog(UIManager.Instance.GameMenu);
-        // Several parties in the dungeon: Swap hands the controls to the next party that can act, as the roaming split does.
-        List<Transform> players = Dungeon.Instance.Players;
-        if (players.Count(t => t.GetComponent<PlayerController>().enabled) > 1 && DungeonButton(x, y - 3 * step, GameUI.IconTypes.Swap, KeyCode.None))
-        {
-            int index = players.IndexOf(transform);
-            do
-            {
-                index = (index + 1) % players.Count;
-            }
-            while (!players[index].GetComponent<PlayerController>().enabled);
-            GameObject.Find("AdventureManager").GetComponent<TurnManager>().SetFocusPlayer(players[index]);
-        }
+        // Several parties in the dungeon: Swap hands the controls to the next party that can act.
+        if (Dungeon.Instance.Players.Count(t => t.GetComponent<PlayerController>().enabled) > 1 && DungeonButton(x, y - 3 * step, GameUI.IconTypes.Swap, KeyCode.None))
+            GameObject.Find("AdventureManager").GetComponent<TurnManager>().FocusNextPlayer(transform);
     }
 
     static bool DungeonButton(float x, float y, GameUI.IconTypes icon, KeyCode key)

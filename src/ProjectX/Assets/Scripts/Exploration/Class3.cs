@@ -36,18 +36,15 @@ public class Staircase : InteractiveObject
         if (choice == "Climb")
         {
             GridTransform p = Dungeon.Instance.GetActivePlayer().GetComponent<GridTransform>();
-            Point currentPoint = p.Position;
             Point destinationPoint = new Point((int)Destination.x, (int)Destination.z);
 
-            int currentFloor = Dungeon.Instance.GetTowerFloorIndex(currentPoint);
             int destinationFloor = Dungeon.Instance.GetTowerFloorIndex(destinationPoint);
 
             Dungeon.Instance.ActivateFloor(destinationFloor);
             Debug.Log("Climb to " + Destination);
             m_grid.MoveTo(p, p.Position, destinationPoint);
-            // another party may still stand on the floor left behind
-            if (!Dungeon.Instance.Players.Exists(t => Dungeon.Instance.GetTowerFloorIndex(t.GetComponent<GridTransform>().Position) == currentFloor))
-                Dungeon.Instance.DeactivateFloor(currentFloor);
+            // the floors where parties stand stay active: the one left behind too while another party is there
+            Dungeon.Instance.SetActiveFloors();
 
             p.transform.position = new Vector3(Destination.x, 0, Destination.z);
         }
