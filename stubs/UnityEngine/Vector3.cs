@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: a 3D vector.
 using System;
+using System.Globalization;
 
 namespace UnityEngine
 {
@@ -97,6 +98,11 @@ namespace UnityEngine
         public static Vector3 operator /(Vector3 a, float d)
         {
             return new Vector3(a.x / d, a.y / d, a.z / d);
+        }
+
+        public override string ToString()
+        {
+            return string.Format(CultureInfo.InvariantCulture, "({0:F1}, {1:F1}, {2:F1})", x, y, z);
         }
     }
 }

@@ -38,8 +38,13 @@ public class DungeonTests : NewGameTest
     static WorldParty NewParty(Point at)
     {
         Party party = new Party(6);
-        party.AddToParty(Character.CreatePlayer(ClassManager.Instance.FindClass("Fighter"), 1, null, PortraitManager.Instance.CreateSettings("Human", "Male")), 0);
+        party.AddToParty(Fighter(), 0);
         return World.AssembleParty(party, at);
+    }
+
+    static Character Fighter()
+    {
+        return Character.CreatePlayer(ClassManager.Instance.FindClass("Fighter"), 1, null, PortraitManager.Instance.CreateSettings("Human", "Male"));
     }
 
     // A dungeon of the type next to the home town (or the given one), the party routed onto it, its dialog's Enter.
@@ -242,6 +247,9 @@ public class DungeonTests : NewGameTest
     [Fact]
     public void EachMoveTurnOrWaitIsATurnAndMonstersWander()
     {
+        // A party of six: the fifth and sixth portraits leave strafe left and back free.
+        Party.Party.AddToParty(Fighter());
+        Party.Party.AddToParty(Fighter());
         Enter("Cave");
         TurnCounter turns = new GameObject("Counter").AddComponent<TurnCounter>();
         Point start = At.Position;
@@ -262,6 +270,9 @@ public class DungeonTests : NewGameTest
         Assert.Equal(TurnManager.TurnModes.Interact, Turns.Mode);
         Button(138, 188);
         Assert.Equal(TurnManager.TurnModes.Adventure, Turns.Mode);
+        Button(298, Forward); // turned right, the open side is on the left
+        Button(218, Back);    // strafe left
+        Assert.Equal(ahead, At.Position);
 
         var before = Find<MonsterWander>().Select(m => m.GetComponent<GridTransform>()).ToDictionary(g => g, g => g.Position + " " + g.Direction);
         int actions = turns.Player;
@@ -270,7 +281,7 @@ public class DungeonTests : NewGameTest
         Assert.Equal(actions + 4, turns.Player);
         Assert.Equal(new[] { turns.Player, turns.Player, turns.Player }, new[] { turns.Begin, turns.Update, turns.End });
         Assert.Contains(before, m => m.Value != m.Key.Position + " " + m.Key.Direction);
-        Assert.Equal(start, At.Position);
+        Assert.Equal(ahead, At.Position);
     }
 
     [Fact]

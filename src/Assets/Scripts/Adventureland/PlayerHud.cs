@@ -96,24 +96,26 @@ public class PlayerHud : MonoBehaviour
         }
     }
 
+    // While the dungeon controls stand at the bottom right, the members after the fourth stand in a second row above the first, at the left.
     void DrawProfiles()
     {
         bool selecting = Mode == PlayerHudMode.SelectPlayer || Mode == PlayerHudMode.Target;
-        float x = GameUI.ButtonSpacing;
+        bool battle = InBattle, twoRows = Mode == PlayerHudMode.Default && Game.CurrentMode == GameMode.Adventure && UIManager.CurrentDialog == null && !battle;
         int i = 0;
         foreach (Creature c in Party.Members)
         {
             bool enabled = Mode != PlayerHudMode.Disable && (!selecting || CanPlayerSelect == null || (c != null && CanPlayerSelect(c)));
             GameUI.ProfileButtonMode opt = selecting || c == m_selected ? GameUI.ProfileButtonMode.Normal : GameUI.ProfileButtonMode.NormalDark;
-            if (InBattle ? GameUI.DrawBattleProfile(c as Character, (i % 2) * (320f - GameUI.BattleProfileWidth), (i / 2) * GameUI.BattleProfileHeight, enabled)
-                : GameUI.DrawProfile(c as Character, x, 240f - GameUI.ButtonSpacing - GameUI.ProfileHeight, opt, enabled))
+            int row = twoRows && i >= 4 ? 1 : 0;
+            if (battle ? GameUI.DrawBattleProfile(c as Character, (i % 2) * (320f - GameUI.BattleProfileWidth), (i / 2) * GameUI.BattleProfileHeight, enabled)
+                : GameUI.DrawProfile(c as Character, GameUI.ButtonSpacing + (i - 4 * row) * (GameUI.ProfileWidth + GameUI.ButtonSpacing),
+                    240f - (row + 1) * (GameUI.ButtonSpacing + GameUI.ProfileHeight), opt, enabled))
             {
                 if (selecting)
                     OnPlayerSelected(c);
                 else
                     m_selected = (Character)c;
             }
-            x += GameUI.ProfileWidth + GameUI.ButtonSpacing;
             ++i;
         }
     }
