@@ -47,16 +47,17 @@ public class PlayerHud : MonoBehaviour
         if (m_selected == null || !Party.ActiveMembers.Contains(m_selected))
             m_selected = Party.Leader as Character;
 
-        DrawProfiles();
+        // In an adventure the menu and the controls are off while a dialog is open or a battle runs (it has its own menus).
+        bool menu = Mode == PlayerHudMode.Default && !((Game.CurrentMode == GameMode.Adventure && UIManager.CurrentDialog != null) || InBattle);
+        bool controls = menu && Game.CurrentMode == GameMode.Adventure;
+        DrawProfiles(controls);
 
         switch (Mode)
         {
             case PlayerHudMode.Default:
-                // In an adventure the menu and the controls are off while a dialog is open or a battle runs (it has its own menus).
-                if ((Game.CurrentMode == GameMode.Adventure && UIManager.CurrentDialog != null) || InBattle)
-                    break;
-                DrawMenu();
-                if (Game.CurrentMode == GameMode.Adventure)
+                if (menu)
+                    DrawMenu();
+                if (controls)
                     DrawDungeonControls();
                 break;
             case PlayerHudMode.Inventory:
@@ -97,17 +98,16 @@ public class PlayerHud : MonoBehaviour
     }
 
     // While the dungeon controls stand at the bottom right, the members after the fourth stand in a second row above the first, at the left.
-    void DrawProfiles()
+    void DrawProfiles(bool twoRows)
     {
         bool selecting = Mode == PlayerHudMode.SelectPlayer || Mode == PlayerHudMode.Target;
-        bool battle = InBattle, twoRows = Mode == PlayerHudMode.Default && Game.CurrentMode == GameMode.Adventure && UIManager.CurrentDialog == null && !battle;
         int i = 0;
         foreach (Creature c in Party.Members)
         {
             bool enabled = Mode != PlayerHudMode.Disable && (!selecting || CanPlayerSelect == null || (c != null && CanPlayerSelect(c)));
             GameUI.ProfileButtonMode opt = selecting || c == m_selected ? GameUI.ProfileButtonMode.Normal : GameUI.ProfileButtonMode.NormalDark;
             int row = twoRows && i >= 4 ? 1 : 0;
-            if (battle ? GameUI.DrawBattleProfile(c as Character, (i % 2) * (320f - GameUI.BattleProfileWidth), (i / 2) * GameUI.BattleProfileHeight, enabled)
+            if (InBattle ? GameUI.DrawBattleProfile(c as Character, (i % 2) * (320f - GameUI.BattleProfileWidth), (i / 2) * GameUI.BattleProfileHeight, enabled)
                 : GameUI.DrawProfile(c as Character, GameUI.ButtonSpacing + (i - 4 * row) * (GameUI.ProfileWidth + GameUI.ButtonSpacing),
                     240f - (row + 1) * (GameUI.ButtonSpacing + GameUI.ProfileHeight), opt, enabled))
             {
