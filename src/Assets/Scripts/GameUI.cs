@@ -435,7 +435,7 @@ public class GameUI : MonoBehaviour
 
         if ((buttonMode & ProfileButtonMode.DarkenedFG) == ProfileButtonMode.DarkenedFG)
         {
-            GUI.color = Instance.PortraitInactiveTintBG;
+            GUI.color = Instance.PortraitInactiveTintFG;
         }
 
         if (c.PortraitTexture == null)
@@ -557,7 +557,7 @@ public class GameUI : MonoBehaviour
 
         DrawPercentBar((float)c.Stats.HP / (float)c.Stats.MaxHP, HPFull, HPEmpty, new Rect(x, y + ProfileImageHeight, BattleProfileWidth, barHeight));
 
-        DrawPercentBar((float)c.Stats.MP / (float)c.Stats.MaxMP, new Color(0.1f, 0.1f, 1.0f), new Color(0.05f, 0.05f, 0.2f), new Rect(x, y + ProfileImageHeight + barHeight, BattleProfileWidth, barHeight));
+        DrawPercentBar(c.Stats.MaxMP > 0 ? (float)c.Stats.MP / (float)c.Stats.MaxMP : 0.0f, new Color(0.1f, 0.1f, 1.0f), new Color(0.05f, 0.05f, 0.2f), new Rect(x, y + ProfileImageHeight + barHeight, BattleProfileWidth, barHeight));
 
         GUI.color = Color.white;
         GUI.contentColor = Color.white;

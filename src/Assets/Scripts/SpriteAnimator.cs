@@ -58,8 +58,8 @@ public class SpriteAnimator : MonoBehaviour
         }        
         else
         {
-            int frame = Mathf.FloorToInt(m_current.Time / m_current.Animation[0].FrameRate);
-            frame = Mathf.Clamp(frame, 0, m_current.Animation[0].NumFrames - 1);
+            int frame = Mathf.FloorToInt(m_current.Time / m_current.Animation[m_direction].FrameRate);
+            frame = Mathf.Clamp(frame, 0, m_current.Animation[m_direction].NumFrames - 1);
             if (frame != m_current.Frame)
             {
                 m_current.Frame = frame;
@@ -118,7 +118,7 @@ public class SpriteAnimator : MonoBehaviour
         if (null == m_current.Next)
         {
             next.Time = startTime;
-            next.Frame = Mathf.FloorToInt(startTime / next.Animation[0].FrameRate);
+            next.Frame = Mathf.FloorToInt(startTime / next.Animation[m_direction].FrameRate);
         }
 
         m_current = next;

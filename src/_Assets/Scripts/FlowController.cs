@@ -111,7 +111,7 @@ public class FlowController : MonoBehaviour
                 m_audioSources[m_currentSource].volume = 1f - timer;
             }
             m_audioSources[m_nextSource].volume = timer;
-            yield return new WaitForSeconds(0.1f);
+            yield return null;
         }
         m_currentSource = m_nextSource;
         m_nextSource = -1;

@@ -53,11 +53,11 @@ public class GoogleAnalytics : MonoBehaviour
 
     private void LogEventInternal(string eventName, string label, string param)
     {
-	    string url = string.Format( "http://belberio.com/test/event2.php?ver={0}&id={1}&event={2}", Instance.AppVersion, Instance.m_sessionId, eventName );
+	    string url = string.Format( "http://belberio.com/test/event2.php?ver={0}&id={1}&event={2}", Instance.AppVersion, Instance.m_sessionId, System.Uri.EscapeDataString(eventName) );
         if (string.Empty != label)
-            url += "&label=" + label;
+            url += "&label=" + System.Uri.EscapeDataString(label);
         if (string.Empty != param)
-            url += "&param=" + param;
+            url += "&param=" + System.Uri.EscapeDataString(param);
 
         Debug.LogWarning(url);
 

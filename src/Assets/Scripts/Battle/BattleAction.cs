@@ -47,6 +47,11 @@ public class BattleAction : MonoBehaviour
         }
 
         m_length = Mathf.Max(m_length, MinLength);
+
+        if (m_length <= 0.0f)
+        {
+            Apply();
+        }
     }
 
     public virtual void Initialize(Creature actor, List<Creature> targets)

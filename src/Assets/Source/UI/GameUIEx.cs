@@ -231,7 +231,7 @@ public class GameUIEx : MonoBehaviour
 		}
 
 		bool hideScrolling = false;
-		hideScrolling = hideScrolling || inventory.Count <= numItemsOnPage && (options & ListOptions.AutoHideScrollBar) == 0;
+		hideScrolling = hideScrolling || inventory.Count <= numItemsOnPage && (options & ListOptions.AutoHideScrollBar) != 0;
 		hideScrolling = hideScrolling || (options & ListOptions.NoScrollBar) != 0;
 
 		if (hideScrolling)
