@@ -478,9 +478,11 @@ public class Dungeon : MonoBehaviour
                         map[p1].ClearDoor(opp);
                         ndoor.Edges[0].Edges.Remove(ndoor);
                         ndoor.Edges[1].Edges.Remove(ndoor);
+                        int index = map.Graph.CollapsedNodes.IndexOf(ndoor);
                         map.Graph.CollapsedNodes.Remove(ndoor);
 
-                        i--;
+                        if (index >= 0 && index <= i)
+                            i--;
                     }
                 }
             }
@@ -1156,7 +1158,11 @@ public class Dungeon : MonoBehaviour
                             break;
                         default:
                             Debug.LogError("Bad object " + type);
-                            return;
+                            while (reader.MoveToContent() != XmlNodeType.EndElement)
+                                reader.Skip();
+                            reader.ReadEndElement();
+                            reader.MoveToContent();
+                            continue;
                     }
                 }
 
@@ -1787,7 +1793,7 @@ public class Dungeon : MonoBehaviour
             if (triggers[trigger] == -1)
             {
                 // This is an exit door, because our id isn't in the set of active stairs
-                Destroy(d.gameObject);
+                DestroyImmediate(d.gameObject);
             }
             else
             {
@@ -1831,7 +1837,7 @@ public class Dungeon : MonoBehaviour
                 int upFloor = keyed[tower];
 
                 // And a random neighbor 
-                int neigh = (Random.Range(1, NumTowers-1) + tower) % NumTowers;
+                int neigh = (Random.Range(1, NumTowers) + tower) % NumTowers;
 
                 int downFloor = keyed[neigh];
                 // Special case on boss floors to be one floor less than base

@@ -49,6 +49,28 @@ namespace UnityEngine
             return new Quaternion(-rotation.x / norm, -rotation.y / norm, -rotation.z / norm, rotation.w / norm);
         }
 
+        public static Quaternion Slerp(Quaternion a, Quaternion b, float t)
+        {
+            t = Mathf.Clamp01(t);
+            float cos = a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
+            if (cos < 0f)
+            {
+                // The shorter way round.
+                b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
+                cos = -cos;
+            }
+            float wa = 1f - t;
+            float wb = t;
+            if (cos < 0.9999f)
+            {
+                float angle = (float)Math.Acos(cos);
+                float sin = (float)Math.Sin(angle);
+                wa = (float)Math.Sin(wa * angle) / sin;
+                wb = (float)Math.Sin(wb * angle) / sin;
+            }
+            return new Quaternion(wa * a.x + wb * b.x, wa * a.y + wb * b.y, wa * a.z + wb * b.z, wa * a.w + wb * b.w);
+        }
+
         public static Quaternion LookRotation(Vector3 forward)
         {
             Vector3 z = Vector3.Normalize(forward);

@@ -59,5 +59,12 @@ public class ComponentsTests : NewGameTest
         Engine.Run(300); // a new dungeon every 10 units of 1/30 a frame
         Assert.NotEqual(first, Camera.main.transform.position);
         Assert.NotSame(map, dungeon.GetFloor(0, 0));
+
+        // With a speed the camera circles the centre at its height.
+        Camera.main.GetComponent<CameraOrbiter>().Speed = 1f;
+        Vector3 at = Camera.main.transform.position;
+        Engine.Run(2);
+        Assert.NotEqual(at, Camera.main.transform.position);
+        Assert.Equal(at.y, Camera.main.transform.position.y);
     }
 }

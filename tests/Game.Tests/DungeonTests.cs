@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.IO;
 using System.Reflection;
+using System.Text.RegularExpressions;
+using System.Xml;
 using DungeonGenerator;
 using UnityEngine;
 using Xunit;
@@ -256,8 +259,17 @@ public class DungeonTests : NewGameTest
         GridDirection facing = At.Direction;
         Button(258, Back);
         Assert.Equal(start, At.Position);
-        Button(218, Forward);
+        // The turn is animated: on the way the party faces between its old and new heading.
+        Vector3 heading = Player.forward;
+        Engine.Click(218, Forward);
+        List<Vector3> turning = new List<Vector3>();
+        for (int i = 0; i < 20; ++i)
+        {
+            Engine.Frame();
+            turning.Add(Player.forward);
+        }
         Assert.Equal((GridDirection)(((int)facing + 1) % 4), At.Direction);
+        Assert.Contains(turning, f => Vector3.Dot(f, heading) > 0.5f && Vector3.Dot(f, Player.forward) > 0.5f);
         Assert.Equal(start, At.Position);
 
         FaceOpenSide();
@@ -448,6 +460,19 @@ public class DungeonTests : NewGameTest
     }
 
     [Fact]
+    public void TheArtifactPillarKeepsItsArtifactFromAPartyWithoutTheRequiredItem()
+    {
+        Enter("Cave");
+        ArtifactPillar pillar = StepOnto<ArtifactPillar>(Dungeon.Style.Artifact.name);
+        Item key = ScriptableObject.CreateInstance<Item>();
+        key.BaseName = "Key";
+        pillar.RequiredItems.Add(key);
+        Button(Second, DialogRow);
+        Assert.Null(UIManager.CurrentDialog);
+        Assert.True(pillar != null);
+    }
+
+    [Fact]
     public void AMapJammerJamsTheMapUntilBroken()
     {
         Enter("Cave");
@@ -550,6 +575,38 @@ public class DungeonTests : NewGameTest
         Assert.Equal(GameMode.Adventure, Game.CurrentMode);
         Assert.Equal(before, Snapshot());
         Assert.Equal(explored, Dungeon.GetComponent<BlockGridManager>().Visibility);
+    }
+
+    [Fact]
+    public void ASavedObjectThatTheStyleLacksIsSkippedAndTheRestLoads()
+    {
+        // The save's first dynamic object is renamed to a part that the style lacks: it is left out, the rest loads.
+        Enter("Cave");
+        Func<string> levels = () => string.Join(",", Dungeon.GetComponentsInChildren<MonsterWander>()
+            .SelectMany(m => m.GetComponent<PartyComponent>().Party.Members).Select(c => c.Name + " " + c.Level));
+        List<string> before = Snapshot().Split('\n').ToList();
+        string monsters = levels();
+        StringWriter saved = new StringWriter();
+        Dungeon.SaveDungeon(new XmlTextWriter(saved), true);
+        Regex first = new Regex("(<DynamicObject [^>]*type=\")[^\"]+");
+        Dungeon.LoadDungeon(new XmlTextReader(new StringReader(first.Replace(saved.ToString(), "$1Statue", 1))));
+
+        List<string> after = Snapshot().Split('\n').ToList();
+        Assert.Equal(before.Count - 1, after.Count);
+        Assert.Subset(new HashSet<string>(before), new HashSet<string>(after));
+        Assert.Equal(monsters, levels());
+    }
+
+    [Fact]
+    public void TheKeysOfTheTripleTowersStairsLieInEitherNeighbouringTower()
+    {
+        Enter("TripleTowers", 3);
+        // The locked stairs up, and the tower of each one's key counted from the stairs' tower.
+        Staircase[] up = Dungeon.GetComponentsInChildren<Staircase>()
+            .Where(s => s.Locked && Dungeon.GetFloorIndex(s.Destination) > Dungeon.GetFloorIndex(s.transform.position)).ToArray();
+        Switch[] keys = Dungeon.GetComponentsInChildren<Switch>();
+        var offsets = up.Select(s => (Dungeon.GetTowerIndex(keys.Single(k => k.TriggerId == s.TriggerId).transform.position) - Dungeon.GetTowerIndex(s.transform.position) + 3) % 3);
+        Assert.Equal(new[] { 1, 2 }, offsets.Distinct().OrderBy(o => o));
     }
 
     [Fact]

@@ -66,7 +66,7 @@ public class Treasure : InteractiveObject
                 Debug.Log("Chest Opened " + transform.position);
                 SetState(true);
                 m_turnManager.ShowReward("Treasure!", m_resources, m_items.Items, 0);
-                this.audio.PlayOneShot(this.SoundOpened);
+                SoundManager.Instance.PlaySound(this.SoundOpened);
                 Game.TreasureFound();
                 Destroy(this.gameObject);
             }

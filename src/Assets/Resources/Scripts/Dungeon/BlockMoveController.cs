@@ -85,7 +85,7 @@ public class BlockMoveController : MonoBehaviour
 		if(IsMoving()) {
 			m_timer = Mathf.Max(0.0f, m_timer - Time.deltaTime);
 			transform.position = IsMoving() ? Vector3.Lerp(m_fromPosition, m_toPosition, 1.0f - m_timer / MoveTime) : m_toPosition;
-			transform.rotation = IsMoving() ? m_fromRotation : m_toRotation;
+			transform.rotation = IsMoving() ? Quaternion.Slerp(m_fromRotation, m_toRotation, 1.0f - m_timer / MoveTime) : m_toRotation;
 		}
 	}
 }

@@ -27,7 +27,7 @@ public class ArtifactPillar : AdventureDialog
 	}
 
 	protected override void Choice(string choice) {
-		if (choice == "Yes") {
+		if (choice == "Yes" && HasRequiredItems()) {
 			foreach (Item item in RequiredItems)
 			{
 				Game.Inventory.Items.RemoveAll(i => i.BaseName == item.BaseName);

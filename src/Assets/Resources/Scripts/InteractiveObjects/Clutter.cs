@@ -44,7 +44,7 @@ public class Clutter : ClickableObject
 		float rGold = UnityEngine.Random.Range(baseGold * (1.0f - randomness), baseGold * (1.0f + randomness));
 		m_resources = new TownResources() {
 			Gold = (int)rGold,
-			Crystal = Mathf.CeilToInt(BaseResources.Crystal + BaseResources.Crystal * ResourcesPerLevel),
+			Crystal = Mathf.CeilToInt(BaseResources.Crystal + BaseResources.Crystal * ResourcesPerLevel * level),
 		};
 		m_items = new ItemList();
 		if(Items.Count > 0) {

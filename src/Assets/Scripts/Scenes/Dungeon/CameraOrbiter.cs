@@ -13,7 +13,8 @@ public class CameraOrbiter : MonoBehaviour
 		Dungeon dungeon = GameObject.Find("Dungeon").GetComponent<Dungeon>();
 		Height = Mathf.Max(dungeon.Width, dungeon.Height);
 
-		transform.LookAt(Target);
 		transform.position = Target + new Vector3(Distance * Mathf.Sin(m_timer * Speed), Height, Distance * Mathf.Cos(m_timer * Speed));
+		transform.LookAt(Target);
+		m_timer += Time.deltaTime;
 	}
 }

@@ -20,7 +20,7 @@ public class Fountain : AdventureDialog
         Title = "Magic Fountain";
         Text = "You have found a magic fountain, the liquid has a strange glow.\n\nDo you drink from it?";
 
-        m_hue = UnityEngine.Random.value;
+        m_hue = UnityEngine.Random.value * 360.0f;
 
         m_waterMaterial = transform.GetChild(0).renderer.materials[1];
 

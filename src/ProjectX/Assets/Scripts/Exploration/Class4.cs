@@ -86,7 +86,7 @@ public class SummonTrap : Trap
                 foreach (Point o in neighbours2)
                 {
                     Point test = Dungeon.Instance.FloorToWorld(tower, floor, new Point(o.X, d.Height - 1 - o.Y));
-                    if (test != m_gridTransform.Position && m_grid.FindObjects(test) == null)
+                    if (test != m_gridTransform.Position && m_grid.FindObjects(test).Count == 0)
                     {
                         positions.Add(test);
                     }
