@@ -302,6 +302,22 @@ public class DungeonTests : NewGameTest
         Assert.Contains(monster.gameObject, Turns.BattleManager.EnemyObjects);
     }
 
+    [Fact]
+    public void AnItemThatDoesNotInteractLetsTheTurnEnd()
+    {
+        Enter("Cave");
+        FaceOpenSide();
+        GameObject rubble = new GameObject("Rubble");
+        rubble.layer = (int)GameManager.Layers.Item;
+        GridTransform cell = rubble.AddComponent<GridTransform>();
+        cell.Position = Ahead;
+        Dungeon.GetComponent<BlockGridManager>().Register(cell);
+        TurnCounter turns = new GameObject("Counter").AddComponent<TurnCounter>();
+        Button(258, Forward);
+        Assert.Equal(cell.Position, At.Position);
+        Assert.Equal(1, turns.End);
+    }
+
     // Onto a cell, as the stairs move a party.
     static void MoveParty(Point cell)
     {

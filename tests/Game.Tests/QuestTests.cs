@@ -206,6 +206,22 @@ public class QuestTests : NewGameTest
     }
 
     [Fact]
+    public void AStageWhoseTurnsRunOutFailsItsQuest()
+    {
+        Point home = World.Towns.First().Position;
+        var hunt = (MultiStageQuest)QuestType.CreateQuest(QuestType.FindType("Treasure Hunt"), home, home);
+        hunt.Stages.Add(QuestType.CreateQuest(QuestType.FindType("Clear in Time"), home, home));
+        hunt.Stages.Add(QuestType.CreateQuest(QuestType.FindType("Follow the Map"), home, Party.Position));
+        QuestManager.CreateQuest(hunt);
+        for (int i = 0; i < 10; i++)
+        {
+            World.NextTurn();
+        }
+        Assert.Contains(MessageLog.Messages, m => m.Text == "Failed Quest: " + hunt.Stages[0].Description);
+        Assert.DoesNotContain(hunt, QuestManager.Instance.Quests);
+    }
+
+    [Fact]
     public void QuestLogListsTheQuestsExpandsOneAndCloses()
     {
         Click(298, 98);

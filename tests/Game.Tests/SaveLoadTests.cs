@@ -189,6 +189,21 @@ public class SaveLoadTests : NewGameTest
     }
 
     [Fact]
+    public void ASaveWhoseBuildingTypeIsNoLongerDefinedIsNotLoaded()
+    {
+        SaveFromMenu(1);
+        PlayerPrefs.SetString("game_1.game", PlayerPrefs.GetString("game_1.game").Replace("<string>EmptyLot</string>", "<string>Old Lot</string>"));
+        World world = Game.World;
+
+        Menu(118, 60);
+        Engine.Frame();
+
+        Assert.Same(world, Game.World);
+        EndTurn();
+        Assert.Equal(1, Game.World.Turn);
+    }
+
+    [Fact]
     public void AFailedLoadAtTheStartLeavesNoGameAndDoesNotThrow()
     {
         PlayerPrefs.DeleteKey("game_3.game");

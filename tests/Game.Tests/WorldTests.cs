@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -205,6 +206,17 @@ public class WorldTests : NewGameTest
     {
         for (int i = 0; i < 20; ++i)
             Assert.True(World.Tiles.IsPointValid(World.FindEmptyTile(new Point(0, 0), 6)));
+    }
+
+    [Fact]
+    public void ATownWonWhileAPartySeesItsTilesOwnsThemAfterTheTurn()
+    {
+        CapturableTown outpost = World.Towns.OfType<CapturableTown>().First();
+        Party.Position = World.Terrain.Neighbours(outpost.Position).First(n => World.FindObject(n) == null);
+        outpost.Owned = true;
+        World.NextTurn();
+        TileMap overlay = (TileMap)typeof(World).GetField("Overlay", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(World);
+        Assert.All(World.Terrain.Neighbours(outpost.Position), p => Assert.Equal(3, overlay[p])); // OverlayTiles.Owned
     }
 
     [Fact]

@@ -340,7 +340,7 @@ public class TurnManager : MonoBehaviour
 					foreach (GameObject obj in objects)
 					{
 						InteractiveObject io = obj.GetComponent<InteractiveObject>();
-						if(io.Interact (player.gameObject))
+						if(null != io && io.Interact (player.gameObject))
 						{
 							SetFocusPlayer(player);
 							if(EnableLogging)

@@ -119,7 +119,7 @@ public class Building : IXmlSerializable
 			Type = BuildingType.FindType(buildingName);
 			if(null == Type)
 			{
-				Debug.LogError("Unknown building type " + buildingName);
+				throw new XmlException("Unknown building type " + buildingName);
 			}
 			Level = reader.Read<int>();
 			ConstructionDay = reader.Read<int>();

@@ -459,7 +459,7 @@ public class World
 
     public void RemoveShroud(Point center, int radius, bool owned)
     {
-        if (Overlay[center] < (byte)OverlayTiles.Visible) {
+        if (Overlay[center] < (owned ? (byte)OverlayTiles.Owned : (byte)OverlayTiles.Visible)) {
             Overlay[center] = owned ? (byte)OverlayTiles.Owned : (byte)OverlayTiles.Visible;
             TileState[center.X + Width * center.Y] = (byte)WorldTileState.Visible;
         }

@@ -35,6 +35,12 @@ public class MultiStageQuest : Quest
 		base.NextTurn();
 
 		Stages[CurrentStage].NextTurn();
+
+		// a stage can only end during a turn by failing (its time ran out), and so the quest fails
+		if (Stages[CurrentStage].Completed)
+		{
+			Completed = true;
+		}
 	}
 
 	void NextStage()
