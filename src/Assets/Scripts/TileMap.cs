@@ -201,7 +201,7 @@ public class TileMap : ITileMap
         int dx = world.X - cx;  // difference to tile center
         int dy = cy - world.Y;  // difference to tile center
 
-        float k = gh / gw;
+        float k = (float)gh / gw;
 
         if(dx < 0) 
         {

@@ -175,7 +175,7 @@ public class WorldUI : MonoBehaviour
 
                 if (m_viewPoints[0] == null)
                 {
-                    m_viewPoints.Clear();
+                    m_viewPoints.RemoveAt(0);
                 }
             }
             else

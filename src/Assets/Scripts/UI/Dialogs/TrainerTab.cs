@@ -30,6 +30,8 @@ public class TrainerTab : BuildingTab
             Character c = SelectPartyMember(px, py);
             if (c != null)
                 PlayerSelected(c);
+            else if (GameUI.Button(TabRegion.width / 2 - GameUI.ButtonWidth / 2, TabRegion.height - GameUI.ButtonHeight - GameUI.ButtonSpacing, GameUI.IconTypes.Cancel))
+                PlayerSelectCanceled();
             GameUI.EndGroup();
         }
         else
@@ -61,7 +63,7 @@ public class TrainerTab : BuildingTab
         {
             var character = i < InteractingParty.Members.Count ? InteractingParty.Members[i] as Character : null;
 
-            float y = partyY + (i / 2) * (GameUI.ProfileWidth + GameUI.ProfilePadding);
+            float y = partyY + (i / 2) * (GameUI.ProfileHeight + GameUI.ProfilePadding);
             float x = partyX + (i % 2) * (GameUI.ProfileWidth + GameUI.ProfilePadding);
 
             GameUI.ProfileButtonMode mode = GameUI.ProfileButtonMode.Both;
@@ -78,6 +80,8 @@ public class TrainerTab : BuildingTab
     {
         Comparison<TrainerSkill> skillComparer = delegate(TrainerSkill x, TrainerSkill y)
         {
+            if (column.Name == "Cost")
+                return mode == SortMode.Ascending ? x.Cost.CompareTo(y.Cost) : y.Cost.CompareTo(x.Cost);
             if (mode == SortMode.Ascending)
                 return String.Compare(ColumnFormatter(column, x), ColumnFormatter(column, y));
             else

@@ -55,6 +55,8 @@ public class TrainerUI : MonoBehaviour
     {
         Comparison<TrainerSkill> skillComparer = delegate(TrainerSkill x, TrainerSkill y)
         {
+            if (column.Name == "Cost")
+                return mode == SortMode.Ascending ? x.Cost.CompareTo(y.Cost) : y.Cost.CompareTo(x.Cost);
             if (mode == SortMode.Ascending)
                 return String.Compare(ColumnFormatter(column, x), ColumnFormatter(column, y));
             else
