@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -55,5 +56,30 @@ public class PortraitTests : NewGameTest
         Assert.Equal(1f, centre.a);
         settings.PrimaryColor = PortraitGenerator.GetPrimaryColors(settings).First(c => c != settings.PrimaryColor);
         Assert.NotEqual(centre, Pixel(PortraitGenerator.GeneratePortrait(settings), 20, 20));
+    }
+
+    // A part's variations are those of the portrait's gender, each once; a part the atlas lacks is left out.
+    [Fact]
+    public void VariationsFollowTheGenderAndAMissingPartIsLeftOut()
+    {
+        FieldInfo cache = typeof(PortraitGenerator).GetField("s_parts", BindingFlags.NonPublic | BindingFlags.Static);
+        TextureAtlas atlas = GameUI.PortraitAtlas;
+        atlas.Entries = atlas.Entries.Concat(new[] { "0", "1" }.Select(v => new TextureAtlasEntry { Name = "Human_Female_Hair_" + v })).ToArray();
+        cache.SetValue(null, null);
+        try
+        {
+            Assert.Equal(new[] { "0" }, PortraitGenerator.GetPartVariation(atlas, new PortraitSettings { Race = "Human", Gender = "Male" }, "Hair"));
+            Assert.Equal(new[] { "0", "1" }, PortraitGenerator.GetPartVariation(atlas, new PortraitSettings { Race = "Human", Gender = "Female" }, "Hair"));
+        }
+        finally
+        {
+            cache.SetValue(null, null);
+        }
+
+        PortraitSettings settings = PortraitManager.Instance.CreateSettings("Human", "Male");
+        settings.Parts.Last().Variation = "9";
+        Texture2D portrait = PortraitGenerator.GeneratePortrait(settings);
+        settings.Parts.RemoveAt(settings.Parts.Count - 1);
+        Assert.Equal(PortraitGenerator.GeneratePortrait(settings).GetPixels(), portrait.GetPixels());
     }
 }

@@ -90,11 +90,10 @@ public class PortraitGenerator
 
                 foreach (var n in GetPartNames(r))
                 {
-                    var partList = new List<string>();
-                    genderDict[n] = partList;
-
                     foreach (var g in genders)
                     {
+                        var partList = new List<string>();
+                        genderDict[g + "_" + n] = partList;
                         var prefix = r + "_" + g + "_" + n + "_";
 
                         foreach (var te in atlas.Entries)
@@ -111,7 +110,7 @@ public class PortraitGenerator
         }
 
 
-        return s_parts[settings.Race][part];
+        return s_parts[settings.Race][settings.Gender + "_" + part];
     }
 
     static Dictionary<string, ColorGradient> s_hairColors;
@@ -323,6 +322,7 @@ public class PortraitGenerator
                 if (te == null)
                 {
                     Debug.Log("Not found " + name);
+                    continue;
                 }
 
                 if (settings.Race == "Lizard" || settings.Race == "Golem")
