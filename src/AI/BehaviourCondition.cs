@@ -12,7 +12,7 @@ public class BehaviourCondition
     public BehaviourCondition() { }
 
     private int HpPercent(Creature c) { return 100 * c.Stats.HP / c.Stats.MaxHP; }
-    private int MpPercent(Creature c) { return 100 * c.Stats.MP / c.Stats.MaxMP; }
+    private int MpPercent(Creature c) { return c.Stats.MaxMP == 0 ? 0 : 100 * c.Stats.MP / c.Stats.MaxMP; }
     private int ConditionPercent(BehaviourConditionRequirement cnd)
     {
         switch (cnd)

@@ -69,7 +69,7 @@ public class MonsterBehaviour : ScriptableObject
             }
             else
             {
-                targets.Add(allies.FromArray());
+                targets.Add(allies.Where(c => c.Status == CreatureStatus.Alive).FromArray());
             }
         }
         else
@@ -80,7 +80,7 @@ public class MonsterBehaviour : ScriptableObject
             }
             else
             {
-                targets.Add(enemies.FromArray());
+                targets.Add(enemies.Where(c => c.Status == CreatureStatus.Alive).FromArray());
             }
         }
 

@@ -297,6 +297,35 @@ public class BattleTests : NewGameTest
         Assert.Empty(fighter.Buffs);
     }
 
+    // A random-target skill hits a living creature, a hero's pick or a monster's; a monster with no MP weighs its
+    // magic conditions (the cultist's Mana Leech at a quarter of its MP) as at none.
+    [Fact]
+    public void RandomTargetsAreLivingAndAMonsterWithoutMpStillChooses()
+    {
+        EnterCave();
+        Toughen(0);
+        foreach (Character h in Heroes.ActiveMembers)
+            h.TeachSkill((Skill)Resources.Load("Skills/Monster/Mana Leech", typeof(Skill)), false);
+        List<Creature> m = Monsters(Meet("Goblin", "Cultist"));
+        m[0].Stats.HP = 0;
+        Hero("Mage").Stats.HP = 0;
+        Hero("Priest").Stats.HP = 0;
+        m[1].Stats.MaxMP = 0;
+        m[1].Stats.MP = 0;
+        string log = Log(() =>
+        {
+            for (int i = 0; i < 12 && NextTurn() != null; ++i)
+                UseSkill(Active, "Mana Leech");
+            Engine.Run(20);
+        });
+        Assert.DoesNotContain("[Exception]", log);
+        Assert.Equal(12, Regex.Matches(log, @"\[Message\] \w+ absorbs \d+ MP from Cultist").Count);
+        Assert.DoesNotContain("MP from Goblin", log);
+        int leeches = Regex.Matches(log, @"Mana Leech \(MonsterBehaviour\)").Count;
+        Assert.True(leeches > 0);
+        Assert.Equal(leeches, Regex.Matches(log, @"\[Message\] Cultist absorbs").Count);
+    }
+
     [Fact]
     public void VictoryGivesXpGoldAndFameThenTheLevelUpDialog()
     {
@@ -412,8 +441,8 @@ public class BattleTests : NewGameTest
     }
 
     // Rules on the battle's paths: resistance scales damage, healing stops at MaxHP; an item's skill speaks for its
-    // user; a sprite asked for an animation its atlas lacks keeps the one it plays; Detect Monsters lasts
-    // Duration + DurationPerLevel * level.
+    // user; a sprite asked for an animation its atlas lacks keeps the one it plays, and one that lacks it from the
+    // side and rear plays the front's there; Detect Monsters lasts Duration + DurationPerLevel * level.
     [Fact]
     public void ResistanceItemMessagesMissingAnimationsAndDetectMonsters()
     {
@@ -438,6 +467,11 @@ public class BattleTests : NewGameTest
 
         SpriteAnimator sprite = UnityEngine.Object.FindSceneObjectsOfType(typeof(SpriteAnimator)).Cast<SpriteAnimator>().First();
         sprite.PlayAnimation("cast");
+        Assert.DoesNotContain("[Exception]", Log(() => Engine.Run(5)));
+        sprite.PrefixSide = "side ";
+        sprite.PrefixRear = "rear ";
+        sprite.PlayAnimation("attack", true);
+        sprite.transform.parent.GetComponent<BlockMoveController>().ForceDirectionImmediate(At.Direction);
         Assert.DoesNotContain("[Exception]", Log(() => Engine.Run(5)));
 
         ((Skill)Resources.Load("Skills/Detect Monsters", typeof(Skill))).Execute(null, 2, hero, new List<Creature> { hero });

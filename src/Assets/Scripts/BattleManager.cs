@@ -562,7 +562,7 @@ public class BattleManager : MonoBehaviour
 
                         List<Creature> targets = (isPlayer) ? Players : Monsters;
                         m_selectedTargets = new List<Creature>();
-                        m_selectedTargets.Add( RandomEx.FromArray( targets ) );
+                        m_selectedTargets.Add( RandomEx.FromArray( targets.Where( c => c.Status == CreatureStatus.Alive ) ) );
                         m_phase = BattlePhases.EnqueueAction;
                     }
                     else if( 0 != (m_selectedSkill.Targeting & SkillTargetingMode.All ))

@@ -132,8 +132,8 @@ public class SpriteAnimator : MonoBehaviour
         if (directional)
         {
             front = Texture.FindAnimation(PrefixFront + action);
-            side = Texture.FindAnimation(PrefixSide + action);
-            rear = Texture.FindAnimation(PrefixRear + action);
+            side = Texture.FindAnimation(PrefixSide + action) ?? front;
+            rear = Texture.FindAnimation(PrefixRear + action) ?? front;
             
         }
         else
