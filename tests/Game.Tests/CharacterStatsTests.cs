@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -46,8 +47,8 @@ public class CharacterStatsTests
         var a = hero.Attributes;
 
         Assert.False(string.IsNullOrEmpty(hero.Name));
-        Assert.InRange(a.Strength, 3, 15);
-        Assert.InRange(a.Will, 3, 15);
+        Assert.InRange(a.Strength, 3, 18);
+        Assert.InRange(a.Will, 3, 18);
         Assert.Equal(hero.BaseAttributes.Endurance, a.Endurance);
         Assert.Equal(20 + a.Endurance * 3 / 4, hero.Stats.MaxHP);
         Assert.Equal(5 + a.Will * 2 / 3, hero.Stats.MaxMP);
@@ -55,6 +56,22 @@ public class CharacterStatsTests
         Assert.Equal(2 + a.Agility * 2 / 3, hero.Stats.Defense);
         Assert.Equal(Mathf.FloorToInt(Mathf.Sqrt(a.Speed + a.Agility)), hero.Stats.Dodge);
         Assert.Equal(hero.Stats.MaxHP, hero.Stats.HP);
+    }
+
+    // Each attribute is three six-sided dice: 3 to 18.
+    [Fact]
+    public void NewAttributesRollThreeDiceOfSix()
+    {
+        UnityEngine.Random.seed = 1;
+        var cc = MakeClass("Fighter");
+        int[] rolls = Enumerable.Range(0, 50).SelectMany(i =>
+        {
+            var hero = MakeHero(cc);
+            return Enumerable.Range(0, 6).Select(j => hero.BaseAttributes.GetAttribute((global::Attribute)j));
+        }).ToArray();
+
+        Assert.All(rolls, r => Assert.InRange(r, 3, 18));
+        Assert.Contains(rolls, r => r > 15);
     }
 
     [Fact]

@@ -53,8 +53,8 @@ public class ItemTests
         Assert.Equal(2, loaded[0].StackCount);
         Assert.IsType<Weapon>(loaded[1]);
 
-        inventory.Remove(ItemGenerator.GenerateItem("Healing Vial"));
-        inventory.Remove(inventory[1]);
+        Assert.True(inventory.Remove(ItemGenerator.GenerateItem("Healing Vial")));
+        Assert.True(inventory.Remove(inventory[1]));
         Assert.Equal(1, vial.StackCount);
         Assert.Equal(2, inventory.Count);
         inventory.Remove(vial);

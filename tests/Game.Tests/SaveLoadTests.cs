@@ -175,6 +175,23 @@ public class SaveLoadTests : NewGameTest
         Assert.InRange(Game.Stats.TimePlayed, played, played + 1);
     }
 
+    // A save naming a skill that is no longer defined loads without it, and saves again.
+    [Fact]
+    public void ASkillNoLongerDefinedIsLeftOutOnLoad()
+    {
+        SaveFromMenu(1);
+        string save = PlayerPrefs.GetString("game_1.game");
+        Assert.Contains("<string>Power Strike</string>", save);
+        PlayerPrefs.SetString("game_1.game", save.Replace("<string>Power Strike</string>", "<string>Lost Strike</string>"));
+
+        StartWithLoad(1);
+
+        Character fighter = (Character)Game.World.Parties[0].Party.ActiveMembers.First(c => c.ClassName == "Fighter");
+        Assert.DoesNotContain(null, fighter.Skills);
+        SaveFromMenu(2);
+        Assert.DoesNotContain("Lost Strike", Saved(2));
+    }
+
     [Fact]
     public void AnEmptySlotShowsNothingAndCannotBeLoaded()
     {

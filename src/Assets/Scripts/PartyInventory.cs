@@ -94,6 +94,7 @@ public class PartyInventory : IEnumerable<Item>
                 {
                     return Items.Remove(existingItem);
                 }
+                return true;
             }
 
             // stackable item not in list

@@ -31,7 +31,7 @@ public class Character : Creature
 		character.BaseAttributes = new CreatureAttributes();
 		for (int i = 0; i < 6; i++)
 		{
-			int attr = UnityEngine.Random.Range(1, 6) + UnityEngine.Random.Range(1, 6) + UnityEngine.Random.Range(1, 6);
+			int attr = UnityEngine.Random.Range(1, 7) + UnityEngine.Random.Range(1, 7) + UnityEngine.Random.Range(1, 7);
 			character.BaseAttributes.SetAttribute((Attribute)i, attr);
 		}
 		character.BaseResistances = new CreatureResistances();

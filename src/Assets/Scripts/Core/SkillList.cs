@@ -21,7 +21,7 @@ public class SkillList : IXmlSerializable
 		if (!empty)
 		{
 			List<string> list = XmlReaderEx.Read<List<string>>(reader);
-			Skills = list.ConvertAll((string skill) => Array.Find(Skill.GetSkills(), (Skill s) => s.Name == skill));
+			Skills = list.ConvertAll((string skill) => Array.Find(Skill.GetSkills(), (Skill s) => s.Name == skill)).FindAll((Skill s) => s != null);
 			reader.ReadEndElement();
 		}
 	}
