@@ -45,4 +45,31 @@ public class TileMapTests
         Assert.Equal(new Point(0, 0), map.WorldToTile(new Point(-500, -500)));
         Assert.Equal(new Point(3, 2), map.WorldToTile(new Point(5000, 5000)));
     }
+
+    [Fact]
+    public void TilePathsJoinNeighboursAndATileToItself()
+    {
+        var map = new TileMap(4, 4);
+        var paths = new TilePaths(map, new byte[] { 1 });
+        Point a = new Point(1, 1), b = new Point(2, 1), c = new Point(3, 1);
+
+        Assert.Equal(1, paths.Distance(a, b));
+        Assert.True(paths.HasPath(a, b));
+        Assert.Equal(new List<Point> { a, b }, paths.GetPath(a, b));
+        Assert.True(paths.HasPath(a, a));
+        Assert.Equal(new List<Point> { a, b, c }, paths.GetPath(a, c));
+    }
+
+    [Fact]
+    public void PointsOrderByXThenYAsCompareToDoes()
+    {
+        Point a = new Point(2, 0), b = new Point(1, 5);
+
+        Assert.True(a.CompareTo(b) > 0);
+        Assert.True(a > b);
+        Assert.False(a < b);
+        Assert.True(b < a);
+        Assert.False(b > a);
+        Assert.True(new Point(1, 0) < new Point(1, 1));
+    }
 }

@@ -71,7 +71,7 @@ public struct Point : IComparable<Point>
         if (p0.X < p1.X)
             return true;
 
-        return p0.Y < p1.Y;
+        return p0.X == p1.X && p0.Y < p1.Y;
     }
 
     public static bool operator >(Point p0, Point p1)
@@ -79,7 +79,7 @@ public struct Point : IComparable<Point>
         if (p0.X > p1.X)
             return true;
 
-        return p0.Y > p1.Y;
+        return p0.X == p1.X && p0.Y > p1.Y;
     }
 
     public static bool operator ==(Point p0, Point p1)

@@ -59,7 +59,7 @@ public class TilePaths
 	{
         int i = PointToIndex(from);
         int j = PointToIndex(to);
-		return -1 != m_next[i, j];
+		return int.MaxValue != m_dist[i, j];
 	}
 
     private int PointToIndex(Point p)
