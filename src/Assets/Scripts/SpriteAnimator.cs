@@ -18,27 +18,27 @@ public class SpriteAnimator : MonoBehaviour
     public float PlaybackSpeed = 1.0f;
     public AnimatedTextureAtlas Texture;
 
-    private TextureAnimationEntry m_default0;
-    private TextureAnimationEntry m_default1;
-    private TextureAnimationEntry m_default2;
+    private TextureAnimationEntry m_defaultFront;
+    private TextureAnimationEntry m_defaultSide;
+    private TextureAnimationEntry m_defaultRear;
 
     SpriteAnimationState m_current;
     int m_direction;
 
     void Start()
     {
-        m_default0 = Texture.FindAnimation(PrefixFront + "idle") ?? Texture.Animations[0];
-        m_default1 = Texture.FindAnimation(PrefixSide + "idle") ?? Texture.Animations[0];
-        m_default2 = Texture.FindAnimation(PrefixRear + "idle") ?? Texture.Animations[0];
+        m_defaultFront = Texture.FindAnimation(PrefixFront + "idle") ?? Texture.Animations[0];
+        m_defaultSide = Texture.FindAnimation(PrefixSide + "idle") ?? Texture.Animations[0];
+        m_defaultRear = Texture.FindAnimation(PrefixRear + "idle") ?? Texture.Animations[0];
 
         m_current = new SpriteAnimationState()
         {
-            Time = m_default0.FrameRate * Random.value,
+            Time = m_defaultFront.FrameRate * Random.value,
             Texture = Texture,
             Animation = new TextureAnimationEntry[] {
-                m_default0,
-                m_default1,
-                m_default2
+                m_defaultFront,
+                m_defaultSide,
+                m_defaultRear
             }
         };
 
@@ -99,9 +99,9 @@ public class SpriteAnimator : MonoBehaviour
 
     private void NextAnimation(float startTime)
     {
-        TextureAnimationEntry front = m_default0;
-        TextureAnimationEntry side = m_default1;
-        TextureAnimationEntry rear = m_default2;
+        TextureAnimationEntry front = m_defaultFront;
+        TextureAnimationEntry side = m_defaultSide;
+        TextureAnimationEntry rear = m_defaultRear;
         
         if (null != m_current.Next)
         {
