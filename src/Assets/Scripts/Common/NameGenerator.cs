@@ -17,7 +17,7 @@ public static class NameGenerator
 		}
 	}
 
-	public static string GenteratePlayerName()
+	public static string GeneratePlayerName()
 	{
 		return s_firstSyllables.FromArray() + s_lastSyllables.FromArray();
 	}

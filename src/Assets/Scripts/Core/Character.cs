@@ -25,7 +25,7 @@ public class Character : Creature
 	public static Character CreatePlayer(CharacterClass playerClass, int level, List<Skill> skills, PortraitSettings portrait)
 	{
 		Character character = new Character(playerClass, portrait);
-		character.Name = NameGenerator.GenteratePlayerName();
+		character.Name = NameGenerator.GeneratePlayerName();
 		character.BaseStats = character.Class.BaseState.Clone();
 		character.BaseResistances = character.Class.BaseResistances.Clone();
 		character.BaseAttributes = new CreatureAttributes();
