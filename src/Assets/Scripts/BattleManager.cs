@@ -452,14 +452,14 @@ public class BattleManager : MonoBehaviour
             case BattlePhases.ExecuteEvent:
                 if ( m_currentEvent is BattleEventTargeted )
                 {
-                    BattleEventTargeted target = (m_currentEvent as BattleEventTargeted);
-                    if ( target.Targets.Count > 0 )
+                    BattleEventTargeted targetedEvent = (m_currentEvent as BattleEventTargeted);
+                    if ( targetedEvent.Targets.Count > 0 )
                     {
-                        Creature creature = target.Targets.FirstOrDefault( t => ( null != t ) );
+                        Creature creature = targetedEvent.Targets.FirstOrDefault( t => ( null != t ) );
                         if ( ( null != creature ) && ( creature is Character ) )
                         {
-                            GameObject obj = GetPlayer(creature);
-                            m_turnManager.SetFocusPlayer( obj.transform );
+                            GameObject player = GetPlayer(creature);
+                            m_turnManager.SetFocusPlayer( player.transform );
                         }
                     }
 
@@ -714,11 +714,11 @@ public class BattleManager : MonoBehaviour
                 if ( monstersKilled )
                 {
                     // Find the living monsters of the rear and front rows.
-                    var deadFrontRow = Monsters.Where(c => c.Status == CreatureStatus.Alive && c.BattleRow == BattleRow.Rear );
+                    var liveRearRow = Monsters.Where(c => c.Status == CreatureStatus.Alive && c.BattleRow == BattleRow.Rear );
                     var liveFrontRow = Monsters.Where(c => c.Status == CreatureStatus.Alive && c.BattleRow == BattleRow.Front );
 
                     // Move a rear monster up when nobody is left in front of it.
-                    foreach ( Creature rear in deadFrontRow )
+                    foreach ( Creature rear in liveRearRow )
                     {
                         if ( liveFrontRow.Where( c => ( c.BattlePosition & rear.BattlePosition ) != 0 ).Count() == 0 )
                         {
