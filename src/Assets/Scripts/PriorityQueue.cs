@@ -40,11 +40,11 @@ public class PriorityQueue<TValue> : IEnumerable<TValue>
     {
         if (m_items.Count > 0)
         {
-            Int32 o = 0;
-            while (o < m_items.Count && entry.priority > m_items[o].priority)
-                o++;
+            Int32 index = 0;
+            while (index < m_items.Count && entry.priority > m_items[index].priority)
+                index++;
 
-            m_items.Insert(o, entry);
+            m_items.Insert(index, entry);
         }
         else
             m_items.Add(entry);

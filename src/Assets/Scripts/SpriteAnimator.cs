@@ -67,11 +67,11 @@ public class SpriteAnimator : MonoBehaviour
             }
         }
 
-        int d = GetComponent<MonsterController>().Direction;
-        if(m_direction != d)
+        int direction = GetComponent<MonsterController>().Direction;
+        if(m_direction != direction)
         {
             updateMaterial = true;
-            m_direction = d;
+            m_direction = direction;
         }
 
 

@@ -10,8 +10,8 @@ public class ReplicateSkill : Skill
 	{
 		Monster mon = executor as Monster;
 		MonsterClass monsterClass = mon.MonsterClass;
-		Transform mgrTransform = executor.Object.transform.parent;
-		PartyComponent partyComponent = mgrTransform.GetComponent<PartyComponent>();
+		Transform groupTransform = executor.Object.transform.parent;
+		PartyComponent partyComponent = groupTransform.GetComponent<PartyComponent>();
 
 		for(int i=0;i<MonsterCount;++i)
 		{

@@ -9,8 +9,8 @@ public class SummonSkill : Skill
 	
 	public override void Execute(BattleManager manager, int skillLevel, Creature executor, List<Creature> targets)
 	{
-		Transform mgrTransform = executor.Object.transform.parent;
-		PartyComponent partyComponent = mgrTransform.GetComponent<PartyComponent>();
+		Transform groupTransform = executor.Object.transform.parent;
+		PartyComponent partyComponent = groupTransform.GetComponent<PartyComponent>();
 
 		for(int i=0;i<MonsterCount;++i)
 		{

@@ -53,19 +53,19 @@ public class ArenaTab : BuildingTab
 
 		GameUI.BeginGroup(grp);
 
-        for (int b = 0; b < h; ++b)
+        for (int row = 0; row < h; ++row)
         {
-            float yPos = b * y;
-            for (int a = 0; a < w; ++a)
+            float yPos = row * y;
+            for (int col = 0; col < w; ++col)
             {
-                int playerInd = a + w * b;
+                int playerInd = col + w * row;
                 Character c = (playerInd < m_activeHeroes.Count) ? (Character)m_activeHeroes[playerInd] : null;
 
                 //raise,use,inspect,remove
                 GameUI.ProfileButtonMode mode = (c != null) ? GameUI.ProfileButtonMode.Normal : GameUI.ProfileButtonMode.None;
                 bool enabled = (c != null && Game.World.Resources >= Cost);
 
-                float xPos = a * x;
+                float xPos = col * x;
 
                 if (GameUI.DrawProfile(c, xPos, yPos, mode, enabled))
                 {

@@ -142,8 +142,8 @@ public class BattleEventSkill : BattleEventTargeted
         if (null != Owner.Object)
         {
             // Look at the player!
-            var ptr = Dungeon.Instance.GetActivePlayer().GetComponent<GridTransform>();
-            var dir = (GridDirection)(((int)ptr.Direction + 2) % 4);
+            var playerTransform = Dungeon.Instance.GetActivePlayer().GetComponent<GridTransform>();
+            var dir = (GridDirection)(((int)playerTransform.Direction + 2) % 4);
             Owner.Object.transform.parent.GetComponent<BlockMoveController>().ForceDirectionImmediate(dir);
 
             var animator = Owner.Object.GetComponent<SpriteAnimator>();
