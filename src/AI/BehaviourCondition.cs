@@ -57,7 +57,7 @@ public class BehaviourCondition
             case BehaviourConditionRequirement.BattleStage3:
             {
                 int battle_stage = BattleManager.Instance.Stage;
-                int needed = (int)What - 10;
+                int needed = (int)What - (int)BehaviourConditionRequirement.BattleStage0;
                 return battle_stage == needed;
             }
             case BehaviourConditionRequirement.Dead:

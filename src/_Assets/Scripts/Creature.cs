@@ -226,7 +226,7 @@ public class Creature
     public static CreatureAttributes ApplyEquipmentToAttributes(CreatureAttributes baseAttributes, EquipmentSet equipment)
     {
         CreatureAttributes results = baseAttributes.Clone();
-        for (int i = 0; i < 7; ++i)
+        for (int i = 0; i < (int)EquipmentSlots.Count; ++i)
         {
             EquippableItem item = equipment.GetItem((EquipmentSlots)i);
             if (null != item)
@@ -245,7 +245,7 @@ public class Creature
     public static CreatureResistances ApplyEquipmentToResistances(CreatureResistances baseResistances, EquipmentSet equipment)
     {
         CreatureResistances results = baseResistances.Clone();
-        for (int i = 0; i < 7; ++i)
+        for (int i = 0; i < (int)EquipmentSlots.Count; ++i)
         {
             EquippableItem item = equipment.GetItem((EquipmentSlots)i);
             if (null != item)
@@ -265,7 +265,7 @@ public class Creature
     public static CreatureState ApplyEquipmentToStats(CreatureState baseState, EquipmentSet equipment)
     {
         CreatureState results = baseState.Clone();
-        for (int i = 0; i < 7; ++i)
+        for (int i = 0; i < (int)EquipmentSlots.Count; ++i)
         {
             EquippableItem item = equipment.GetItem((EquipmentSlots)i);
             if (null != item)

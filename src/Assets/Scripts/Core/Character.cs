@@ -29,13 +29,13 @@ public class Character : Creature
 		character.BaseStats = character.Class.BaseState.Clone();
 		character.BaseResistances = character.Class.BaseResistances.Clone();
 		character.BaseAttributes = new CreatureAttributes();
-		for (int i = 0; i < 6; i++)
+		for (int i = 0; i < (int)Attribute.Count; i++)
 		{
 			int attr = UnityEngine.Random.Range(1, 7) + UnityEngine.Random.Range(1, 7) + UnityEngine.Random.Range(1, 7);
 			character.BaseAttributes.SetAttribute((Attribute)i, attr);
 		}
 		character.BaseResistances = new CreatureResistances();
-		for (int i = 1; i < 7; i++)
+		for (int i = 1; i < (int)DamageTypes.Count; i++)
 		{
 			character.BaseResistances.SetResistance((DamageTypes)i, 0);
 		}

@@ -83,7 +83,7 @@ public class CharacterClass : ScriptableObject
 			secondaryBonus = Mathf.Min(secondaryBonus, remainingPoints);
 			remainingPoints -= secondaryBonus;
 			c.BaseAttributes.SetAttribute(c.Class.SecondaryAttribute, c.BaseAttributes.GetAttribute(c.Class.SecondaryAttribute) + secondaryBonus);
-			for (int i = 0; i < 6; i++)
+			for (int i = 0; i < (int)Attribute.Count; i++)
 			{
 				Attribute attribute = (Attribute)i;
 				if (attribute != c.Class.PrimaryAttribute && attribute != c.Class.SecondaryAttribute)
@@ -125,7 +125,7 @@ public class CharacterClass : ScriptableObject
 		c.BaseResistances = BaseResistances;
 		MessageLog.AddMessage(c.Name + " is now a " + Name);
 		TeachSkills(c, broadcast: true, 0, c.Level);
-		for (int i = 0; i < 7; i++)
+		for (int i = 0; i < (int)EquipmentSlots.Count; i++)
 		{
 			EquipmentSlots slot = (EquipmentSlots)i;
 			EquippableItem item = c.Equipment.GetItem(slot);

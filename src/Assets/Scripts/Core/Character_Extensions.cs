@@ -74,7 +74,7 @@ public class CreatureAttributes
 	public static CreatureAttributes operator +(CreatureAttributes l, CreatureAttributes r)
 	{
 		CreatureAttributes creatureAttributes = new CreatureAttributes();
-		for (int i = 0; i < 6; i++)
+		for (int i = 0; i < (int)Attribute.Count; i++)
 		{
 			Attribute attr = (Attribute)i;
 			creatureAttributes.SetAttribute(attr, l.GetAttribute(attr) + r.GetAttribute(attr));
@@ -85,7 +85,7 @@ public class CreatureAttributes
 	public static CreatureAttributes operator -(CreatureAttributes l, CreatureAttributes r)
 	{
 		CreatureAttributes creatureAttributes = new CreatureAttributes();
-		for (int i = 0; i < 6; i++)
+		for (int i = 0; i < (int)Attribute.Count; i++)
 		{
 			Attribute attr = (Attribute)i;
 			creatureAttributes.SetAttribute(attr, l.GetAttribute(attr) - r.GetAttribute(attr));
@@ -96,7 +96,7 @@ public class CreatureAttributes
 	public static CreatureAttributes operator *(CreatureAttributes l, float scale)
 	{
 		CreatureAttributes creatureAttributes = new CreatureAttributes();
-		for (int i = 0; i < 6; i++)
+		for (int i = 0; i < (int)Attribute.Count; i++)
 		{
 			Attribute attr = (Attribute)i;
 			creatureAttributes.SetAttribute(attr, Mathf.RoundToInt(l.GetAttribute(attr) * scale));
@@ -181,7 +181,7 @@ public class CreatureResistances
 	public static CreatureResistances operator +(CreatureResistances l, CreatureResistances r)
 	{
 		CreatureResistances creatureResistances = new CreatureResistances();
-		for (int i = 0; i < 7; i++)
+		for (int i = 0; i < (int)DamageTypes.Count; i++)
 		{
 			DamageTypes type = (DamageTypes)i;
 			creatureResistances.SetResistance(type, l.GetResistance(type) + r.GetResistance(type));
@@ -192,7 +192,7 @@ public class CreatureResistances
 	public static CreatureResistances operator -(CreatureResistances l, CreatureResistances r)
 	{
 		CreatureResistances creatureResistances = new CreatureResistances();
-		for (int i = 0; i < 7; i++)
+		for (int i = 0; i < (int)DamageTypes.Count; i++)
 		{
 			DamageTypes type = (DamageTypes)i;
 			creatureResistances.SetResistance(type, l.GetResistance(type) - r.GetResistance(type));
@@ -203,7 +203,7 @@ public class CreatureResistances
 	public static CreatureResistances operator *(CreatureResistances l, float scale)
 	{
 		CreatureResistances creatureResistances = new CreatureResistances();
-		for (int i = 0; i < 7; i++)
+		for (int i = 0; i < (int)DamageTypes.Count; i++)
 		{
 			DamageTypes type = (DamageTypes)i;
 			creatureResistances.SetResistance(type, Mathf.RoundToInt(l.GetResistance(type) * scale));
@@ -386,7 +386,7 @@ public struct EquipmentSet : IXmlSerializable
 		if (!empty)
 		{
 			List<string> list = XmlReaderEx.Read<List<string>>(reader);
-			for (int i = 0; i < 7; i++)
+			for (int i = 0; i < (int)EquipmentSlots.Count; i++)
 			{
 				if (string.Empty != list[i])
 				{
@@ -400,8 +400,8 @@ public struct EquipmentSet : IXmlSerializable
 
 	public void WriteXml(XmlWriter writer)
 	{
-		List<string> list = new List<string>(7);
-		for (int i = 0; i < 7; i++)
+		List<string> list = new List<string>((int)EquipmentSlots.Count);
+		for (int i = 0; i < (int)EquipmentSlots.Count; i++)
 		{
 			EquippableItem item = GetItem((EquipmentSlots)i);
 			if (null != item)
