@@ -47,7 +47,7 @@ public class BattleSkillUI : BattleMenuUI<Skill>
         {
             int mypos = this.Executor.Party.Members.IndexOf(Executor);
             int row = mypos / 2;
-            float x = (mypos % 2) * (320 - GameUI.BattleProfileWidth);
+            float x = (mypos % 2) * (GameUI.ScreenWidth - GameUI.BattleProfileWidth);
             float y = GameUI.BattleProfileHeight * row;
             int temp_mp = Executor.Stats.MP;
             Executor.Stats.MP -= m_items[SelectedItem].MpCost;

@@ -878,7 +878,7 @@ public class BattleManager : MonoBehaviour
         float iconSize = 40.0f;
         float padSize = 2.0f;
         float btnSize = iconSize - padSize * 2;
-        float yOffset = 240 - iconSize + padSize;
+        float yOffset = GameUI.ScreenHeight - iconSize + padSize;
         string[] strings = { "Attack", "Skill", "Item", "Pass" };
         GameUI.IconTypes[] icons = { GameUI.IconTypes.Attack,
             GameUI.IconTypes.Skill,
@@ -886,7 +886,7 @@ public class BattleManager : MonoBehaviour
             GameUI.IconTypes.Hourglass };
 
         float totalWidth = ( padSize + btnSize ) * strings.Length;
-        float xOffset = ((320 - totalWidth) / 2);
+        float xOffset = ((GameUI.ScreenWidth - totalWidth) / 2);
 
         if ( BattlePhases.WaitForUserAction == m_phase )
         {
