@@ -558,7 +558,7 @@ public class BattleManager : MonoBehaviour
                     // Targeting some subset of the enemies, might be a single target
                     else if ( 0 != (m_selectedSkill.Targeting & SkillTargetingMode.Random ))
                     {
-                        bool isPlayer = ( 0 == ((int)m_selectedSkill.Targeting & (int)SkillTargetingMode.Enemy));
+                        bool isPlayer = ( 0 == (m_selectedSkill.Targeting & SkillTargetingMode.Enemy));
 
                         List<Creature> targets = (isPlayer) ? Players : Monsters;
                         m_selectedTargets = new List<Creature>();
@@ -568,7 +568,7 @@ public class BattleManager : MonoBehaviour
                     else if( 0 != (m_selectedSkill.Targeting & SkillTargetingMode.All ))
                     {
                         // Targeting all friendlies or enemies
-                        bool isPlayer = (0 == ( (int)m_selectedSkill.Targeting & (int)SkillTargetingMode.Enemy));
+                        bool isPlayer = (0 == ( m_selectedSkill.Targeting & SkillTargetingMode.Enemy));
                         List<Creature> targets = (isPlayer) ? Players : Monsters;
                         m_selectedTargets = new List<Creature>( targets );
                         m_phase = BattlePhases.EnqueueAction;

@@ -267,7 +267,7 @@ public class ItemGenerator
 			EquipmentModifier mod = null;
 			do
 			{
-				mod = RandomEx.FromArray(EquipmentModifier.GetModifiers().Where(m => m.Level == modLevel && 0 != ((int)m.Type & (int)modType)));
+				mod = RandomEx.FromArray(EquipmentModifier.GetModifiers().Where(m => m.Level == modLevel && 0 != (m.Type & modType)));
 			} while(ei.Modifiers.Contains(mod));
 			ei.Modifiers.Add(mod);
 		}

@@ -92,7 +92,7 @@ public class CharacterClass : ScriptableObject
 					bonus = Mathf.Min(bonus, remainingPoints);
 					remainingPoints -= bonus;
 					int val = c.BaseAttributes.GetAttribute(attribute) + bonus;
-					c.BaseAttributes.SetAttribute((Attribute)i, val);
+					c.BaseAttributes.SetAttribute(attribute, val);
 				}
 			}
 		}

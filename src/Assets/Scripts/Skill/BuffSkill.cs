@@ -46,9 +46,9 @@ public class BuffSkill : Skill
 		base.Execute(manager, skillLevel, executor, targets);
 
 		int duration = Duration + DurationPerLevel * skillLevel;
-		CreatureState buffState = StatsBuff + (StatsBuffPerLevel * (float)skillLevel);
-		CreatureAttributes buffAttributes = AttributeBuff + (AttributeBuffPerLevel * (float)skillLevel);
-		CreatureResistances buffResistance = ResistanceBuff + (ResistanceBuffPerLevel * (float)skillLevel);
+		CreatureState buffState = StatsBuff + (StatsBuffPerLevel * skillLevel);
+		CreatureAttributes buffAttributes = AttributeBuff + (AttributeBuffPerLevel * skillLevel);
+		CreatureResistances buffResistance = ResistanceBuff + (ResistanceBuffPerLevel * skillLevel);
 		bool buff = IsBuff(buffState, buffAttributes, buffResistance);
 		
 		foreach(Creature tgt in targets)
