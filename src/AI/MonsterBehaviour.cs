@@ -37,9 +37,6 @@ public class MonsterBehaviour : ScriptableObject
 
     public List<Creature> SelectTarget(Creature self, List<Creature> allies, List<Creature> enemies)
     {
-        List<Creature> a = new List<Creature>();
-        a.Add(self);
-
         SkillTargetingMode target;
         if (Skill != null)
             target = Skill.Targeting;
@@ -87,12 +84,6 @@ public class MonsterBehaviour : ScriptableObject
         targets.RemoveAll(t => t.Status != CreatureStatus.Alive);
         if (Skill is BuffSkill)
             targets.RemoveAll(t => t.HasBuff(Skill));
-
-        string s = "Targeting : \n";
-        foreach (Creature t in targets)
-        {
-            s += "\t" + t.ToString() + "\n";
-        }
 
         return targets;
     }

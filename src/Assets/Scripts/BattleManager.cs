@@ -654,8 +654,7 @@ public class BattleManager : MonoBehaviour
                 }
                 m_selectedSkill.PreExecute( this, m_currentEvent.Owner.Level, m_currentEvent.Owner, m_selectedTargets );
 
-                BattleEventSkill skill = new BattleEventSkill( m_currentEvent.Owner, m_selectedTargets, m_selectedSkill );
-                AddEvent( skill, -1 );
+                AddEvent( new BattleEventSkill( m_currentEvent.Owner, m_selectedTargets, m_selectedSkill ), -1 );
 
                 m_selectedTargets = null;
                 m_selectedSkill = null;

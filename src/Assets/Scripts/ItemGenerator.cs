@@ -87,8 +87,7 @@ public class ItemGenerator
 
 				if(mod[0] == '#')
 				{
-					int num = int.Parse(mod.Substring(1));
-					item.StackCount = num;
+					item.StackCount = int.Parse(mod.Substring(1));
 				}
 				else
 				{
@@ -203,8 +202,7 @@ public class ItemGenerator
 	{
 		if(null == s_allItems)
 		{
-			var items = Array.ConvertAll(Resources.LoadAll("Items", typeof(Item)), o => (Item)o);
-			s_allItems = items;
+			s_allItems = Array.ConvertAll(Resources.LoadAll("Items", typeof(Item)), o => (Item)o);
 		}
 
 		return s_allItems;
@@ -280,8 +278,7 @@ public class ItemGenerator
 		foreach(var mod in ei.Modifiers)
 		{
 			mod.Apply(ei);
-			float modMod = Mathf.Pow(1.7f, mod.Level+1);
-			priceMod *= modMod;
+			priceMod *= Mathf.Pow(1.7f, mod.Level+1);
 		}
 
 		item.Price = Mathf.RoundToInt(item.Price * priceMod);

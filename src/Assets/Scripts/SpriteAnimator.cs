@@ -145,13 +145,11 @@ public class SpriteAnimator : MonoBehaviour
 
         if (null != front)
         {
-            SpriteAnimationState state = new SpriteAnimationState
+            m_current = new SpriteAnimationState
             {
                 Animation = new TextureAnimationEntry[] { front, side, rear },
                 Texture = Texture,
             };
-
-            m_current = state;
 
             UpdateMaterials(m_current);
         }

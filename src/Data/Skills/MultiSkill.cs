@@ -20,8 +20,7 @@ public class MultiSkill : Skill
 				skillTargets = SelectTargets(manager, executor, skill.Targeting, targets);
 			}
 			
-			BattleEventSkill batSkillEvt = new BattleEventSkill(executor, skillLevel, skillTargets, skill);
-			manager.AddEvent(batSkillEvt);
+			manager.AddEvent(new BattleEventSkill(executor, skillLevel, skillTargets, skill));
 			
 			if(null != DelayAction)
 			{

@@ -186,10 +186,8 @@ public class Skill : ScriptableObject
 
 	public static Skill[] GetSkills() {
 		if(s_skills == null) {
-			Skill[] skills = Array.ConvertAll(
+			s_skills = Array.ConvertAll(
 				Resources.LoadAll("Skills", typeof(Skill)), o => (Skill)o);
-
-			s_skills = skills;
 		}
 		return s_skills;
 	}
@@ -199,10 +197,8 @@ public class Skill : ScriptableObject
 	// Cache the results of querying the trait types
 	public static Skill[] GetTraits() {
 		if(s_traits == null) {
-			Skill[] traits = Array.ConvertAll(
+			s_traits = Array.ConvertAll(
 				Resources.LoadAll("Skills/Traits", typeof(Skill)), o => (Skill)o);
-
-			s_traits = traits;
 		}
 		return s_traits;
 	}

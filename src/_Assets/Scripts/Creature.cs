@@ -85,8 +85,7 @@ public class Creature
         get { return Class.Name;  }
         set
         {
-            CharacterClass cc = ClassManager.Instance.Classes.Find(delegate(CharacterClass c) { return c.Name == value; } );
-            Class = cc;
+            Class = ClassManager.Instance.Classes.Find(delegate(CharacterClass c) { return c.Name == value; } );
 
         }
     }

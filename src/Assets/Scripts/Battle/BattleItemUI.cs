@@ -9,7 +9,6 @@ public class BattleItemUI : BattleMenuUI<Item>
     {
         base.Start();
 
-        m_items = new List<Item>();
         var result = from i in Game.Inventory
                      where i is UsableItem
                         && 0 != (ItemFilter & (i as UsableItem).Skill.Type)

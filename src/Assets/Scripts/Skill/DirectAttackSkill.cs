@@ -15,8 +15,6 @@ public class DirectAttackSkill : BaseAttackSkill
 	{
 		base.Execute(manager, skillLevel, executor, targets);
 
-		DamageTypes damageType = DamageType;
-
 		foreach(Creature defender in targets)
 		{
 			Creature tgt = defender;
@@ -27,7 +25,7 @@ public class DirectAttackSkill : BaseAttackSkill
 
 			if(null != tgt)
 			{
-				AttackTarget(manager, skillLevel, executor, tgt, damageType, AttackModifier, DefenseModifier, HitAction, MissAction);
+				AttackTarget(manager, skillLevel, executor, tgt, DamageType, AttackModifier, DefenseModifier, HitAction, MissAction);
 			}
 		}
 	}
