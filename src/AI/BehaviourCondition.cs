@@ -97,17 +97,17 @@ public class BehaviourCondition
                 break;
         }
 
-        int ct = 0;
+        int satisfiedCount = 0;
         foreach (Creature c in targets)
         {
             if (Satisfied(c))
-                ++ct;
+                ++satisfiedCount;
         }
 
         if (requires_all)
-            return (ct == targets.Count());
+            return (satisfiedCount == targets.Count());
 
-        return (ct != 0);
+        return (satisfiedCount != 0);
     }
 
     public override string ToString()

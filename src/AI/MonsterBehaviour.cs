@@ -12,13 +12,13 @@ public class MonsterBehaviour : ScriptableObject
 
     public bool ConditionsSatisfied(Creature self, List<Creature> allies, List<Creature> enemies)
     {
-        List<Creature> c = new List<Creature>();
-        c.Add(self);
+        List<Creature> selfList = new List<Creature>();
+        selfList.Add(self);
 
         bool satisfied = true;
         foreach (BehaviourCondition cnd in Conditions)
         {
-            var result = cnd.Satisfied(c, allies, enemies);
+            var result = cnd.Satisfied(selfList, allies, enemies);
             Debug.Log("Condition " + cnd.ToString() + " " + (result ? "Satisfied" : "Not Satisfied"));
             satisfied = satisfied && result;
         }
