@@ -235,9 +235,9 @@ public class BattleManager : MonoBehaviour
         }
         else
         {
-            int ad = (int)defendDir;
-            int aa = (int)attackDir; 
-            if ( ( Mathf.Max(ad,aa) - Mathf.Min(ad,aa) ) % 2 == 1  )
+            int defendIndex = (int)defendDir;
+            int attackIndex = (int)attackDir; 
+            if ( ( Mathf.Max(defendIndex,attackIndex) - Mathf.Min(defendIndex,attackIndex) ) % 2 == 1  )
             {
                 flankMod = 1; // flank
             }
