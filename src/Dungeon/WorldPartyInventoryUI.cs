@@ -34,7 +34,7 @@ public class WorldPartyInventoryUI : MonoBehaviour
 			var valid = profile != null;
 			if (GameUI.DrawBattleProfile(
 				profile, 
-				col * (320.0f - GameUI.BattleProfileWidth), 
+				col * (GameUI.ScreenWidth - GameUI.BattleProfileWidth), 
 				row * GameUI.BattleProfileHeight, 
 				valid))
 			{
@@ -54,7 +54,7 @@ public class WorldPartyInventoryUI : MonoBehaviour
 		}
 				
 		if (GameUI.Button(
-			320.0f - GameUI.ButtonSpacing - GameUI.ButtonWidth - GameUI.BattleProfileWidth, 0.0f, 
+			GameUI.ScreenWidth - GameUI.ButtonSpacing - GameUI.ButtonWidth - GameUI.BattleProfileWidth, 0.0f, 
 			GameUI.IconTypes.Ok))
 		{
 			if (OnDone != null) OnDone("Ok");
@@ -66,7 +66,7 @@ public class WorldPartyInventoryUI : MonoBehaviour
 		for (var i = 0; Options != null && i < Options.Length; i++)
 		{
 			if (GameUI.Button(
-				320.0f - (GameUI.ButtonSpacing + GameUI.ButtonWidth) * (i + 2) - GameUI.BattleProfileWidth, 0.0f,
+				GameUI.ScreenWidth - (GameUI.ButtonSpacing + GameUI.ButtonWidth) * (i + 2) - GameUI.BattleProfileWidth, 0.0f,
 				Options[i]))
 			{
 				foreach (var p in party.ActiveMembers) p.Active = false;

@@ -1110,7 +1110,7 @@ public class Dungeon : MonoBehaviour
 
                 reader.ReadEndElement();
 
-                Transform monsterPartyTransform = type == 1 ? BossMonsterParty : MonsterParty;
+                Transform monsterPartyTransform = type == (int)MonsterWander.RoamingGroupType.Boss ? BossMonsterParty : MonsterParty;
                 SpawnMonsterGroup(monsterPartyTransform, monsters, position, rotation, monsterLevels, monsterTypes);
             }
             reader.ReadEndElement();

@@ -26,7 +26,7 @@ public class PlayerHud : MonoBehaviour
     Skill m_skill;
     PlayerHudMode m_returnMode;
 
-    float ButtonsLeft { get { return 320f - GameUI.ButtonSpacing - GameUI.ButtonWidth; } }
+    float ButtonsLeft { get { return GameUI.ScreenWidth - GameUI.ButtonSpacing - GameUI.ButtonWidth; } }
 
     // While a battle runs the members stand in two columns at the screen's sides, rows from the top (as BattleSkillUI
     // draws the executor's profile), clear of the battle's buttons along the bottom; Cancel moves to the bottom right.
@@ -82,7 +82,7 @@ public class PlayerHud : MonoBehaviour
 
         if (Mode == PlayerHudMode.SelectPlayer || Mode == PlayerHudMode.Target)
         {
-            if (GameUI.Button(ButtonsLeft, InBattle ? 240f - GameUI.ButtonSpacing - GameUI.ButtonHeight : GameUI.ButtonSpacing, GameUI.IconTypes.Cancel))
+            if (GameUI.Button(ButtonsLeft, InBattle ? GameUI.ScreenHeight - GameUI.ButtonSpacing - GameUI.ButtonHeight : GameUI.ButtonSpacing, GameUI.IconTypes.Cancel))
                 OnSelectionCancel();
         }
         else if (Mode == PlayerHudMode.Inventory || Mode == PlayerHudMode.Item || Mode == PlayerHudMode.Skill)
@@ -91,7 +91,7 @@ public class PlayerHud : MonoBehaviour
                 Mode = PlayerHudMode.Default;
         }
         if (OnDone != null && Mode != PlayerHudMode.SelectPlayer && Mode != PlayerHudMode.Target
-            && GameUI.Button(ButtonsLeft, 240f - GameUI.ButtonSpacing - GameUI.ButtonHeight, GameUI.IconTypes.Ok))
+            && GameUI.Button(ButtonsLeft, GameUI.ScreenHeight - GameUI.ButtonSpacing - GameUI.ButtonHeight, GameUI.IconTypes.Ok))
         {
             OnDone();
         }
@@ -107,9 +107,9 @@ public class PlayerHud : MonoBehaviour
             bool enabled = Mode != PlayerHudMode.Disable && (!selecting || CanPlayerSelect == null || (c != null && CanPlayerSelect(c)));
             GameUI.ProfileButtonMode opt = selecting || c == m_selected ? GameUI.ProfileButtonMode.Normal : GameUI.ProfileButtonMode.NormalDark;
             int row = twoRows && i >= 4 ? 1 : 0;
-            if (InBattle ? GameUI.DrawBattleProfile(c as Character, (i % 2) * (320f - GameUI.BattleProfileWidth), (i / 2) * GameUI.BattleProfileHeight, enabled)
+            if (InBattle ? GameUI.DrawBattleProfile(c as Character, (i % 2) * (GameUI.ScreenWidth - GameUI.BattleProfileWidth), (i / 2) * GameUI.BattleProfileHeight, enabled)
                 : GameUI.DrawProfile(c as Character, GameUI.ButtonSpacing + (i - 4 * row) * (GameUI.ProfileWidth + GameUI.ButtonSpacing),
-                    240f - (row + 1) * (GameUI.ButtonSpacing + GameUI.ProfileHeight), opt, enabled))
+                    GameUI.ScreenHeight - (row + 1) * (GameUI.ButtonSpacing + GameUI.ProfileHeight), opt, enabled))
             {
                 if (selecting)
                     OnPlayerSelected(c);
@@ -135,7 +135,7 @@ public class PlayerHud : MonoBehaviour
     {
         PlayerController pc = GetComponent<PlayerController>();
         float step = GameUI.ButtonWidth + GameUI.ButtonSpacing;
-        float x = ButtonsLeft - step, y = 240f - step;
+        float x = ButtonsLeft - step, y = GameUI.ScreenHeight - step;
         GameUI.Label(GameUI.ButtonSpacing, GameUI.ButtonSpacing, GameObject.Find("AdventureManager").GetComponent<MissionManager>().GetMissionText());
         if (DungeonButton(x - step, y - step, GameUI.IconTypes.LeftTurn, KeyCode.A)) pc.ActTurn(1);
         if (DungeonButton(x, y - step, GameUI.IconTypes.Up, KeyCode.W)) pc.ActMove(GridDirection.North);
