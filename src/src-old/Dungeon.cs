@@ -215,11 +215,11 @@ public class Dungeon : MonoBehaviour
         }
 
         // Draw outward
-        foreach (var node2 in node.Edges)
+        foreach (var neighbour in node.Edges)
         {
-            if (!visited.ContainsKey(node2))
+            if (!visited.ContainsKey(neighbour))
             {
-                DrawGraph(map, node2, visited);
+                DrawGraph(map, neighbour, visited);
             }
         }
     }
@@ -404,24 +404,24 @@ public class Dungeon : MonoBehaviour
                     {
                         // Group by the other side
                         Dictionary<MapGraph.MapNode, List<MapGraph.MapNode>> byOtherSide = new Dictionary<MapGraph.MapNode, List<MapGraph.MapNode>>();
-                        foreach (var node2 in doorsOnThisCell)
+                        foreach (var door in doorsOnThisCell)
                         {
-                            if (node2.Edges.Count > 1)
+                            if (door.Edges.Count > 1)
                             {
-                                MapGraph.MapNode otherSide = node2.Edges[0] != node ? node2.Edges[0] : node2.Edges[1];
+                                MapGraph.MapNode otherSide = door.Edges[0] != node ? door.Edges[0] : door.Edges[1];
                                 if (!byOtherSide.ContainsKey(otherSide))
                                     byOtherSide[otherSide] = new List<MapGraph.MapNode>();
 
-                                byOtherSide[otherSide].Add(node2);
+                                byOtherSide[otherSide].Add(door);
                             }
                         }
                         foreach (var list in byOtherSide.Values)
                         {
                             if (list.Count > 1)
                             {
-                                foreach (var node2 in list)
+                                foreach (var door in list)
                                 {
-                                    Vector3 startPos = GetNodePosition(node2);
+                                    Vector3 startPos = GetNodePosition(door);
                                     Gizmos.color = Color.magenta;
                                     Gizmos.DrawWireSphere(startPos + new Vector3(0, 0.5f, 0) + floorOffset, 0.1f);
                                 }
@@ -452,14 +452,14 @@ public class Dungeon : MonoBehaviour
             {
                 // Group by the other side
                 Dictionary<MapGraph.MapNode, List<MapGraph.MapNode>> byOtherSide = new Dictionary<MapGraph.MapNode, List<MapGraph.MapNode>>();
-                foreach (var node2 in doorsOnThisCell)
+                foreach (var door in doorsOnThisCell)
                 {
-                    if (node2.Edges.Count > 1)
+                    if (door.Edges.Count > 1)
                     {
-                        MapGraph.MapNode otherSide = node2.Edges[0] != node ? node2.Edges[0] : node2.Edges[1];
+                        MapGraph.MapNode otherSide = door.Edges[0] != node ? door.Edges[0] : door.Edges[1];
                         if (!byOtherSide.ContainsKey(otherSide))
                             byOtherSide[otherSide] = new List<MapGraph.MapNode>();
-                        byOtherSide[otherSide].Add(node2);
+                        byOtherSide[otherSide].Add(door);
                     }
                 }
                 foreach (var list in byOtherSide.Values)
@@ -1314,8 +1314,8 @@ public class Dungeon : MonoBehaviour
                 wallPart = Style.Parts.Walls.FromArray();
             }
 
-            Transform door = Instantiate(wallPart, position, rotation) as Transform;
-            door.parent = parent;
+            Transform wall = Instantiate(wallPart, position, rotation) as Transform;
+            wall.parent = parent;
         }
 
         List<CornerWall> corners = floor.GetCorners();
@@ -1506,11 +1506,11 @@ public class Dungeon : MonoBehaviour
                         {
                             misc = DuplicateList(Style.Parts.Misc);
                         }
-                        Transform misc2 = misc.FromArray();
-                        misc.Remove(misc2);
-                        if (null != misc2)
+                        Transform miscPart = misc.FromArray();
+                        misc.Remove(miscPart);
+                        if (null != miscPart)
                         {
-                            Transform t = (Instantiate(misc2, position, Quaternion.identity) as Transform);
+                            Transform t = (Instantiate(miscPart, position, Quaternion.identity) as Transform);
                             t.parent = parent;
 
                             MapJammer jammer = t.GetComponent<MapJammer>();
