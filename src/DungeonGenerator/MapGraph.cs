@@ -137,15 +137,15 @@ namespace DungeonGenerator
 			}
 		}
 
-		private static MapNode Door(Point p0, Point p1, MapNode a, MapNode b)
+		private static MapNode Door(Point p0, Point p1, MapNode node0, MapNode node1)
 		{
 			MapNode door = new MapNode { Type = MapNodeType.Door, Position = p0 };
 			door.Points.Add(p0);
 			door.Points.Add(p1);
-			door.Edges.Add(a);
-			door.Edges.Add(b);
-			a.Edges.Add(door);
-			b.Edges.Add(door);
+			door.Edges.Add(node0);
+			door.Edges.Add(node1);
+			node0.Edges.Add(door);
+			node1.Edges.Add(door);
 			return door;
 		}
 
