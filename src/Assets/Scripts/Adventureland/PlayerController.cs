@@ -22,7 +22,7 @@ public class PlayerController : MonoBehaviour
     class UserAction
     {
         public UserActions action;
-        public GridDirection position;
+        public GridDirection direction;
         public int rotation;
 
         public UserAction(UserActions actionType)
@@ -51,7 +51,7 @@ public class PlayerController : MonoBehaviour
     public void ActMove(GridDirection dir)
     {
         m_nextAction = new UserAction(UserActions.Move);
-        m_nextAction.position = dir;
+        m_nextAction.direction = dir;
     }
 
     public void ActTurn(int rot)
@@ -87,7 +87,7 @@ public class PlayerController : MonoBehaviour
                 case UserActions.Idle:
                     break;
                 case UserActions.Move:
-                    m_mover.MoveTo(m_nextAction.position);
+                    m_mover.MoveTo(m_nextAction.direction);
                     break;
                 case UserActions.Turn:
                     m_mover.Turn(m_nextAction.rotation);
