@@ -42,8 +42,8 @@ public class GridTransform : SerializableDungeonComponent
 		if(innerNorth < -0.5f) {
 			return GridDirection.South;
 		}
-		float innerWest = Vector3.Dot(direction, Vector3.right);
-		if(innerWest > 0.0f) {
+		float innerEast = Vector3.Dot(direction, Vector3.right);
+		if(innerEast > 0.0f) {
 			return GridDirection.East;
 		}
 		else {
