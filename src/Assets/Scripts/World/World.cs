@@ -28,34 +28,34 @@ public class World
 
         Turn = 0;
 
-        TerrainValues = new TownResources[8];
-        TerrainValues[0] = new TownResources();
-        TerrainValues[1] = new TownResources();
-        TerrainValues[2] = new TownResources();
-        TerrainValues[6] = new TownResources();
-        TerrainValues[5] = new TownResources();
-        TerrainValues[3] = new TownResources();
-        TerrainValues[4] = new TownResources();
+        TerrainValues = new TownResources[(int)TerrainType.Count];
+        TerrainValues[(int)TerrainType.Water] = new TownResources();
+        TerrainValues[(int)TerrainType.Grass] = new TownResources();
+        TerrainValues[(int)TerrainType.Sand] = new TownResources();
+        TerrainValues[(int)TerrainType.Swamp] = new TownResources();
+        TerrainValues[(int)TerrainType.Forest] = new TownResources();
+        TerrainValues[(int)TerrainType.Hills] = new TownResources();
+        TerrainValues[(int)TerrainType.Mountains] = new TownResources();
 
-        TileCosts = new byte[8];
-        TileCosts[0] = 6;
-        TileCosts[1] = 2;
-        TileCosts[5] = 3;
-        TileCosts[2] = 3;
-        TileCosts[6] = 3;
-        TileCosts[3] = 3;
-        TileCosts[4] = 4;
-        TileCosts[7] = 255;
+        TileCosts = new byte[(int)TerrainType.Count];
+        TileCosts[(int)TerrainType.Water] = 6;
+        TileCosts[(int)TerrainType.Grass] = 2;
+        TileCosts[(int)TerrainType.Forest] = 3;
+        TileCosts[(int)TerrainType.Sand] = 3;
+        TileCosts[(int)TerrainType.Swamp] = 3;
+        TileCosts[(int)TerrainType.Hills] = 3;
+        TileCosts[(int)TerrainType.Mountains] = 4;
+        TileCosts[(int)TerrainType.Void] = 255;
 
-        TileCostsWater = new byte[8];
-        TileCostsWater[0] = 2;
-        TileCostsWater[1] = 6;
-        TileCostsWater[5] = 6;
-        TileCostsWater[2] = 6;
-        TileCostsWater[6] = 6;
-        TileCostsWater[3] = 6;
-        TileCostsWater[4] = 6;
-        TileCostsWater[7] = 255;
+        TileCostsWater = new byte[(int)TerrainType.Count];
+        TileCostsWater[(int)TerrainType.Water] = 2;
+        TileCostsWater[(int)TerrainType.Grass] = 6;
+        TileCostsWater[(int)TerrainType.Forest] = 6;
+        TileCostsWater[(int)TerrainType.Sand] = 6;
+        TileCostsWater[(int)TerrainType.Swamp] = 6;
+        TileCostsWater[(int)TerrainType.Hills] = 6;
+        TileCostsWater[(int)TerrainType.Mountains] = 6;
+        TileCostsWater[(int)TerrainType.Void] = 255;
     }
 
     public int Width
@@ -115,7 +115,7 @@ public class World
             }
         }
         var point = RandomEx.FromArray(dm);
-        Terrain[point] = 1;
+        Terrain[point] = (byte)TerrainType.Grass;
         if (ObjectLayer[point.X, point.Y] == null) {
             cave = WorldObject.CreateObject(WorldObjectType.FindType("Cave"), point);
             AddObject(cave);
@@ -238,15 +238,15 @@ public class World
 
     public byte[] GetTileBinding(WorldMapTexture tileSet)
     {
-        byte[] result = new byte[8];
-        result[0] = (byte)tileSet.FindIndex("water3_0000");
-        result[1] = (byte)tileSet.FindIndex("grass");
-        result[5] = (byte)tileSet.FindIndex("forest");
-        result[2] = (byte)tileSet.FindIndex("sand");
-        result[6] = (byte)tileSet.FindIndex("swamp");
-        result[3] = (byte)tileSet.FindIndex("hills");
-        result[4] = (byte)tileSet.FindIndex("mountains");
-        result[7] = 255; // clouds
+        byte[] result = new byte[(int)TerrainType.Count];
+        result[(int)TerrainType.Water] = (byte)tileSet.FindIndex("water3_0000");
+        result[(int)TerrainType.Grass] = (byte)tileSet.FindIndex("grass");
+        result[(int)TerrainType.Forest] = (byte)tileSet.FindIndex("forest");
+        result[(int)TerrainType.Sand] = (byte)tileSet.FindIndex("sand");
+        result[(int)TerrainType.Swamp] = (byte)tileSet.FindIndex("swamp");
+        result[(int)TerrainType.Hills] = (byte)tileSet.FindIndex("hills");
+        result[(int)TerrainType.Mountains] = (byte)tileSet.FindIndex("mountains");
+        result[(int)TerrainType.Void] = 255; // clouds
         return result;
     }
 
