@@ -81,8 +81,8 @@ public class Building : IXmlSerializable
 	
 	protected bool DefaultBuildingUI(TownUI ui)
 	{
-		if(HasUpgrade() && GameUI.Button(320f - GameUI.ButtonWidth - GameUI.ButtonSpacing,
-        240f - GameUI.ButtonHeight*2 - GameUI.ButtonSpacing*2, "Upgrade", CanUpgrade()))
+		if(HasUpgrade() && GameUI.Button(GameUI.ScreenWidth - GameUI.ButtonWidth - GameUI.ButtonSpacing,
+        GameUI.ScreenHeight - GameUI.ButtonHeight*2 - GameUI.ButtonSpacing*2, "Upgrade", CanUpgrade()))
 		{
 			if(ui.UpgradeBuilding(this))
 			{
@@ -93,8 +93,8 @@ public class Building : IXmlSerializable
 			}
 		}
 		
-		return GameUI.Button(320f - GameUI.ButtonWidth - GameUI.ButtonSpacing,
-        240f - GameUI.ButtonHeight - GameUI.ButtonSpacing, GameUI.IconTypes.Ok);
+		return GameUI.Button(GameUI.ScreenWidth - GameUI.ButtonWidth - GameUI.ButtonSpacing,
+        GameUI.ScreenHeight - GameUI.ButtonHeight - GameUI.ButtonSpacing, GameUI.IconTypes.Ok);
 	}
 	
 	public XmlSchema GetSchema()

@@ -317,7 +317,7 @@ public class WorldUI : MonoBehaviour
                         left = true;
                     }
                 }
-                if (GameUI.MousePosition.x > 320f - ScrollBorderSize)
+                if (GameUI.MousePosition.x > GameUI.ScreenWidth - ScrollBorderSize)
                 {
                     if (Input.mousePosition.x < Screen.width)
                     {
@@ -331,7 +331,7 @@ public class WorldUI : MonoBehaviour
                         up = true;
                     }
                 }
-                if (GameUI.MousePosition.y > 240f - ScrollBorderSize)
+                if (GameUI.MousePosition.y > GameUI.ScreenHeight - ScrollBorderSize)
                 {
                     if (Input.mousePosition.y < Screen.height)
                     {
@@ -498,7 +498,7 @@ public class WorldUI : MonoBehaviour
                 }
                 if (anyMoved)
                 {
-                    GameUI.Label(GameUI.ButtonWidth * 2, 240f - GameUI.ButtonHeight * 2 + 12, "Click End Turn if Done");
+                    GameUI.Label(GameUI.ButtonWidth * 2, GameUI.ScreenHeight - GameUI.ButtonHeight * 2 + 12, "Click End Turn if Done");
                 }
             }
         }
@@ -521,18 +521,18 @@ public class WorldUI : MonoBehaviour
                 endTurnOpt = GameUI.ButtonOptions.Normal;
             }
         }
-        if (GameUI.Button(320f - GameUI.ButtonWidth - GameUI.ButtonSpacing, 240f - GameUI.ButtonHeight - GameUI.ButtonSpacing, GameUI.IconTypes.Hourglass, endTurnOpt))
+        if (GameUI.Button(GameUI.ScreenWidth - GameUI.ButtonWidth - GameUI.ButtonSpacing, GameUI.ScreenHeight - GameUI.ButtonHeight - GameUI.ButtonSpacing, GameUI.IconTypes.Hourglass, endTurnOpt))
         {
             m_showEndTurnHelp = false;
             BeginNextTurn();
             return;
         }
-        else if (GameUI.Button(320f - GameUI.ButtonWidth - GameUI.ButtonSpacing, 240f - (GameUI.ButtonHeight + GameUI.ButtonSpacing) * 2, GameUI.IconTypes.Move, shouldMove))
+        else if (GameUI.Button(GameUI.ScreenWidth - GameUI.ButtonWidth - GameUI.ButtonSpacing, GameUI.ScreenHeight - (GameUI.ButtonHeight + GameUI.ButtonSpacing) * 2, GameUI.IconTypes.Move, shouldMove))
         {
             AutoMove();
             return;
         }
-        else if (GameUI.Button(320f - GameUI.ButtonWidth - GameUI.ButtonSpacing, 240f - (GameUI.ButtonHeight + GameUI.ButtonSpacing) * 3, GameUI.IconTypes.Settings))
+        else if (GameUI.Button(GameUI.ScreenWidth - GameUI.ButtonWidth - GameUI.ButtonSpacing, GameUI.ScreenHeight - (GameUI.ButtonHeight + GameUI.ButtonSpacing) * 3, GameUI.IconTypes.Settings))
         {
             enabled = false;
             var obj = UIManager.ShowDialog(UIManager.Instance.GameMenu) as GameMenuUI;
@@ -545,7 +545,7 @@ public class WorldUI : MonoBehaviour
                 enabled = true;
             };
         }
-        else if (GameUI.Button(320f - GameUI.ButtonWidth - GameUI.ButtonSpacing, 240f - (GameUI.ButtonHeight + GameUI.ButtonSpacing) * 4, GameUI.IconTypes.Settings))
+        else if (GameUI.Button(GameUI.ScreenWidth - GameUI.ButtonWidth - GameUI.ButtonSpacing, GameUI.ScreenHeight - (GameUI.ButtonHeight + GameUI.ButtonSpacing) * 4, GameUI.IconTypes.Settings))
         {
             enabled = false;
             var obj = UIManager.ShowDialog(UIManager.Instance.QuestMenu);
@@ -583,7 +583,7 @@ public class WorldUI : MonoBehaviour
         }
 
         var profLeft = GameUI.ButtonSpacing;
-        var profTop = 240f - GameUI.ButtonSpacing - GameUI.ProfileHeight;
+        var profTop = GameUI.ScreenHeight - GameUI.ButtonSpacing - GameUI.ProfileHeight;
         foreach (var party in Game.World.Parties)
         {
             var rect = new Rect(profLeft, profTop, GameUI.ProfileWidth, GameUI.ProfileHeight);
@@ -638,7 +638,7 @@ public class WorldUI : MonoBehaviour
         {
             if (m_showMoveHelp)
             {
-                GameUI.Label(GameUI.ButtonWidth * 2, 240f - GameUI.ButtonHeight * 2, "Right Click To Move");
+                GameUI.Label(GameUI.ButtonWidth * 2, GameUI.ScreenHeight - GameUI.ButtonHeight * 2, "Right Click To Move");
             }
 
             if (m_selectedParty == null || m_selectedParty.Party == null || m_selectedParty.Party.IsEmpty)
@@ -658,7 +658,7 @@ public class WorldUI : MonoBehaviour
             }
 
             var buttonsLeft = GameUI.ButtonSpacing;
-            var buttonsTop = 240f - GameUI.ProfileHeight - GameUI.ButtonSpacing * 2 -GameUI.ButtonHeight;
+            var buttonsTop = GameUI.ScreenHeight - GameUI.ProfileHeight - GameUI.ButtonSpacing * 2 -GameUI.ButtonHeight;
 
             var entities = SelectAllEntities(SelectedParty.Position);
             foreach (var e in entities)

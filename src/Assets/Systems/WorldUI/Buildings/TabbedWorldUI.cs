@@ -84,7 +84,7 @@ public class TabbedWorldUI : MonoBehaviour
             }
         }
 
-        if (GameUI.Button(320f - GameUI.ButtonWidth - GameUI.ButtonSpacing, 240 - GameUI.ButtonHeight - GameUI.ButtonSpacing,
+        if (GameUI.Button(GameUI.ScreenWidth - GameUI.ButtonWidth - GameUI.ButtonSpacing, GameUI.ScreenHeight - GameUI.ButtonHeight - GameUI.ButtonSpacing,
             GameUI.IconTypes.Ok))
         {
 
