@@ -107,14 +107,14 @@ public class World
         var neighbours = Terrain.Neighbours(townPos);
         var exclusion = new List<Point>(neighbours);
         exclusion.Add(townPos);
-        var dm = new List<Point>();
+        var caveSites = new List<Point>();
         foreach (var n in neighbours) {
             foreach (var nn in Terrain.Neighbours(n)) {
                 if (!exclusion.Contains(nn) && ObjectLayer[nn.X, nn.Y] == null)
-                    dm.Add(nn);
+                    caveSites.Add(nn);
             }
         }
-        var point = RandomEx.FromArray(dm);
+        var point = RandomEx.FromArray(caveSites);
         Terrain[point] = (byte)TerrainType.Grass;
         if (ObjectLayer[point.X, point.Y] == null) {
             cave = WorldObject.CreateObject(WorldObjectType.FindType("Cave"), point);
@@ -323,22 +323,22 @@ public class World
             for (int i = 0; i < locations.Count; ++i) {
                 var outpost = locations[i];
 
-                int closestIndex = int.MaxValue;
-                int closestValue = -1;
+                int closestDist = int.MaxValue;
+                int closestIndex = -1;
                 for (int j = 0; j < locations.Count; ++j) {
                     if (j == i)
                         continue;
 
                     var other = locations[j];
                     int dist = outpost.Location.DistanceSqr(other.Location);
-                    if (dist < closestIndex) {
-                        closestIndex = dist;
-                        closestValue = j;
+                    if (dist < closestDist) {
+                        closestDist = dist;
+                        closestIndex = j;
                     }
                 }
 
                 var town = (CapturableTown)Towns.ElementAt(1 + i);
-                town.EnemyIndex = 1 + closestValue; // +1 because eliminating enemy town
+                town.EnemyIndex = 1 + closestIndex; // +1 because eliminating enemy town
             }
         }
     }
@@ -366,11 +366,11 @@ public class World
                 objectType = RandomEx.FromArray(sampleableUniqueNames);
                 sampleableUniqueNames.Remove(objectType);
             }
-            var ty = WorldObjectType.FindType(objectType);
-            if (null == ty) {
+            var type = WorldObjectType.FindType(objectType);
+            if (null == type) {
                 Debug.Log("!" + objectType);
             }
-            AddObject(WorldObject.CreateObject(ty, place.Location));            
+            AddObject(WorldObject.CreateObject(type, place.Location));            
         }
     }
 

@@ -604,13 +604,13 @@ public class WorldUI : MonoBehaviour
                 {
                     Mode = UIMode.PartyInventory;
                     enabled = false;
-                    var world = Instantiate(PartyInventoryUI) as Transform;
-                    world.GetComponent<PlayerHud>().Party = SelectedParty.Party;
-                    world.GetComponent<PlayerHud>().OnDone = delegate
+                    var inventory = Instantiate(PartyInventoryUI) as Transform;
+                    inventory.GetComponent<PlayerHud>().Party = SelectedParty.Party;
+                    inventory.GetComponent<PlayerHud>().OnDone = delegate
                     {
                         enabled = true;
                         Mode = UIMode.PartySelected;
-                        Destroy(world.gameObject);
+                        Destroy(inventory.gameObject);
                     };
                 }
                 else
@@ -679,9 +679,9 @@ public class WorldUI : MonoBehaviour
                     var wo = e as WorldObject;
                     if (wo.WantInteraction(SelectedParty))
                     {
-                        var renderer = (AnimatedTextureAtlas)m_renderer.TileSet;
-                        var anim = renderer.Animations[wo.Type.IconAnimations[wo.Icon]];
-                        if (isAlready || GameUI.Button(buttonsLeft, buttonsTop, renderer, anim.Frames[0],GameUI.ButtonOptions.Pulse))
+                        var atlas = (AnimatedTextureAtlas)m_renderer.TileSet;
+                        var anim = atlas.Animations[wo.Type.IconAnimations[wo.Icon]];
+                        if (isAlready || GameUI.Button(buttonsLeft, buttonsTop, atlas, anim.Frames[0],GameUI.ButtonOptions.Pulse))
                         {                           
                             m_selectedObject = wo;
                             Mode = UIMode.PartyObjectInteraction;
