@@ -33,8 +33,8 @@ public class CrystalTowerWorldObject : DungeonWorldObject
 		m_towersFull = true;
 		foreach (CrystalTowerWorldObject c in crystals)
 		{
-			var p2 = Game.World.FindParty(c.Position);
-			if (p2 == null)	 
+			var towerParty = Game.World.FindParty(c.Position);
+			if (towerParty == null)	 
 			{ 
 				m_towersFull = false; 
 				return false;
@@ -50,15 +50,15 @@ public class CrystalTowerWorldObject : DungeonWorldObject
 		var parties = new System.Collections.Generic.List<WorldParty>();
 		foreach (CrystalTowerWorldObject c in crystals)
 		{
-			var party2 = Game.World.FindParty(c.Position);
-			parties.Add(party2);
+			var towerParty = Game.World.FindParty(c.Position);
+			parties.Add(towerParty);
 		}
 		
 		ActiveParty = Game.World.Parties.IndexOf(InteractingParty);
 		NumTowers = crystals.Count();
 		
-		CrystalTowerWorldObject c0 = (CrystalTowerWorldObject) crystals.First();
-		c0.EnterDungeon(parties, ActiveParty);
+		CrystalTowerWorldObject firstTower = (CrystalTowerWorldObject) crystals.First();
+		firstTower.EnterDungeon(parties, ActiveParty);
 	}
 	
 	public override string Description
@@ -92,10 +92,10 @@ public class CrystalTowerWorldObject : DungeonWorldObject
 	{		
 	    var crystals = Game.World.Objects.Where(wo => wo is CrystalTowerWorldObject);
 		NumTowers = crystals.Count();
-		CrystalTowerWorldObject c0 = (CrystalTowerWorldObject) crystals.First();
-		if (this != c0)
+		CrystalTowerWorldObject firstTower = (CrystalTowerWorldObject) crystals.First();
+		if (this != firstTower)
 		{
-			c0.BuildDungeon();
+			firstTower.BuildDungeon();
 		}
 		else
 		{
@@ -106,10 +106,10 @@ public class CrystalTowerWorldObject : DungeonWorldObject
 	protected override void DungeonExited(WorldParty party, AdventureResult result)
 	{
 	    var crystals = Game.World.Objects.Where(wo => wo is CrystalTowerWorldObject);
-		CrystalTowerWorldObject c0 = (CrystalTowerWorldObject) crystals.First();
-		if (this != c0)
+		CrystalTowerWorldObject firstTower = (CrystalTowerWorldObject) crystals.First();
+		if (this != firstTower)
 		{
-			c0.DungeonExited(party, result);
+			firstTower.DungeonExited(party, result);
 			m_interacting = false;
 			ActiveParty = -1;
 		}
@@ -121,9 +121,9 @@ public class CrystalTowerWorldObject : DungeonWorldObject
 		// Update from first tower		
 		foreach (CrystalTowerWorldObject c in crystals)
 		{						  
-			c.Cleared = c0.Cleared;
-			c.TurnCleared = c0.TurnCleared;
-			c.Icon = c0.Icon;
+			c.Cleared = firstTower.Cleared;
+			c.TurnCleared = firstTower.TurnCleared;
+			c.Icon = firstTower.Icon;
 		}
 
 	}

@@ -27,12 +27,12 @@ public class DialogWorldObject : WorldObject
 	{
 		base.BeginInteraction(party);
 		WorldUI ui = GameObject.Find("WorldUI").GetComponent<WorldUI>();
-		WorldObjectUI wo = UIManager.ShowDialog(ui.WorldObjectUI) as WorldObjectUI;
-		wo.WorldObject = this;
-		wo.WorldObject = this;
-		wo.ShowIcon = false;
+		WorldObjectUI wui = UIManager.ShowDialog(ui.WorldObjectUI) as WorldObjectUI;
+		wui.WorldObject = this;
+		wui.WorldObject = this;
+		wui.ShowIcon = false;
 		
-		wo.OnChoice = (string result) => 
+		wui.OnChoice = (string result) => 
 		{
 			if ("Ok" == result)
 			{

@@ -69,16 +69,16 @@ public class DungeonWorldObject : WorldObject
 	protected virtual void BuildDungeon()
 	{	
 		TurnCreated = Game.World.Turn;
-		Dungeon d = GameObject.Find("Dungeon").GetComponent<Dungeon>();
+		Dungeon dungeon = GameObject.Find("Dungeon").GetComponent<Dungeon>();
 		WorldDungeonType type = Type as WorldDungeonType;
-		d.Seed = Seed;
-		d.Level = Level;
-		d.Style = type.Style;
-		d.WorldPosition = Position;
+		dungeon.Seed = Seed;
+		dungeon.Level = Level;
+		dungeon.Style = type.Style;
+		dungeon.WorldPosition = Position;
 
 		if (m_dungeonState == null)
 		{
-			d.BuildDungeon(NumTowers);
+			dungeon.BuildDungeon(NumTowers);
 
 		}
 		else
@@ -88,11 +88,11 @@ public class DungeonWorldObject : WorldObject
 				var xr = new XmlTextReader(reader);
 				xr.XmlResolver = null;
 				
-				d.LoadDungeon(xr);
+				dungeon.LoadDungeon(xr);
 			}
 		}
 		
-		m_dungeon = d;
+		m_dungeon = dungeon;
 	}
 
 	public override bool WantInteraction(WorldParty party)
@@ -174,12 +174,12 @@ public class DungeonWorldObject : WorldObject
 		
 		// Put up a dialog
 		WorldUI ui = GameObject.Find("WorldUI").GetComponent<WorldUI>();
-		WorldObjectUI wo = UIManager.ShowDialog(ui.WorldObjectUI) as WorldObjectUI;
-		wo.WorldObject = this;
+		WorldObjectUI wui = UIManager.ShowDialog(ui.WorldObjectUI) as WorldObjectUI;
+		wui.WorldObject = this;
 				
 		if (Cleared)
 		{			
-			wo.OnChoice += (string result) => 
+			wui.OnChoice += (string result) => 
 			{
 				m_interacting = false;
 			};
@@ -187,7 +187,7 @@ public class DungeonWorldObject : WorldObject
 		else
 		{
 			// Format the OK button to enter or not
-			wo.OnChoice = (string result) => 
+			wui.OnChoice = (string result) => 
 			{
 				if ("Enter" == result)
 				{
@@ -201,8 +201,8 @@ public class DungeonWorldObject : WorldObject
 
 			if (InteractingParty != null && m_enoughHeroes)
 			{
-				wo.Options = new string[] { "Leave", "Enter"};
-				wo.Icons = new GameUI.IconTypes[] { GameUI.IconTypes.Cancel, GameUI.IconTypes.Ok };
+				wui.Options = new string[] { "Leave", "Enter"};
+				wui.Icons = new GameUI.IconTypes[] { GameUI.IconTypes.Cancel, GameUI.IconTypes.Ok };
 			}
 		}
 

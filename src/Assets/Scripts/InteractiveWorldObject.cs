@@ -29,10 +29,10 @@ public class InteractiveWorldObject : WorldObject
 		{
 			// Put up a dialog
 			WorldUI ui = GameObject.Find("WorldUI").GetComponent<WorldUI>();
-			WorldObjectUI wo = UIManager.ShowDialog(ui.WorldObjectUI) as WorldObjectUI;
-			wo.WorldObject = this;		
-			wo.ShowIcon = true;		
-			wo.OnChoice = (string result) => 
+			WorldObjectUI wui = UIManager.ShowDialog(ui.WorldObjectUI) as WorldObjectUI;
+			wui.WorldObject = this;		
+			wui.ShowIcon = true;		
+			wui.OnChoice = (string result) => 
 			{
 				if ("Ok" == result)
 				{										
@@ -44,11 +44,11 @@ public class InteractiveWorldObject : WorldObject
 		{
 			WorldUI ui = GameObject.Find("WorldUI").GetComponent<WorldUI>();
 			Transform tabbedUI = UnityEngine.Object.Instantiate(Type.UI) as Transform;
-			TabbedWorldUI node = tabbedUI.GetComponent<TabbedWorldUI>();			
-			node.InteractingParty = party.Party;
-			node.WorldObjectType = Type;
-			node.WorldObject = this;
-			node.OnDone = () =>
+			TabbedWorldUI tabs = tabbedUI.GetComponent<TabbedWorldUI>();			
+			tabs.InteractingParty = party.Party;
+			tabs.WorldObjectType = Type;
+			tabs.WorldObject = this;
+			tabs.OnDone = () =>
 			{				
 				ui.enabled = true;
 				m_interacting = false;

@@ -72,7 +72,7 @@ public class BuildingTownHall : Building
 			}
 			
 			// Pick a portrait
-			PortraitSettings p_sex = PortraitManager.Instance.
+			PortraitSettings p_portrait = PortraitManager.Instance.
 				CreateSettings(p_class.Race, p_class.Sexes.FromArray());
 			
 			// 15% chance of 2 traits
@@ -104,7 +104,7 @@ public class BuildingTownHall : Building
 				traits.Add(trait);
 			}
 			
-			Character character = Character.CreatePlayer(p_class, p_level, traits, p_sex);
+			Character character = Character.CreatePlayer(p_class, p_level, traits, p_portrait);
 			Recruits.Add(character);
 		}
 	}

@@ -174,23 +174,23 @@ public class Town : WorldObject
 
     public void DisassembleParty(IEnumerable<Creature> characters)
     {
-        var arr = Heroes;
+        var heroes = Heroes;
         foreach(var c in characters)
         {
             bool found = false;
 
-            for (int i = 0; i < arr.Count(); ++i)
+            for (int i = 0; i < heroes.Count(); ++i)
             {
-                if (arr[i] == null)
+                if (heroes[i] == null)
                 {
                     found = true;
-                    arr[i] = (Character)c;
+                    heroes[i] = (Character)c;
                     break;
                 }
             }
             if (!found)
             {
-                arr.Add((Character)c);
+                heroes.Add((Character)c);
             }
         }
     }

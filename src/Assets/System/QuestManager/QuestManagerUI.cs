@@ -25,11 +25,11 @@ public class QuestManagerUI : UIDialog
     int m_firstQuest;
     int m_selectedQuest;
 
-    QuestEntry CreateQuestEntry( QuestEntry p, Quest q)
+    QuestEntry CreateQuestEntry( QuestEntry parent, Quest q)
     {
         QuestEntry entry = new QuestEntry();
         entry.Quest = q;
-        entry.Level = p == null ? 0 : p.Level + 1;
+        entry.Level = parent == null ? 0 : parent.Level + 1;
         entry.Children = new List<QuestEntry>();
 
         if (q is MultiStageQuest)

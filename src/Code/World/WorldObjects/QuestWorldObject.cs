@@ -132,12 +132,12 @@ public class QuestWorldObject : WorldObject
             {
                 m_state = QuestState.HasQuest;
 
-                float avgLevel = InteractingParty.Party.LivingMembers.Sum(c => c.Level);
-                int level = Mathf.CeilToInt(avgLevel / 4.0f);
+                float totalLevel = InteractingParty.Party.LivingMembers.Sum(c => c.Level);
+                int level = Mathf.CeilToInt(totalLevel / 4.0f);
                 int lIndex = Mathf.Clamp((level - 1) / 2, 0, 4);
-                int dif = 4 + lIndex * Mathf.FloorToInt(Mathf.Sqrt((Game.World.Width / 10)));
+                int distance = 4 + lIndex * Mathf.FloorToInt(Mathf.Sqrt((Game.World.Width / 10)));
 
-                Point pos = Game.World.FindEmptyTile(Position, dif);
+                Point pos = Game.World.FindEmptyTile(Position, distance);
                 DungeonWorldObject dungeon = Game.World.AddObject(WorldObject.CreateObject(wqt.DungeonType, pos)) as DungeonWorldObject;
                 dungeon.Level = Mathf.Max(0, level);
                 dungeon.DestroyOnExit = true;

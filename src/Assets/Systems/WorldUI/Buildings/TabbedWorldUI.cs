@@ -43,10 +43,10 @@ public class TabbedWorldUI : MonoBehaviour
 
         foreach (BuildingTab tabType in TabTypes)
         {
-            BuildingTab bt = Instantiate(tabType) as BuildingTab;
-            bt.enabled = false;
-            bt.transform.parent = transform;
-            Tabs.Add(bt);
+            BuildingTab tab = Instantiate(tabType) as BuildingTab;
+            tab.enabled = false;
+            tab.transform.parent = transform;
+            Tabs.Add(tab);
 
         }
         CurrentTabIndex = 0;
@@ -71,16 +71,16 @@ public class TabbedWorldUI : MonoBehaviour
 
         if (Tabs.Count > 1)
         {
-            float floater = GameUI.ButtonSpacing;
-            float topper = GameUI.ButtonSpacing;
+            float left = GameUI.ButtonSpacing;
+            float top = GameUI.ButtonSpacing;
             foreach (BuildingTab tab in Tabs)
             {
-                if (GameUI.Button(floater, topper, tab.Name, CurrentTab != tab))
+                if (GameUI.Button(left, top, tab.Name, CurrentTab != tab))
                 {
                     CurrentTab = tab;
                     return;
                 }
-                topper += (GameUI.ButtonHeight + GameUI.ButtonSpacing);
+                top += (GameUI.ButtonHeight + GameUI.ButtonSpacing);
             }
         }
 
