@@ -446,9 +446,7 @@ public class DungeonWorldObject : WorldObject
 			w.Flush();
 			byte[] data = memory.ToArray();
 			
-			string state = System.Text.Encoding.UTF8.GetString(data);
-			
-			m_dungeonState = state;
+			m_dungeonState = System.Text.Encoding.UTF8.GetString(data);
 		}
 				
 		// Optimize space usage

@@ -467,10 +467,9 @@ public class TurnManager : MonoBehaviour
 			}
 			if(party != null && party.NumLivingMembers > 0)
 			{
-				Party p = party;
 				//XP is awarded by splitting among the surviving party members.  If there is a remainder, the living party members will round up it seems
-				int xpPer = (xp + p.NumLivingMembers - 1) / p.NumLivingMembers;
-				foreach(Character c in p.LivingMembers.Reverse())
+				int xpPer = (xp + party.NumLivingMembers - 1) / party.NumLivingMembers;
+				foreach(Character c in party.LivingMembers.Reverse())
 				{
 					c.XP += xpPer * c.Class.XpModifier / 100;
 					if(c.XP >= c.NextLevelXP)

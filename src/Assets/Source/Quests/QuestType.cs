@@ -18,35 +18,29 @@ public class QuestType : ScriptableObject
         if (baseType is MultiStageQuestType)
         {
             MultiStageQuestType mstype = baseType as MultiStageQuestType;
-            MultiStageQuest msq = new MultiStageQuest(mstype, start, end);
-            return msq;
+            return new MultiStageQuest(mstype, start, end);
         }
 
         if (baseType is MultiPhaseQuestType)
         {
             MultiPhaseQuestType mpqt = baseType as MultiPhaseQuestType;
-            MultiPhaseQuest mpq = new MultiPhaseQuest(mpqt, start, end);
-            return mpq;
+            return new MultiPhaseQuest(mpqt, start, end);
         }
 
         if (baseType is TimedQuestType)
         {
             TimedQuestType tqt = baseType as TimedQuestType;
-            TimedWorldQuest wq = new TimedWorldQuest(tqt, start, end, tqt.TimeLimit);
-            return wq;
+            return new TimedWorldQuest(tqt, start, end, tqt.TimeLimit);
         }
 
-        WorldQuest q = new WorldQuest(baseType, start, end);
-
-        return q;
+        return new WorldQuest(baseType, start, end);
     }
 
     public static QuestType[] QuestTypes()
     {
         if (null == s_questTypes)
         {
-            QuestType[] questTypes = UnityEngine.Resources.LoadAll("Quests", typeof (QuestType)).ToList().ConvertAll(o => (QuestType) o).ToArray();
-            s_questTypes = questTypes;
+            s_questTypes = UnityEngine.Resources.LoadAll("Quests", typeof (QuestType)).ToList().ConvertAll(o => (QuestType) o).ToArray();
         }
 
         return s_questTypes;

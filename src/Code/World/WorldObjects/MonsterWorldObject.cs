@@ -61,7 +61,7 @@ public class MonsterWorldObject : WorldObject
         base.BeginInteraction(party);
 
         m_interactingLevel = -1;
-        if (party != null) { m_interactingLevel = (int)party.Party.ActiveMembers.Sum(c => c.Level) / 4; }
+        if (party != null) { m_interactingLevel = party.Party.ActiveMembers.Sum(c => c.Level) / 4; }
 
         WorldUI ui = GameObject.Find("WorldUI").GetComponent<WorldUI>();
         WorldObjectUI wui = UIManager.ShowDialog(ui.WorldObjectUI) as WorldObjectUI;

@@ -29,16 +29,13 @@ public class WorldObject : WorldEntity
         switch (type.BaseType)
         {
             case WorldObjectBaseType.Town:
-                var town = new Town((WorldTownType)type, position);
-                return town;
+                return new Town((WorldTownType)type, position);
 
             case WorldObjectBaseType.Outpost:
-                var outpost = new CapturableTown((WorldTownType)type, position);
-                return outpost;
+                return new CapturableTown((WorldTownType)type, position);
 
             case WorldObjectBaseType.TownProxy:
-                var townProxy = new TownProxy(type, position, Game.World.Towns.Last());
-                return townProxy;
+                return new TownProxy(type, position, Game.World.Towns.Last());
 				
 			case WorldObjectBaseType.CrystalTower:
 				if (type is WorldDungeonType)
