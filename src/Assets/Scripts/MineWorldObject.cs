@@ -39,12 +39,12 @@ public class MineWorldObject : DungeonWorldObject
 		}
 	}
 	
-	protected override void DungeonExited(WorldParty party, AdventureResult success)
+	protected override void DungeonExited(WorldParty party, AdventureResult result)
 	{
-		base.DungeonExited(party, success);
+		base.DungeonExited(party, result);
 		
 		// Check to see how much of this mine was discovered to see if it counts as cleared
-		if (success == AdventureResult.Completed)
+		if (result == AdventureResult.Completed)
 		{
 			Cleared = true;			
 			Icon = 1; // Clear		

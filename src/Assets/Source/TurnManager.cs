@@ -314,10 +314,10 @@ public class TurnManager : MonoBehaviour
 								{
 									foreach(Transform t in Dungeon.Instance.Players)
 									{
-										PlayerController pc2 = t.GetComponent<PlayerController>();
-										if(!pc2.enabled)
+										PlayerController controller = t.GetComponent<PlayerController>();
+										if(!controller.enabled)
 										{
-											pc2.enabled = true;
+											controller.enabled = true;
 											m_battleManager.AddPlayerToBattle(t.gameObject, true);
 										}
 									}
@@ -397,9 +397,9 @@ public class TurnManager : MonoBehaviour
 		}
 	}
 
-	public void EndAdventure(AdventureResult success)
+	public void EndAdventure(AdventureResult result)
 	{
-		GoogleAnalytics.LogEvent ("endAdventure", success.ToString ());
+		GoogleAnalytics.LogEvent ("endAdventure", result.ToString ());
 		m_mode = TurnModes.EndAdventure;
 		List<WorldParty> participants = new List<WorldParty>();
 		foreach(Transform player in Dungeon.Instance.Players)
@@ -418,7 +418,7 @@ public class TurnManager : MonoBehaviour
 
 		if(AdventureType == AdventureType.Dungeon)
 		{
-			if(success == AdventureResult.PartyDestroyed)
+			if(result == AdventureResult.PartyDestroyed)
 			{
 				Dungeon.Instance.CreateTombstone();
 			}
@@ -429,7 +429,7 @@ public class TurnManager : MonoBehaviour
 				if(obj is DungeonWorldObject)
 				{
 					DungeonWorldObject dungeonObj = obj as DungeonWorldObject;
-					dungeonObj.AdventureEnded(participants, success);
+					dungeonObj.AdventureEnded(participants, result);
 					
 					if(dungeonObj.DestroyOnExit && dungeonObj.Cleared && !Game.World.Objects.Contains(obj))
 					{
@@ -441,7 +441,7 @@ public class TurnManager : MonoBehaviour
 
 		if(null != OnEndAdventure)
 		{
-			OnEndAdventure(success);
+			OnEndAdventure(result);
 			OnEndAdventure = null;
 		}
 	}
