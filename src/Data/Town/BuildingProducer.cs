@@ -21,12 +21,12 @@ public class BuildingProducer : Building
 
 	public override bool OnSelected(TownUI ui)
 	{
-		Transform invObj = (GameObject.Instantiate(Type.Dialog) as UIDialog).transform;
+		Transform dialog = (GameObject.Instantiate(Type.Dialog) as UIDialog).transform;
 		ui.enabled = false;
-		invObj.GetComponent<FarmUI>().OnGuiCallback = delegate() {
+		dialog.GetComponent<FarmUI>().OnGuiCallback = delegate() {
 			if(DefaultBuildingUI(ui))
 			{
-				GameObject.Destroy(invObj.gameObject);
+				GameObject.Destroy(dialog.gameObject);
 				ui.enabled = true;
 				return true;
 			}
@@ -34,13 +34,13 @@ public class BuildingProducer : Building
 		};
 		
 		ProductionBuildingType producer = Type as ProductionBuildingType;
-		invObj.GetComponent<FarmUI>().GetDescription = delegate() {
+		dialog.GetComponent<FarmUI>().GetDescription = delegate() {
 			int clampedLevel = Mathf.Min(Level, producer.Production.Length - 1);
 			TownResources resource = producer.Production[clampedLevel];
 			return "This buildng produces " + GameUIEx.GetTreasureDescription(resource, null, 0);
 		};
 		
-		invObj.GetComponent<FarmUI>().Building = this;
+		dialog.GetComponent<FarmUI>().Building = this;
 		
 		return true;
 	}
