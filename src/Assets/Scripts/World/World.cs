@@ -286,10 +286,10 @@ public class World
         bool[,] possibleOutposts = new bool[numNodes, numNodes];
 
         // Build the bipartite matching graph
-        for (int wti = 0; wti < outpostTypenames.Length; ++wti) {
+        for (int outpostIndex = 0; outpostIndex < outpostTypenames.Length; ++outpostIndex) {
             for (int li = 0; li < locations.Count; ++li) {
-                if (weightings[wti, li] > 0)
-                    possibleOutposts[wti, li + numOutpostTypes] = true;
+                if (weightings[outpostIndex, li] > 0)
+                    possibleOutposts[outpostIndex, li + numOutpostTypes] = true;
             }
         }
         BipartiteMatching bm = new BipartiteMatching(possibleOutposts, numOutpostTypes, numLocations);
