@@ -555,13 +555,13 @@ public class WorldUI : MonoBehaviour
             };
         }
 
-        var topLeft = GameUI.ButtonSpacing;
-        var topTop = GameUI.ButtonSpacing;
+        var townsLeft = GameUI.ButtonSpacing;
+        var townsTop = GameUI.ButtonSpacing;
         foreach (var town in Game.World.Towns)
         {
             if (town.Owned)
             {
-                if (GameUI.Button(topLeft, topTop, "Town"))
+                if (GameUI.Button(townsLeft, townsTop, "Town"))
                 {
                     if (m_renderer.TileToWorld(town.Position) == View)
                     {
@@ -579,7 +579,7 @@ public class WorldUI : MonoBehaviour
                     }
                 }
             }
-            topLeft += GameUI.ButtonWidth + GameUI.ButtonSpacing;
+            townsLeft += GameUI.ButtonWidth + GameUI.ButtonSpacing;
         }
 
         var profLeft = GameUI.ButtonSpacing;
