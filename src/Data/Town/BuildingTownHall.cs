@@ -83,12 +83,12 @@ public class BuildingTownHall : Building
 			
 			int p_traitcount = 0;
 			
-			float traitch = UnityEngine.Random.value;
-			if(traitch < 0.15f)
+			float traitRoll = UnityEngine.Random.value;
+			if(traitRoll < 0.15f)
 			{
 				p_traitcount = 2;
 			}
-			else if(traitch < 0.7f)
+			else if(traitRoll < 0.7f)
 			{
 				p_traitcount = 1;
 			}
