@@ -72,7 +72,7 @@ public class BuildingTownHall : Building
 			}
 			
 			// Pick a portrait
-			PortraitSettings p_sex = PortraitManager.Instance.
+			PortraitSettings p_portrait = PortraitManager.Instance.
 				CreateSettings(p_class.Race, p_class.Sexes.FromArray());
 			
 			// 15% chance of 2 traits
@@ -83,12 +83,12 @@ public class BuildingTownHall : Building
 			
 			int p_traitcount = 0;
 			
-			float traitch = UnityEngine.Random.value;
-			if(traitch < 0.15f)
+			float traitRoll = UnityEngine.Random.value;
+			if(traitRoll < 0.15f)
 			{
 				p_traitcount = 2;
 			}
-			else if(traitch < 0.7f)
+			else if(traitRoll < 0.7f)
 			{
 				p_traitcount = 1;
 			}
@@ -104,7 +104,7 @@ public class BuildingTownHall : Building
 				traits.Add(trait);
 			}
 			
-			Character character = Character.CreatePlayer(p_class, p_level, traits, p_sex);
+			Character character = Character.CreatePlayer(p_class, p_level, traits, p_portrait);
 			Recruits.Add(character);
 		}
 	}
