@@ -51,10 +51,10 @@ public class PortraitGenerator
         for (int y = 0; y < dst.height; ++y)
             for (int x = 0; x < dst.width; ++x)
             {
-                var dx = texX + x;
-                var dy = texY - y;
+                var srcX = texX + x;
+                var srcY = texY - y;
 
-                var color = src.GetPixel(dx, dy);
+                var color = src.GetPixel(srcX, srcY);
 
                 dst.SetPixel(x, dst.height - 1 - y, color);
             }
@@ -215,13 +215,13 @@ public class PortraitGenerator
         for (int y = 0; y < dst.height; ++y)
             for (int x = 0; x < dst.width; ++x)
             {
-                var dx = texX + x;
-                var dy = texY - y;
+                var srcX = texX + x;
+                var srcY = texY - y;
 
-                var color0 = src.GetPixel(dx, dy);
-                var color1 = Transform(color0);
+                var srcColor = src.GetPixel(srcX, srcY);
+                var transformed = Transform(srcColor);
 
-                dst.SetPixel(x, dst.height - 1 - y, color1);
+                dst.SetPixel(x, dst.height - 1 - y, transformed);
             }
     }
 
@@ -233,15 +233,15 @@ public class PortraitGenerator
         for (int y = 0; y < dst.height; ++y)
             for (int x = 0; x < dst.width; ++x)
             {
-                var dx = texX + x;
-                var dy = texY - y;
+                var srcX = texX + x;
+                var srcY = texY - y;
 
-                var color0 = src.GetPixel(dx, dy);
+                var srcColor = src.GetPixel(srcX, srcY);
 
-                var color_transformed = Transform(color0);
+                var transformed = Transform(srcColor);
 
-                var color1 = Blend(color_transformed, dst.GetPixel(x, dst.height - 1 - y));
-                dst.SetPixel(x, dst.height - 1 - y, color1);
+                var blended = Blend(transformed, dst.GetPixel(x, dst.height - 1 - y));
+                dst.SetPixel(x, dst.height - 1 - y, blended);
             }
     }
 
@@ -253,13 +253,13 @@ public class PortraitGenerator
         for (int y = 0; y < dst.height; ++y)
             for (int x = 0; x < dst.width; ++x)
             {
-                var dx = texX + x;
-                var dy = texY - y;
+                var srcX = texX + x;
+                var srcY = texY - y;
 
-                var color0 = src.GetPixel(dx, dy);
-                var color1 = Blend(color0, dst.GetPixel(x, dst.height - 1 - y));
+                var srcColor = src.GetPixel(srcX, srcY);
+                var blended = Blend(srcColor, dst.GetPixel(x, dst.height - 1 - y));
 
-                dst.SetPixel(x, dst.height - 1 - y, color1);
+                dst.SetPixel(x, dst.height - 1 - y, blended);
             }
     }
     static void CompositeInv(Texture2D dst, TextureAtlasEntry entry, Texture2D src)
@@ -270,14 +270,14 @@ public class PortraitGenerator
         for (int y = 0; y < dst.height; ++y)
             for (int x = 0; x < dst.width; ++x)
             {
-                var dx = texX + x;
-                var dy = texY - y;
+                var srcX = texX + x;
+                var srcY = texY - y;
 
-                var color0 = src.GetPixel(dx, dy);
-                var color1 = dst.GetPixel(x, dst.height - 1 - y);
+                var srcColor = src.GetPixel(srcX, srcY);
+                var dstColor = dst.GetPixel(x, dst.height - 1 - y);
 
-                var color2 = Blend(color1, color0);
-                dst.SetPixel(x, dst.height - 1 - y, color2);
+                var blended = Blend(dstColor, srcColor);
+                dst.SetPixel(x, dst.height - 1 - y, blended);
             }
     }
 
