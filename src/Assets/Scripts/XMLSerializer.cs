@@ -29,19 +29,19 @@ public class XMLSerializer
         return serializer;
     }
 
-    public static void SerializeObject(Stream writer, object obj)
+    public static void SerializeObject(Stream stream, object obj)
     {
         try
         {
             XmlSerializer serializer = new XmlSerializer(obj.GetType());
-            XmlTextWriter t = new XmlTextWriter(writer, new UTF8Encoding(false));
-            t.Formatting = Formatting.Indented;
-            t.IndentChar = ' ';
-            t.Indentation = 3;
+            XmlTextWriter xmlWriter = new XmlTextWriter(stream, new UTF8Encoding(false));
+            xmlWriter.Formatting = Formatting.Indented;
+            xmlWriter.IndentChar = ' ';
+            xmlWriter.Indentation = 3;
             XmlSerializerNamespaces namespaces = new XmlSerializerNamespaces();
             namespaces.Add(string.Empty, string.Empty);
 
-            serializer.Serialize(t, obj, namespaces);
+            serializer.Serialize(xmlWriter, obj, namespaces);
         }
         catch (System.Exception e)
         {
