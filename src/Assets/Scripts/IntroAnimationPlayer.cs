@@ -47,29 +47,29 @@ public class IntroAnimationPlayer : MonoBehaviour
 
 		while (!Paused && HasCommands && ClipTime <= 0)
 		{
-			string c = m_commands[m_currentCommand];
+			string line = m_commands[m_currentCommand];
 			++m_currentCommand;
 
-			if (c.StartsWith("["))
+			if (line.StartsWith("["))
 			{
-				Debug.Log("Command " + c);
-				c = c.Substring(1, c.Length - 2);
-				int c1 = c.IndexOf(':');
+				Debug.Log("Command " + line);
+				line = line.Substring(1, line.Length - 2);
+				int colon = line.IndexOf(':');
 
-				string command = c;
+				string command = line;
 				string parameter = string.Empty;
 
-				if (c1 != -1)
+				if (colon != -1)
 				{
-					command = c.Substring(0, c1);
-					parameter = c.Substring(c1 + 1);
+					command = line.Substring(0, colon);
+					parameter = line.Substring(colon + 1);
 				}
 
 				ExecuteCommand(command, parameter);
 			}
 			else
 			{
-				IntroEvent evt = ExecuteCommand("Text", c);
+				IntroEvent evt = ExecuteCommand("Text", line);
 				ClipTime = evt.Length;
 			}
 		}

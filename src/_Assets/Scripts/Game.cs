@@ -217,8 +217,8 @@ public class Game
 
 		
 		// instead we do fun recursive hack.
-        Object[] transforms = GameObject.FindSceneObjectsOfType(typeof(GameObject));
-        foreach (GameObject t in transforms)
+        Object[] gameObjects = GameObject.FindSceneObjectsOfType(typeof(GameObject));
+        foreach (GameObject t in gameObjects)
         {
             GameObject obj2 = (GameObject)t;
             if (null == obj2.transform.parent)
@@ -246,8 +246,8 @@ public class Game
 
     public static void BroadcastMessage(string msg)
     {
-        Object[] transforms = GameObject.FindSceneObjectsOfType(typeof(GameObject));
-        foreach (GameObject t in transforms)
+        Object[] gameObjects = GameObject.FindSceneObjectsOfType(typeof(GameObject));
+        foreach (GameObject t in gameObjects)
         {
             GameObject obj2 = (GameObject)t;
             if (null == obj2.transform.parent)
