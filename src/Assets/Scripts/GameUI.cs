@@ -464,24 +464,24 @@ public class GameUI : MonoBehaviour
         percent = Mathf.Clamp01(percent);
 
         // Start with the fullSize area
-        Rect r = area;
-        r.width *= percent;
+        Rect fullArea = area;
+        fullArea.width *= percent;
 
         GUI.color = fullColor;
-        GUI.DrawTexture(r, s_WhiteTexture);
+        GUI.DrawTexture(fullArea, s_WhiteTexture);
 
 
-        Rect r2 = area;
-        r2.width = area.width - r.width;
-        r2.x = r.xMax;
+        Rect emptyArea = area;
+        emptyArea.width = area.width - fullArea.width;
+        emptyArea.x = fullArea.xMax;
 
         GUI.color = emptyColor;
-        GUI.DrawTexture(r2, s_WhiteTexture);
+        GUI.DrawTexture(emptyArea, s_WhiteTexture);
     }
 
     public static bool DrawBattleProfile(Character c, float x, float y, bool selectable)
     {
-        Rect pa2 = new Rect(x, y, GameUI.BattleProfileWidth, GameUI.BattleProfileHeight);
+        Rect profileArea = new Rect(x, y, GameUI.BattleProfileWidth, GameUI.BattleProfileHeight);
 
         if (c == null)
         {
@@ -498,11 +498,11 @@ public class GameUI : MonoBehaviour
             GUI.color = Instance.PortraitDeadTintBG;
         }
 
-        Rect pa = new Rect(x, y, ProfileImageWidth, ProfileImageHeight);
+        Rect portraitArea = new Rect(x, y, ProfileImageWidth, ProfileImageHeight);
 
-        if (pa2.Contains(MousePosition))
+        if (profileArea.Contains(MousePosition))
         {
-            ToolTipUI.SetToolTip(pa2, c.Name + "\n" + c.ClassName + " Lv " + c.Level + "\nHP " + c.Stats.HP + "/" + c.Stats.MaxHP + "\nMP " + c.Stats.MP + "/" + c.Stats.MaxMP);
+            ToolTipUI.SetToolTip(profileArea, c.Name + "\n" + c.ClassName + " Lv " + c.Level + "\nHP " + c.Stats.HP + "/" + c.Stats.MaxHP + "\nMP " + c.Stats.MP + "/" + c.Stats.MaxMP);
         }
 
         if (c.PortraitBackground == null)
@@ -510,12 +510,12 @@ public class GameUI : MonoBehaviour
             c.PortraitBackground = PortraitGenerator.GetBackground(c.Class);
         }
 
-        GUI.DrawTextureWithTexCoords(pa, PortraitAtlas.Texture, c.PortraitBackground.UvRect);
+        GUI.DrawTextureWithTexCoords(portraitArea, PortraitAtlas.Texture, c.PortraitBackground.UvRect);
 
         GUI.color = Instance.PortraitInactiveTintFG;
 
         bool inProfile = false;
-        if (pa2.Contains(MousePosition) && selectable)
+        if (profileArea.Contains(MousePosition) && selectable)
         {
             GUI.color = Instance.PortraitActiveTintFG;
             inProfile = true;
@@ -535,7 +535,7 @@ public class GameUI : MonoBehaviour
             c.PortraitTexture = PortraitGenerator.GeneratePortrait(c.Portrait);
         }
 
-        GUI.DrawTexture(pa, c.PortraitTexture);
+        GUI.DrawTexture(portraitArea, c.PortraitTexture);
 
         bool clicked = false;
         if (selectable && inProfile && GameUI.GetMouseButtonUp(0))
@@ -1104,8 +1104,8 @@ public class GameUI : MonoBehaviour
 
     public static string ShowDialog(Rect uiRect, string title, string text, string[] options)
     {
-        float up;
-        float ui;
+        float buttonY;
+        float buttonX;
 
         GUI.Box(uiRect, string.Empty);
 
@@ -1119,28 +1119,28 @@ public class GameUI : MonoBehaviour
             options = new string[]{ "Ok" };
         }
 
-        up = uiRect.y + uiRect.height - ButtonHeight - ButtonSpacing;
+        buttonY = uiRect.y + uiRect.height - ButtonHeight - ButtonSpacing;
         float width = (ButtonSpacing + ButtonWidth) * options.Length;
 
-        ui = uiRect.width / 2 + uiRect.x - width * 0.5f;
+        buttonX = uiRect.width / 2 + uiRect.x - width * 0.5f;
         for (int i = 0; i < options.Length; ++i)
         {
             if ("Ok" == options[i])
             {
-                if (Button(ui, up, IconTypes.Ok))
+                if (Button(buttonX, buttonY, IconTypes.Ok))
                 {
                     return options[i];
                 }
             }
             else
             {
-                if (Button(ui, up, options[i]))
+                if (Button(buttonX, buttonY, options[i]))
                 {
                     return options[i];
                 }
 
             }
-            ui += ButtonWidth + ButtonSpacing;
+            buttonX += ButtonWidth + ButtonSpacing;
         }
 
         return null;

@@ -87,10 +87,10 @@ public class PromotionTrialTab : BuildingTab
                     else
                         GUI.contentColor = Color.red;
 
-                    float xx = x + GameUI.ProfileWidth;
-                    float yy = y + GameUI.ProfileHeight + 1f;
+                    float costX = x + GameUI.ProfileWidth;
+                    float costY = y + GameUI.ProfileHeight + 1f;
 
-                    GameUI.ShowWorldResources(Cost, xx, yy);
+                    GameUI.ShowWorldResources(Cost, costX, costY);
                     GUI.contentColor = Color.white;
                 }
             }

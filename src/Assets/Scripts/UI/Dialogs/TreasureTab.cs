@@ -45,20 +45,20 @@ public class TreasureTab : BuildingTab
                 // far off if expensive. Make the path a little winding.
 
                 Quest q = QuestType.CreateQuest(TreasureHuntQuest, m_worldObject.Position, m_worldObject.Position);
-                MultiStageQuest s = q as MultiStageQuest;
+                MultiStageQuest hunt = q as MultiStageQuest;
 
                 int points = 1 + DistanceFromCastle * 2;
                 int maxDist = 4 + UnityEngine.Random.Range(DistanceFromCastle, 3 * DistanceFromCastle);
 
-                Point p1 = m_worldObject.Position;
-                Point p0 = p1;
+                Point origin = m_worldObject.Position;
+                Point previous = origin;
                 for (int j = 0; j < points; ++j)
                 {
-                    Point p = Game.World.FindEmptyTile(p0, maxDist, j + 1 < points);
-                    Quest qq = QuestType.CreateQuest(GoToQuest, p1, p);
+                    Point p = Game.World.FindEmptyTile(previous, maxDist, j + 1 < points);
+                    Quest stage = QuestType.CreateQuest(GoToQuest, origin, p);
 
-                    p0 = p;
-                    s.Stages.Add(qq);
+                    previous = p;
+                    hunt.Stages.Add(stage);
                 }
 
                 QuestManager.CreateQuest(q);

@@ -59,15 +59,15 @@ public class WorldObjectUI : UIDialog
             float y = r.y + r.height - GameUI.ButtonSpacing - GameUI.ButtonHeight;
             for (int i = 0; i < Options.Length; ++i)
             {
-                bool b = false;
+                bool clicked = false;
                 bool enabled = OptionsEnabled == null ? true : OptionsEnabled[i];
 
                 if (Icons != null && Icons[i] != GameUI.IconTypes.Invalid)
-                    b = GameUI.Button(x, y, Icons[i], enabled);
+                    clicked = GameUI.Button(x, y, Icons[i], enabled);
                 else
-                    b = GameUI.Button(x, y, Options[i], enabled);
+                    clicked = GameUI.Button(x, y, Options[i], enabled);
 
-                if (b)
+                if (clicked)
                 {
                     if (OnChoice != null)
                         OnChoice(Options[i]);

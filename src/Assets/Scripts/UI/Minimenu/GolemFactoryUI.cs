@@ -228,12 +228,12 @@ public class GolemFactoryUI : BuildingDialogUI
 
             Rect levelArea = GameUI.Label(StatsArea.x + 2, StatsArea.yMax-16, "Level " + Character.Level);
             float levelX = StatsArea.xMax - GameUI.ButtonWidth* 2;
-            bool enabled = Character.Level > 1;
+            bool downEnabled = Character.Level > 1;
             bool upEnabled = Character.Level < 99 && (GetCost() + LevelUpCost) <= Game.World.Resources.Gold;
 
             GameUI.IconTypes up = upEnabled ? GameUI.IconTypes.Plus : GameUI.IconTypes.PlusDisabled;
-            GameUI.IconTypes down = enabled ? GameUI.IconTypes.Minus : GameUI.IconTypes.MinusDisabled;
-            if (GameUI.Button(levelX, levelArea.yMax - 16, down, enabled))
+            GameUI.IconTypes down = downEnabled ? GameUI.IconTypes.Minus : GameUI.IconTypes.MinusDisabled;
+            if (GameUI.Button(levelX, levelArea.yMax - 16, down, downEnabled))
             {
                 SetCharacterLevel(Character.Level - 1);
             }
