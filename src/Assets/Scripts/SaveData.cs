@@ -88,8 +88,7 @@ public class SaveData
         Game.World.Resources = WorldResources;
         Game.World.TileState = this.WorldTileState;
         Game.World.Terrain = WorldTerrain;
-        var ta = FlowController.Instance.WorldTextures;
-        Game.World.Tiles = TileMap.RemapTiles(WorldTerrain, Game.World.GetTileBinding(ta));
+        Game.World.Tiles = TileMap.RemapTiles(WorldTerrain, Game.World.GetTileBinding(FlowController.Instance.WorldTextures));
         Game.World.Parties = WorldParties;
         Game.World.Objects = WorldObjects.WorldObjects;
         Game.World.Events = WorldEvents;

@@ -218,24 +218,23 @@ public class Game
 		
 		// instead we do fun recursive hack.
         Object[] gameObjects = GameObject.FindSceneObjectsOfType(typeof(GameObject));
-        foreach (GameObject t in gameObjects)
+        foreach (GameObject go in gameObjects)
         {
-            GameObject obj2 = (GameObject)t;
-            if (null == obj2.transform.parent)
+            if (null == go.transform.parent)
             {
-                if (obj2.CompareTag("World"))
+                if (go.CompareTag("World"))
                 {
-                    MonoBehaviour[] monos = obj2.GetComponents<MonoBehaviour>();
+                    MonoBehaviour[] monos = go.GetComponents<MonoBehaviour>();
                     System.Array.ForEach(monos, delegate(MonoBehaviour c) { EnableDisableComponent(c, enableWorld); } );
                 }
-                else if (obj2.CompareTag("Adventure"))
+                else if (go.CompareTag("Adventure"))
                 {
-                    MonoBehaviour[] monos = obj2.GetComponents<MonoBehaviour>();
+                    MonoBehaviour[] monos = go.GetComponents<MonoBehaviour>();
                     System.Array.ForEach(monos, delegate(MonoBehaviour c) { EnableDisableComponent(c, enableAdventrue); });
                 }
-                else if (obj2.CompareTag("Town"))
+                else if (go.CompareTag("Town"))
                 {
-                    MonoBehaviour[] monos = obj2.GetComponents<MonoBehaviour>();
+                    MonoBehaviour[] monos = go.GetComponents<MonoBehaviour>();
                     System.Array.ForEach(monos, delegate(MonoBehaviour c) { EnableDisableComponent(c, enableTown); });
                 }
             }
@@ -247,12 +246,11 @@ public class Game
     public static void BroadcastMessage(string msg)
     {
         Object[] gameObjects = GameObject.FindSceneObjectsOfType(typeof(GameObject));
-        foreach (GameObject t in gameObjects)
+        foreach (GameObject go in gameObjects)
         {
-            GameObject obj2 = (GameObject)t;
-            if (null == obj2.transform.parent)
+            if (null == go.transform.parent)
             {
-                obj2.BroadcastMessage(msg, SendMessageOptions.DontRequireReceiver);
+                go.BroadcastMessage(msg, SendMessageOptions.DontRequireReceiver);
             }
         }
     }
