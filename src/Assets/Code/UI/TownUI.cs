@@ -98,7 +98,7 @@ public class TownUI : MonoBehaviour
         }
 
         // under the resources, clear of the lots and of the town button's place on the world screen
-        if (GameUI.Button(320f - GameUI.ButtonWidth - GameUI.ButtonSpacing, 28f, "World"))
+        if (GameUI.Button(GameUI.ScreenWidth - GameUI.ButtonWidth - GameUI.ButtonSpacing, 28f, "World"))
         {
             Game.SetMode(GameMode.World);
             return;
@@ -108,7 +108,7 @@ public class TownUI : MonoBehaviour
         float left = GameUI.ButtonSpacing;
         foreach (WorldParty party in Game.World.FindParties(Town.Position))
         {
-            if (GameUI.DrawProfile(party.Party.Leader as Character, left, 240f - GameUI.ButtonSpacing - GameUI.ProfileHeight, GameUI.ProfileButtonMode.Normal | GameUI.ProfileButtonMode.NoText, true, party.BackgroundImage))
+            if (GameUI.DrawProfile(party.Party.Leader as Character, left, GameUI.ScreenHeight - GameUI.ButtonSpacing - GameUI.ProfileHeight, GameUI.ProfileButtonMode.Normal | GameUI.ProfileButtonMode.NoText, true, party.BackgroundImage))
             {
                 ShowPartyInventory(party);
                 return;
@@ -133,7 +133,7 @@ public class TownUI : MonoBehaviour
         }
 
         // the picked heroes leave the town as a new party, which needs one living hero and one of the six party icons
-        if (GameUI.Button(320f - GameUI.ButtonWidth - GameUI.ButtonSpacing, 28f + GameUI.ButtonHeight + GameUI.ButtonSpacing, "Party", m_picked.Any(h => h.Status == CreatureStatus.Alive) && Game.World.Parties.Count < 6))
+        if (GameUI.Button(GameUI.ScreenWidth - GameUI.ButtonWidth - GameUI.ButtonSpacing, 28f + GameUI.ButtonHeight + GameUI.ButtonSpacing, "Party", m_picked.Any(h => h.Status == CreatureStatus.Alive) && Game.World.Parties.Count < 6))
         {
             Party party = new Party(6);
             foreach (Character hero in m_picked)

@@ -52,8 +52,8 @@ public class ToolTipUI : MonoBehaviour
 
 					Vector2 size = GameUI.MeasureText(Message);
 
-					float x = Mathf.Clamp(GameUI.MousePosition.x + Offset.x, 0, 320f - size.x);
-					float y = Mathf.Clamp(GameUI.MousePosition.y + Offset.y, 0, 240f - size.y);
+					float x = Mathf.Clamp(GameUI.MousePosition.x + Offset.x, 0, GameUI.ScreenWidth - size.x);
+					float y = Mathf.Clamp(GameUI.MousePosition.y + Offset.y, 0, GameUI.ScreenHeight - size.y);
 
 					GameUI.Label(x, y, Message);
 				}

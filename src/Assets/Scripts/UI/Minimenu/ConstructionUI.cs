@@ -61,7 +61,7 @@ public class ConstructionUI : BuildingDialogUI
             	OnDone();
             Destroy(gameObject);
         }
-        if (GameUI.Button(320-GameUI.ButtonWidth - GameUI.ButtonSpacing, 240-GameUI.ButtonHeight - GameUI.ButtonSpacing, GameUI.IconTypes.Ok))
+        if (GameUI.Button(GameUI.ScreenWidth-GameUI.ButtonWidth - GameUI.ButtonSpacing, GameUI.ScreenHeight-GameUI.ButtonHeight - GameUI.ButtonSpacing, GameUI.IconTypes.Ok))
         {
 			if(null != OnDone)
 				OnDone();

@@ -51,7 +51,7 @@ public class GolemFactoryUI : BuildingDialogUI
 		PortraitSettings s = PortraitManager.Instance.CreateSettings("Golem", "Male");
 		Character = Character.CreatePlayer(BaseClass, 1, null, s);
 
-        for (int i = 0; i < 6; ++i)
+        for (int i = 0; i < (int)Attribute.Count; ++i)
         {
             Character.BaseAttributes.SetAttribute((Attribute)i, 1);
         }
@@ -211,7 +211,7 @@ public class GolemFactoryUI : BuildingDialogUI
 
 		float x = TabX;
 		float w = 48;
-        for (int i = 0; i < 2; ++i)
+        for (int i = 0; i < (int)GolemFactoryTabs.Count; ++i)
 		{
             GolemFactoryTabs tabType = (GolemFactoryTabs)i;
 			if(GameUI.Button(new Rect(x, TabY, w, 16), tabType.ToString(), tabType != m_currentTab))
@@ -293,7 +293,7 @@ public class GolemFactoryUI : BuildingDialogUI
 		GameUI.CenteredLabel(UnderviewArea.x + UnderviewArea.width * 0.5f,UnderviewArea.y + UnderviewArea.height * 0.5f,  cost + " G");
 		GUI.color = Color.white;
 
-        if(GameUI.Button(320-GameUI.ButtonWidth - GameUI.ButtonSpacing, 240-(GameUI.ButtonSpacing+GameUI.ButtonHeight)*3, "Recruit", enoughResources))
+        if(GameUI.Button(GameUI.ScreenWidth-GameUI.ButtonWidth - GameUI.ButtonSpacing, GameUI.ScreenHeight-(GameUI.ButtonSpacing+GameUI.ButtonHeight)*3, "Recruit", enoughResources))
 		{
 			Game.World.Resources.Gold -= cost;
 			Character.Heal();

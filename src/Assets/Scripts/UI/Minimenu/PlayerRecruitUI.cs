@@ -83,7 +83,7 @@ public class PlayerRecruitUI : BuildingDialogUI
             }
         }
 
-        if (GameUI.Button(320 - GameUI.ButtonWidth - GameUI.ButtonSpacing, 240 - (GameUI.ButtonSpacing + GameUI.ButtonHeight) * 3, "Recruit", m_selected != -1))
+        if (GameUI.Button(GameUI.ScreenWidth - GameUI.ButtonWidth - GameUI.ButtonSpacing, GameUI.ScreenHeight - (GameUI.ButtonSpacing + GameUI.ButtonHeight) * 3, "Recruit", m_selected != -1))
         {
             // into the town's first empty hero slot, else appended, as the town takes heroes back
             Building.GetTown().DisassembleParty(new Creature[] { Hall.Recruits[m_selected] });
