@@ -112,26 +112,26 @@ public class IntroEventRemoveImage : IntroEvent
 		
 		float clip = 1f - Mathf.Clamp01 (ClipTime / Length);
 		
-		foreach (IntroEventImage d in m_images)
+		foreach (IntroEventImage image in m_images)
 		{
 			if (clip == 0)
 			{
-				d.Length = 0;
-				d.Static = false;
+				image.Length = 0;
+				image.Static = false;
 			}
 
-			foreach (Transform t in d.transform) {
-				t.renderer.material.color = new Color (d.BaseColor.r, d.BaseColor.g, d.BaseColor.b, clip);
+			foreach (Transform t in image.transform) {
+				t.renderer.material.color = new Color (image.BaseColor.r, image.BaseColor.g, image.BaseColor.b, clip);
 			}
 		}
 	}
 
 	public override void End ()
 	{
-		foreach (IntroEventImage d in m_images)
+		foreach (IntroEventImage image in m_images)
 		{
-			d.Length = 0;
-			d.Static = false;
+			image.Length = 0;
+			image.Static = false;
 		}
 
 		base.End ();
@@ -157,10 +157,10 @@ public class IntroEventText : IntroEvent
 	{
 		base.Update ();
 		
-		float fadeA = Mathf.Clamp01 (ClipTime / FadeTime);
-		float fadeB = Mathf.Clamp01 ((Length - ClipTime) / FadeTime);
+		float fadeIn = Mathf.Clamp01 (ClipTime / FadeTime);
+		float fadeOut = Mathf.Clamp01 ((Length - ClipTime) / FadeTime);
 		
-		float fade = Mathf.Min (fadeA, fadeB);
+		float fade = Mathf.Min (fadeIn, fadeOut);
 		
 		m_color = new Color (1f, 1f, 1f, fade);
 	}
