@@ -873,9 +873,9 @@ public class GameUI : MonoBehaviour
 
         GUI.color = iconColor;
 
-        Rect tr = textureAtlas.Entries[entry].Rect;
-        Rect cr = CenterRect(tr.width, tr.height, r.width, r.height);
-        DrawTexture(textureAtlas, entry, x + cr.x, y + cr.y);
+        Rect entryRect = textureAtlas.Entries[entry].Rect;
+        Rect centeredRect = CenterRect(entryRect.width, entryRect.height, r.width, r.height);
+        DrawTexture(textureAtlas, entry, x + centeredRect.x, y + centeredRect.y);
         GUI.color = Color.white;
 
         return clicked;
