@@ -51,7 +51,7 @@ public class GolemFactoryUI : BuildingDialogUI
 		PortraitSettings s = PortraitManager.Instance.CreateSettings("Golem", "Male");
 		Character = Character.CreatePlayer(BaseClass, 1, null, s);
 
-        for (int i = 0; i < 6; ++i)
+        for (int i = 0; i < (int)Attribute.Count; ++i)
         {
             Character.BaseAttributes.SetAttribute((Attribute)i, 1);
         }
@@ -211,7 +211,7 @@ public class GolemFactoryUI : BuildingDialogUI
 
 		float x = TabX;
 		float w = 48;
-        for (int i = 0; i < 2; ++i)
+        for (int i = 0; i < (int)GolemFactoryTabs.Count; ++i)
 		{
             GolemFactoryTabs tabType = (GolemFactoryTabs)i;
 			if(GameUI.Button(new Rect(x, TabY, w, 16), tabType.ToString(), tabType != m_currentTab))
@@ -228,12 +228,12 @@ public class GolemFactoryUI : BuildingDialogUI
 
             Rect levelArea = GameUI.Label(StatsArea.x + 2, StatsArea.yMax-16, "Level " + Character.Level);
             float levelX = StatsArea.xMax - GameUI.ButtonWidth* 2;
-            bool enabled = Character.Level > 1;
+            bool downEnabled = Character.Level > 1;
             bool upEnabled = Character.Level < 99 && (GetCost() + LevelUpCost) <= Game.World.Resources.Gold;
 
             GameUI.IconTypes up = upEnabled ? GameUI.IconTypes.Plus : GameUI.IconTypes.PlusDisabled;
-            GameUI.IconTypes down = enabled ? GameUI.IconTypes.Minus : GameUI.IconTypes.MinusDisabled;
-            if (GameUI.Button(levelX, levelArea.yMax - 16, down, enabled))
+            GameUI.IconTypes down = downEnabled ? GameUI.IconTypes.Minus : GameUI.IconTypes.MinusDisabled;
+            if (GameUI.Button(levelX, levelArea.yMax - 16, down, downEnabled))
             {
                 SetCharacterLevel(Character.Level - 1);
             }
@@ -293,7 +293,7 @@ public class GolemFactoryUI : BuildingDialogUI
 		GameUI.CenteredLabel(UnderviewArea.x + UnderviewArea.width * 0.5f,UnderviewArea.y + UnderviewArea.height * 0.5f,  cost + " G");
 		GUI.color = Color.white;
 
-        if(GameUI.Button(320-GameUI.ButtonWidth - GameUI.ButtonSpacing, 240-(GameUI.ButtonSpacing+GameUI.ButtonHeight)*3, "Recruit", enoughResources))
+        if(GameUI.Button(GameUI.ScreenWidth-GameUI.ButtonWidth - GameUI.ButtonSpacing, GameUI.ScreenHeight-(GameUI.ButtonSpacing+GameUI.ButtonHeight)*3, "Recruit", enoughResources))
 		{
 			Game.World.Resources.Gold -= cost;
 			Character.Heal();
