@@ -244,15 +244,15 @@ public class BattleManager : MonoBehaviour
         }
         int flankPenalty = (( attacker == player) ? 25 : 50);
         int flankDelay = (flankMod * flankMod * flankPenalty);
-        int flankDelayEnemy = (attacker == enemy) ? flankDelay : 0;
-        int flankDelayPlayer = ( attacker == player ) ? flankDelay : 0;
+        int flankDelayPlayer = (attacker == enemy) ? flankDelay : 0;
+        int flankDelayEnemy = ( attacker == player ) ? flankDelay : 0;
 
         if ( flankDelay > 0 )
         {
             Debug.Log(string.Format("Flanking: Attacker {0}, Defender {1} : {2} is delayed {3}", attackDir, defendDir, defender, flankDelay));
         }
 
-        if ( flankDelayEnemy > 0 )
+        if ( flankDelayPlayer > 0 )
         {
             if ( flankMod == 1 )
             {
@@ -263,7 +263,7 @@ public class BattleManager : MonoBehaviour
                 MessageLog.AddMessage("Ambushed!");
             }
         }
-        else if ( flankDelayPlayer > 0 )
+        else if ( flankDelayEnemy > 0 )
         {
             if (flankMod == 1)
             {
@@ -277,8 +277,8 @@ public class BattleManager : MonoBehaviour
 
         PlayerObjects = new List<GameObject>();
         EnemyObjects = new List<GameObject>();
-        AddPlayerToBattle( player, true, flankDelayEnemy );
-        AddPlayerToBattle( enemy, false, flankDelayPlayer );
+        AddPlayerToBattle( player, true, flankDelayPlayer );
+        AddPlayerToBattle( enemy, false, flankDelayEnemy );
     }
 
     /// <summary>
