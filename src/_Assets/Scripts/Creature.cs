@@ -138,16 +138,16 @@ public class Creature
 
     public int GetAttackTime()
     {
-        int attackTime = Mathf.FloorToInt(Mathf.Sqrt(Attributes.Speed * 2));
-        int base_time = Mathf.Max(1, 100 - attackTime);
+        int speedBonus = Mathf.FloorToInt(Mathf.Sqrt(Attributes.Speed * 2));
+        int base_time = Mathf.Max(1, 100 - speedBonus);
 
-        int value = base_time + RandomEx.RollDie(2 + 2, 10);
+        int attackTime = base_time + RandomEx.RollDie(2 + 2, 10);
 
         int minTime = RandomEx.RollDie(2, 6);
 
-        value = Mathf.Max(minTime, value);
+        attackTime = Mathf.Max(minTime, attackTime);
 
-        return value;
+        return attackTime;
     }
 
     // -----------------------------------------------------------------------
