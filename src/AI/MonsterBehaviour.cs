@@ -37,30 +37,30 @@ public class MonsterBehaviour : ScriptableObject
 
     public List<Creature> SelectTarget(Creature self, List<Creature> allies, List<Creature> enemies)
     {
-        SkillTargetingMode target;
+        SkillTargetingMode targeting;
         if (Skill != null)
-            target = Skill.Targeting;
+            targeting = Skill.Targeting;
         else
-            target = self.AttackSkill.Targeting;
+            targeting = self.AttackSkill.Targeting;
 
         List<Creature> targets = new List<Creature>();
-        if (target == SkillTargetingMode.Self)
+        if (targeting == SkillTargetingMode.Self)
         {
             targets.Add(self);
         }
-        else if (target == SkillTargetingMode.All)
+        else if (targeting == SkillTargetingMode.All)
         {
             targets.AddRange(allies);
             targets.AddRange(enemies);
         }
-        else if (target == SkillTargetingMode.Enemy)
+        else if (targeting == SkillTargetingMode.Enemy)
         {
             var enemy = BattleManager.SelectDefaultTarget(self, enemies);
             targets.Add(enemy);
         }
-        else if ((target & SkillTargetingMode.Friend) == SkillTargetingMode.Friend)
+        else if ((targeting & SkillTargetingMode.Friend) == SkillTargetingMode.Friend)
         {
-            if ((target & SkillTargetingMode.All) == SkillTargetingMode.All)
+            if ((targeting & SkillTargetingMode.All) == SkillTargetingMode.All)
             {
                 targets.AddRange(allies);
             }
@@ -71,7 +71,7 @@ public class MonsterBehaviour : ScriptableObject
         }
         else
         {
-            if ((target & SkillTargetingMode.All) == SkillTargetingMode.All)
+            if ((targeting & SkillTargetingMode.All) == SkillTargetingMode.All)
             {
                 targets.AddRange(enemies);
             }
