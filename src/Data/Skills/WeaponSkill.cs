@@ -28,13 +28,13 @@ public class WeaponSkill : BaseAttackSkill
 		
 		foreach(Creature target in targets)
 		{
-			Creature defaultTarget = target;
-			if(defaultTarget.Status != CreatureStatus.Alive)
+			Creature defender = target;
+			if(defender.Status != CreatureStatus.Alive)
 			{
-				defaultTarget = manager.SelectDefaultTarget(executor);
+				defender = manager.SelectDefaultTarget(executor);
 			}
 			
-			AttackTarget(manager, skillLevel, executor, defaultTarget, damageType, 
+			AttackTarget(manager, skillLevel, executor, defender, damageType, 
 				AttackModifier, DefenseModifier, weapon.WeaponClass.Attack, weapon.WeaponClass.Miss);
 		}
 	}
