@@ -5,7 +5,7 @@ using System.Collections;
 public class PartyInventory : IEnumerable<Item>
 {
     static readonly System.Converter<Item, string> SerializerItem = new System.Converter<Item, string>(item => ItemGenerator.SerializeItem(item));
-    static readonly System.Converter<string, Item> DeserializerItem = new System.Converter<string, Item>(item => ItemGenerator.DeserializeItem(item));
+    static readonly System.Converter<string, Item> DeserializerItem = new System.Converter<string, Item>(id => ItemGenerator.DeserializeItem(id));
 
     public List<Item> Items = new List<Item>();
 
