@@ -32,12 +32,12 @@ public class BaseAttackSkill : Skill
 		
 		Debug.Log(string.Format("{0} damages {1} - {2} vs {3}", attacker, defender, att, def));
 		
-		float damageRatio = att - def;
-		float curve = 1.0f / (1.0f + Mathf.Exp(- damageRatio / BattleManager.Instance.AttackDefenseExp));
+		float attackMargin = att - def;
+		float curve = 1.0f / (1.0f + Mathf.Exp(- attackMargin / BattleManager.Instance.AttackDefenseExp));
 		float absoluteDamage = BattleManager.Instance.AttackDamageScale * Mathf.Pow(BattleManager.Instance.AttackDamageBase + att, BattleManager.Instance.AttackDamageExp);
 		
 		// remap 0.5 onwards to 1.0 onwards
-		if(damageRatio >= 0.0f)
+		if(attackMargin >= 0.0f)
 		{
 			curve = 1.0f + (curve - 0.5f) * 2.0f;
 		}
