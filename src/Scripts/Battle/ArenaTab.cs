@@ -42,30 +42,30 @@ public class ArenaTab : BuildingTab
         Rect titleArea = GameUI.Label(160, GameUI.ButtonSpacing, Description, TextAlignment.Center);
 
         int iconWidth = 22;
-        int x = (int)(GameUI.ProfileImageWidth + GameUI.ProfilePadding);
-        int y = (int)(GameUI.ProfileImageHeight + GameUI.ProfilePadding + iconWidth);
-        int w = (int)(TabRegion.width / x);
-        int h = (int)((TabRegion.height - titleArea.yMax) / y);
+        int profileWidth = (int)(GameUI.ProfileImageWidth + GameUI.ProfilePadding);
+        int profileHeight = (int)(GameUI.ProfileImageHeight + GameUI.ProfilePadding + iconWidth);
+        int columns = (int)(TabRegion.width / profileWidth);
+        int rows = (int)((TabRegion.height - titleArea.yMax) / profileHeight);
 
-        Rect grp = GameUI.CenterRect(w * x, h * y, TabRegion.width, TabRegion.height-titleArea.height-GameUI.ProfilePadding);
+        Rect grp = GameUI.CenterRect(columns * profileWidth, rows * profileHeight, TabRegion.width, TabRegion.height-titleArea.height-GameUI.ProfilePadding);
         grp.x += TabRegion.x;
         grp.y = titleArea.yMax + GameUI.ProfilePadding;
 
 		GameUI.BeginGroup(grp);
 
-        for (int row = 0; row < h; ++row)
+        for (int row = 0; row < rows; ++row)
         {
-            float yPos = row * y;
-            for (int col = 0; col < w; ++col)
+            float yPos = row * profileHeight;
+            for (int col = 0; col < columns; ++col)
             {
-                int playerInd = col + w * row;
+                int playerInd = col + columns * row;
                 Character c = (playerInd < m_activeHeroes.Count) ? (Character)m_activeHeroes[playerInd] : null;
 
                 //raise,use,inspect,remove
                 GameUI.ProfileButtonMode mode = (c != null) ? GameUI.ProfileButtonMode.Normal : GameUI.ProfileButtonMode.None;
                 bool enabled = (c != null && Game.World.Resources >= Cost);
 
-                float xPos = col * x;
+                float xPos = col * profileWidth;
 
                 if (GameUI.DrawProfile(c, xPos, yPos, mode, enabled))
                 {
