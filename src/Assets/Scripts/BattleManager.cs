@@ -878,24 +878,24 @@ public class BattleManager : MonoBehaviour
         float padSize = 2.0f;
         float btnSize = iconSize - padSize * 2;
         float yOffset = GameUI.ScreenHeight - iconSize + padSize;
-        string[] strings = { "Attack", "Skill", "Item", "Pass" };
+        string[] actions = { "Attack", "Skill", "Item", "Pass" };
         GameUI.IconTypes[] icons = { GameUI.IconTypes.Attack,
             GameUI.IconTypes.Skill,
             GameUI.IconTypes.Item,
             GameUI.IconTypes.Hourglass };
 
-        float totalWidth = ( padSize + btnSize ) * strings.Length;
+        float totalWidth = ( padSize + btnSize ) * actions.Length;
         float xOffset = ((GameUI.ScreenWidth - totalWidth) / 2);
 
         if ( BattlePhases.WaitForUserAction == m_phase )
         {
             float actionPos = xOffset;
-            for( int i = 0; i < strings.Length; i++ )
+            for( int i = 0; i < actions.Length; i++ )
             {
-                string text = strings[i];
+                string action = actions[i];
                 if ( GameUI.ButtonSilent( actionPos, yOffset, icons[i] ) )
                 {
-                    if ( "Skill" == text )
+                    if ( "Skill" == action )
                     {
                         if ( SelectionMode != ActionSelectMode.Skills )
                         {
@@ -921,13 +921,13 @@ public class BattleManager : MonoBehaviour
                             SelectionMode = ActionSelectMode.None;
                         }
                     }
-                    else if ( "Pass" == text )
+                    else if ( "Pass" == action )
                     {
                         // The active player passes
                         m_userActionSelected = true;
                         m_selectedSkill = null;
                     }
-                    else if ( "Item" == text )
+                    else if ( "Item" == action )
                     {
                         if ( SelectionMode != ActionSelectMode.Items )
                         {
