@@ -972,8 +972,7 @@ public class BattleManager : MonoBehaviour
     /// </summary>
     public Creature SelectDefaultTarget( Creature actor )
     {
-        List<Creature> list = (( actor is Monster ) ? Players : Monsters );
-        return SelectDefaultTarget( actor, list );
+        return SelectDefaultTarget( actor, (( actor is Monster ) ? Players : Monsters ) );
     }
 
     /// <summary>
