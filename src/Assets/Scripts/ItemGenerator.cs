@@ -287,21 +287,21 @@ public class ItemGenerator
 	public static Item GenerateRandomAccessory(int level, float magicQuality)
 	{
 		level = Mathf.Clamp(level, 0, MaxItemLevel);
-		IEnumerable<Item> accessories = GetAccessories().Where(i => i.Level == level).Select(i => (Item)i);
+		IEnumerable<Item> accessories = GetAccessories().Where(i => i.Level == level);
 		return GenerateRandomItem(level, magicQuality, accessories);
 	}
 
 	public static Item GenerateRandomArmor(int level, float magicQuality)
 	{
 		level = Mathf.Clamp(level, 0, MaxItemLevel);
-		IEnumerable<Item> armor = GetArmor().Where(i => i.Level == level && i is Armor).Select(i => (Item)i);
+		IEnumerable<Item> armor = GetArmor().Where(i => i.Level == level && i is Armor);
 		return GenerateRandomItem(level, magicQuality, armor);
 	}
 
 	public static Item GenerateRandomWeapon(int level, float magicQuality)
 	{
 		level = Mathf.Clamp(level, 0, MaxItemLevel);
-		IEnumerable<Item> weapons = GetWeapons().Where(i => i.Level == level && i is Weapon).Select(i => (Item)i);
+		IEnumerable<Item> weapons = GetWeapons().Where(i => i.Level == level && i is Weapon);
 		return GenerateRandomItem(level, magicQuality, weapons);
 	}
 
@@ -320,11 +320,11 @@ public class ItemGenerator
 		{
 		case 0: // weapon
 		case 1:
-			return GenerateRandomItem(level, magicQuality, GetWeapons().Where(i => i.Level == level).Select(i => (Item)i));
+			return GenerateRandomItem(level, magicQuality, GetWeapons().Where(i => i.Level == level));
 		case 2: // armor
 		case 3:
 		case 4:
-			return GenerateRandomItem(level, magicQuality, GetArmor().Where(i => i.Level == level).Select(i => (Item)i));
+			return GenerateRandomItem(level, magicQuality, GetArmor().Where(i => i.Level == level));
 		case 5: // item
 		default:
 			IEnumerable<Item> items = GetAllItems().Where(i => i.Level == level);
