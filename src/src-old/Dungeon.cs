@@ -1241,8 +1241,8 @@ public class Dungeon : MonoBehaviour
 
     void GenerateStaticDungeon(Map floor, Transform floorTransform, Vector3 floorOffset, List<Wall> walls)
     {
-        GameObject gameObject = new GameObject("StaticObjects");
-        Transform parent = gameObject.transform;
+        GameObject staticObject = new GameObject("StaticObjects");
+        Transform parent = staticObject.transform;
         parent.parent = floorTransform;
 
         // Generate floor and ceilings
@@ -1378,8 +1378,8 @@ public class Dungeon : MonoBehaviour
 
     void GenerateDynamicDungeon(int iFloor, Map floor, Transform floorTransform, Vector3 floorOffset, List<Wall> walls)
     {
-        GameObject gameObject = new GameObject("DynamicObjects");
-        Transform parent = gameObject.transform;
+        GameObject dynamicObject = new GameObject("DynamicObjects");
+        Transform parent = dynamicObject.transform;
         parent.parent = floorTransform;
 
         List<Transform> triggeredDoors = new List<Transform>();
@@ -1575,8 +1575,8 @@ public class Dungeon : MonoBehaviour
     void GenerateMonsters(Map floor, Transform floorTransform, Vector3 floorOffset)
     {
         // Spawn monster parties
-        GameObject gameObject = new GameObject("Monsters");
-        Transform parent = gameObject.transform;
+        GameObject monstersObject = new GameObject("Monsters");
+        Transform parent = monstersObject.transform;
         parent.parent = floorTransform;
 
         // First loop over all monster groups and find a minimum size
