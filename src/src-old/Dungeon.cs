@@ -77,7 +77,7 @@ public class Dungeon : MonoBehaviour
         get { return m_players; }
     }
 
-    Vector3 GetCollpasedNodePosition(MapGraph.MapNode node)
+    Vector3 GetCollapsedNodePosition(MapGraph.MapNode node)
     {
         Point centroid = node.Points[0];
         for (int i = 1; i < node.Points.Count; ++i)
@@ -244,7 +244,7 @@ public class Dungeon : MonoBehaviour
         }
 
         Gizmos.color = color;
-        Vector3 centroid = GetCollpasedNodePosition(node);
+        Vector3 centroid = GetCollapsedNodePosition(node);
         foreach (Point point in node.Points)
         {
             Vector3 pos = new Vector3(point.X, 0.5f, Height - 1 - point.Y);
