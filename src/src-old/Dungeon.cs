@@ -663,8 +663,8 @@ public class Dungeon : MonoBehaviour
             Transform towerTransform = towerObject.transform;
             towerTransform.parent = transform;
 
-            int stairsStart = m_stairsUp.Count;
-            int stairsEnd = m_stairsDown.Count;
+            int upStart = m_stairsUp.Count;
+            int downStart = m_stairsDown.Count;
 
             for (int floor = 0; floor < NumFloors; ++floor)
             {
@@ -740,20 +740,20 @@ public class Dungeon : MonoBehaviour
 
             int stairsCount = m_stairsUp.Count;
 
-            for (int i = stairsCount - stairsStart, j = 0; j < i; ++j)
+            for (int i = stairsCount - upStart, j = 0; j < i; ++j)
             {
-                int is0 = stairsStart + j;
-                int is1 = stairsEnd + j;
+                int upIndex = upStart + j;
+                int downIndex = downStart + j;
                 if (tower > 0 && j == i - 1 && Style.Settings.bossFloor)
                 {
                     // Stairs from above go to the boss floor;
                     int bossFloor = NumFloors - 2;
-                    is1 = bossFloor + tower;
+                    downIndex = bossFloor + tower;
                 }
-                m_stairPairs.Add(is1);
+                m_stairPairs.Add(downIndex);
 
-                Staircase stairUp = m_stairsUp[is0].GetComponent<Staircase>();
-                Staircase stairDn = m_stairsDown[is1].GetComponent<Staircase>();
+                Staircase stairUp = m_stairsUp[upIndex].GetComponent<Staircase>();
+                Staircase stairDn = m_stairsDown[downIndex].GetComponent<Staircase>();
 
                 stairUp.Destination = stairDn.transform.position;
                 stairDn.Destination = stairUp.transform.position;
@@ -1865,13 +1865,13 @@ public class Dungeon : MonoBehaviour
                 // Everything is in terms of XY coordinates
                 LockedDoor li = new LockedDoor() { Key = pos, Trigger = keyId++ };
                 // lock the stairs above
-                int iu = (NumFloors - 1) * tower + upFloor;
-                int iun = m_stairPairs[iu];
-                Transform up = m_stairsUp[iu];
+                int upIndex = (NumFloors - 1) * tower + upFloor;
+                int downIndex = m_stairPairs[upIndex];
+                Transform up = m_stairsUp[upIndex];
                 up.GetComponent<Staircase>().Locked = true;
                 up.GetComponent<Staircase>().TriggerId = li.Trigger;
                 // lock the stairs below
-                Transform dn = m_stairsDown[iun];
+                Transform dn = m_stairsDown[downIndex];
                 dn.GetComponent<Staircase>().Locked = true;
                 dn.GetComponent<Staircase>().TriggerId = li.Trigger;
 
