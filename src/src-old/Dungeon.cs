@@ -1169,12 +1169,12 @@ public class Dungeon : MonoBehaviour
                 Transform dynamicTransform = Instantiate(part, position, rotation) as Transform;
                 dynamicTransform.parent = dynamic;
 
-                var o = dynamicTransform.gameObject.GetComponents<SerializableDungeonComponent>();
-                foreach (var b in o)
+                var components = dynamicTransform.gameObject.GetComponents<SerializableDungeonComponent>();
+                foreach (var component in components)
                 {
                     // Hacky use of the name, but all serializable components assume they will be created as separate components
-                    reader.ReadStartElement(b.GetType().ToString());
-                    b.ReadXml(reader);
+                    reader.ReadStartElement(component.GetType().ToString());
+                    component.ReadXml(reader);
                     reader.ReadEndElement();
                 }
 
@@ -1626,7 +1626,7 @@ public class Dungeon : MonoBehaviour
             monsterLists[i].Add(monsterLevels[i]);
         }
         // Cap the number per party to the most we can fit visually
-        int PartSize = 4;
+        int maxPartySize = 4;
         numMonsters -= monsterCount;
         for (int i = 0; i < numMonsters; ++i)
         {
@@ -1635,7 +1635,7 @@ public class Dungeon : MonoBehaviour
             {
                 n = RNG.Instance.Next(0, monsterCount);
             }
-            while (monsterLists[n].Count >= PartSize);
+            while (monsterLists[n].Count >= maxPartySize);
             monsterLists[n].Add(monsterLevels[i + monsterCount]);
         }
 
@@ -1789,8 +1789,8 @@ public class Dungeon : MonoBehaviour
         foreach (MovingDoor d in doors)
         {
             // Our trigger is the stair trigger minus the offset of 100 we add later
-            int trigger = d.TriggerId + 100;
-            if (triggers[trigger] == -1)
+            int stairIndex = d.TriggerId + 100;
+            if (triggers[stairIndex] == -1)
             {
                 // This is an exit door, because our id isn't in the set of active stairs
                 DestroyImmediate(d.gameObject);
@@ -1799,7 +1799,7 @@ public class Dungeon : MonoBehaviour
             {
                 d.Locked = true;
                 d.RemoteSwitch = true;
-                d.TriggerId = triggers[trigger];
+                d.TriggerId = triggers[stairIndex];
             }
         }
     }
@@ -1845,17 +1845,17 @@ public class Dungeon : MonoBehaviour
                     downFloor = NumFloors - 2;
 
                 // Way down in the other floor, put the key
-                int subtower = downFloor + neigh * NumFloors;
-                Map map = m_floors[subtower];
+                int towerFloorIndex = downFloor + neigh * NumFloors;
+                Map map = m_floors[towerFloorIndex];
                 // Near the exit of that floor, but prefer numbers closer to 1, but not right there
-                Point pos = map.ChooseKeyLocation(1, int.MaxValue, null, keyLocs[subtower]);
+                Point pos = map.ChooseKeyLocation(1, int.MaxValue, null, keyLocs[towerFloorIndex]);
                 if (!map.InBounds(pos))
                 {
                     // Abort
                     continue;
                 }
 
-                keyLocs[subtower].Add(pos);
+                keyLocs[towerFloorIndex].Add(pos);
                 keyed[tower]++;
                 Cell cell = map[pos];
 
@@ -2014,16 +2014,16 @@ public class Dungeon : MonoBehaviour
         // Scale the monster so it's twice as big at max to give the illusion of scale
 
         //Making sure we properly deal with upscalled unit, like deity enemies
-        int dScale = monster.Level - monster.MonsterClass.Level;
-        Vector3 sScale = Vector3.Lerp(new Vector3(0.02f, 1, 0.02f), new Vector3(0.05f, 1, 0.05f), Mathf.Clamp01((dScale - 1) / 6f));
+        int levelDelta = monster.Level - monster.MonsterClass.Level;
+        Vector3 spriteScale = Vector3.Lerp(new Vector3(0.02f, 1, 0.02f), new Vector3(0.05f, 1, 0.05f), Mathf.Clamp01((levelDelta - 1) / 6f));
 
 
 
         monsterTransform.localScale = Vector3.one;
         Transform spriteTransform = monsterTransform.GetChild(0);
         Vector3 localPosition = monsterTransform.GetChild(0).localPosition; // sprite
-        spriteTransform.localScale = sScale;
-        localPosition.y = sScale.z * 5 + localPosition.y;
+        spriteTransform.localScale = spriteScale;
+        localPosition.y = spriteScale.z * 5 + localPosition.y;
         spriteTransform.localPosition = localPosition;
 
         SpriteAnimator sprite = monsterTransform.GetComponent<SpriteAnimator>();
@@ -2046,12 +2046,12 @@ public class Dungeon : MonoBehaviour
 
     public int GetMonsterCount()
     {
-        int ct = 0;
+        int count = 0;
         foreach (var t in m_floorTransforms)
         {
-            ct += t.FindChild("Monsters").GetChildCount();
+            count += t.FindChild("Monsters").GetChildCount();
         }
-        return ct;
+        return count;
     }
 
     public Transform GetMonsters(int floor)
