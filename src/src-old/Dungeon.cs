@@ -85,8 +85,7 @@ public class Dungeon : MonoBehaviour
             centroid += node.Points[i];
         }
 
-        Vector3 pos = new Vector3(((float)centroid.X) / node.Points.Count, 0.5f + node.Points.Count * 0.1f + 1, Height - 1 - ((float)centroid.Y) / node.Points.Count);
-        return pos;
+        return new Vector3(((float)centroid.X) / node.Points.Count, 0.5f + node.Points.Count * 0.1f + 1, Height - 1 - ((float)centroid.Y) / node.Points.Count);
     }
 
     Vector3 GetNodePosition(MapGraph.MapNode node)
@@ -97,8 +96,7 @@ public class Dungeon : MonoBehaviour
             centroid += node.Points[i];
         }
 
-        Vector3 pos = new Vector3(((float)centroid.X)/node.Points.Count, 0.5f+node.Points.Count*0.05f + 1, Height - 1 - ((float)centroid.Y)/node.Points.Count);
-        return pos;
+        return new Vector3(((float)centroid.X)/node.Points.Count, 0.5f+node.Points.Count*0.05f + 1, Height - 1 - ((float)centroid.Y)/node.Points.Count);
     }
     
     void DrawGraphNodes(Map map, List<MapGraph.MapNode> nodes)
@@ -501,7 +499,6 @@ public class Dungeon : MonoBehaviour
     public void DestroyDungeon()
     {
         // Kill off all children
-        Transform transform = this.transform;
         while (transform.GetChildCount() > 0)
         {
             DestroyImmediate(transform.GetChild(0).gameObject);
@@ -910,8 +907,7 @@ public class Dungeon : MonoBehaviour
 
         reader.MoveToContent();
         reader.ReadStartElement("Grid");
-        BlockGridManager gridmgr = GetComponent<BlockGridManager>();
-        gridmgr.Visibility = Array.ConvertAll(reader.Read<byte[]>(), b => b == 0 ? false : true);
+        grid.Visibility = Array.ConvertAll(reader.Read<byte[]>(), b => b == 0 ? false : true);
         reader.ReadEndElement();
 
         Debug.LogWarning(string.Format("Building Dungeon: Lv {0}, Seed {1}, Style {2}, {3}x{4} {5}", Level, Seed, Style.name, Width, Height, NumFloors));
@@ -1567,8 +1563,7 @@ public class Dungeon : MonoBehaviour
 
     List<T> DuplicateList<T>(IEnumerable<T> list)
     {
-        List<T> listOut = new List<T>(list);
-        return listOut;
+        return new List<T>(list);
     }
 
 

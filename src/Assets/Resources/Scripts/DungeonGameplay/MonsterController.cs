@@ -230,16 +230,13 @@ public class MonsterController : MonoBehaviour
 			}
 			Debug.Log(s);
 		}
-		int validBhvCount = validBhvs.Count();
-		if(validBhvCount == 0) {
+		if(validBhvs.Count() == 0) {
 			return null;
 		}
 
 		float maxWeight = validBhvs.Max(b => b.Weight) ;
 		validBhvs.RemoveAll(b => b.Weight < maxWeight);
 
-		MonsterBehaviour bhv = RandomEx.FromArray(validBhvs);
-		
-		return bhv;
+		return RandomEx.FromArray(validBhvs);
 	}
 }

@@ -55,8 +55,7 @@ public class ItemPillar : AdventureDialog
     {
         base.ReadXml(reader);
 
-        string i = reader.Read<string>();
-        Item = ItemGenerator.DeserializeItem(i);
+        Item = ItemGenerator.DeserializeItem(reader.Read<string>());
     }
 
     public override void WriteXml(XmlWriter writer)
