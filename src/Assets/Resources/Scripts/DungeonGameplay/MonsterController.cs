@@ -176,13 +176,13 @@ public class MonsterController : MonoBehaviour
 		
 		if(m_killing) {
 			m_fadeTimer -= Time.deltaTime;
-			float n = Mathf.Clamp01(m_fadeTimer / m_fadeTime);
+			float alpha = Mathf.Clamp01(m_fadeTimer / m_fadeTime);
 			
 			// Fade away!
 			var renderMeshes = gameObject.GetComponentsInChildren<MeshRenderer>();
 			foreach(MeshRenderer rm in renderMeshes) {
 				foreach(Material m in rm.materials) {
-					m.color = new Color(m.color.r, m.color.g, m.color.b, n);
+					m.color = new Color(m.color.r, m.color.g, m.color.b, alpha);
 				}
 			}
 			if(m_fadeTimer <= 0.0f) {

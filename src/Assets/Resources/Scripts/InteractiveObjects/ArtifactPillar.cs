@@ -63,15 +63,15 @@ public class ArtifactPillar : AdventureDialog
 
 	public override void ReadXml(XmlReader reader) {
 		base.ReadXml(reader);
-		var strings = reader.Read<List<string>>();
-		Artifacts = strings.ConvertAll(item => ItemGenerator.DeserializeItem(item));
+		var artifactStrings = reader.Read<List<string>>();
+		Artifacts = artifactStrings.ConvertAll(item => ItemGenerator.DeserializeItem(item));
 		var reqItemStrings = reader.Read<List<string>>();
 		RequiredItems = reqItemStrings.ConvertAll(item => ItemGenerator.DeserializeItem(item));
 	}
 	public override void WriteXml(XmlWriter writer) {
 		base.WriteXml(writer);
-		var strings = Artifacts.ConvertAll(item => ItemGenerator.SerializeItem(item));
-		writer.Write(strings);
+		var artifactStrings = Artifacts.ConvertAll(item => ItemGenerator.SerializeItem(item));
+		writer.Write(artifactStrings);
 		var reqItemStrings = (RequiredItems ?? new List<Item>()).ConvertAll(item => ItemGenerator.SerializeItem(item));
 		writer.Write(reqItemStrings);
 	}

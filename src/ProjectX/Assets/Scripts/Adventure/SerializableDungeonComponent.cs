@@ -29,7 +29,7 @@ public class SerializableDungeonComponent : MonoBehaviour
 
     public virtual void ReadXml(XmlReader reader)
     {
-        string Type = reader.Read<string>();
+        string typeName = reader.Read<string>();
     }
 
     public virtual void WriteXml(XmlWriter writer)

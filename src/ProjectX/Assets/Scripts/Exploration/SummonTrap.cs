@@ -48,15 +48,15 @@ public class SummonTrap : Trap
         Dungeon d = FindDungeon();
         List<Point> positions = new List<Point>();
 
-        Point kp = Dungeon.Instance.WorldToFloor(m_gridTransform.Position);
-        Point kc = new Point(kp.X, d.Height - 1 - kp.Y);
-        Debug.Log("SUMMON At : " + kc + " (" + m_gridTransform.Position + ")");
+        Point floorPosition = Dungeon.Instance.WorldToFloor(m_gridTransform.Position);
+        Point cell = new Point(floorPosition.X, d.Height - 1 - floorPosition.Y);
+        Debug.Log("SUMMON At : " + cell + " (" + m_gridTransform.Position + ")");
         int floor = Dungeon.Instance.GetFloorIndex(m_gridTransform.Position);
         int tower = Dungeon.Instance.GetTowerIndex(m_gridTransform.Position);
         DungeonGenerator.Map m = d.GetFloor(m_gridTransform.Position);
-        List<Point> neighbours = m.OpenNeighbours(kc);
+        List<Point> neighbours = m.OpenNeighbours(cell);
         if (disarmFailure)
-            neighbours.Add(kc);
+            neighbours.Add(cell);
         foreach (Point o in neighbours)
         {
             Point test = Dungeon.Instance.FloorToWorld(tower, floor, new Point(o.X, d.Height - 1 - o.Y));
@@ -71,7 +71,7 @@ public class SummonTrap : Trap
 
         if (positions.Count == 0)
         {
-            neighbours = m.Neighbours(kc);
+            neighbours = m.Neighbours(cell);
             foreach (Point o in neighbours)
             {
                 Point test = Dungeon.Instance.FloorToWorld(tower, floor, new Point(o.X, d.Height - 1 - o.Y));
