@@ -820,12 +820,12 @@ public class Dungeon : MonoBehaviour
                         writer.Write(GridDirection.North);
                     }
                     // Obtain each of these objects and save it out
-                    var objects = t.gameObject.GetComponents<SerializableDungeonComponent>();
-                    foreach (var o in objects)
+                    var components = t.gameObject.GetComponents<SerializableDungeonComponent>();
+                    foreach (var component in components)
                     {
                         // Hacky use of the name, but all serializable components assume they will be created as separate components
-                        writer.WriteStartElement(o.GetType().ToString());
-                        o.WriteXml(writer);
+                        writer.WriteStartElement(component.GetType().ToString());
+                        component.WriteXml(writer);
                         writer.WriteEndElement();
                     }
 
@@ -1576,8 +1576,8 @@ public class Dungeon : MonoBehaviour
 
         // First loop over all monster groups and find a minimum size
         List<SpecialCell> monsters = floor.SpecialCells.Where(sc => sc.Type == SpecialCellType.Monster).ToList();
-        int monsterCount = (monsters.Count());
-        int numMonsters = monsterCount * 2;
+        int groupCount = (monsters.Count());
+        int numMonsters = groupCount * 2;
         // Iterate over the monster cells and generate a group of an appropriate level. Prefer lower level monsters
         // Ensure Monster composition is average level +- 1
         int[] levelCount = new int[3];
@@ -1614,24 +1614,24 @@ public class Dungeon : MonoBehaviour
         }
         RandomEx.Shuffle(RNG.Instance, monsterLevels);
 
-        List<int>[] monsterLists = new List<int>[monsterCount];
-        for (int i = 0; i < monsterCount; ++i)
+        List<int>[] monsterLists = new List<int>[groupCount];
+        for (int i = 0; i < groupCount; ++i)
         {
             monsterLists[i] = new List<int>();
             monsterLists[i].Add(monsterLevels[i]);
         }
         // Cap the number per party to the most we can fit visually
         int maxPartySize = 4;
-        numMonsters -= monsterCount;
+        numMonsters -= groupCount;
         for (int i = 0; i < numMonsters; ++i)
         {
             int n;
             do
             {
-                n = RNG.Instance.Next(0, monsterCount);
+                n = RNG.Instance.Next(0, groupCount);
             }
             while (monsterLists[n].Count >= maxPartySize);
-            monsterLists[n].Add(monsterLevels[i + monsterCount]);
+            monsterLists[n].Add(monsterLevels[i + groupCount]);
         }
 
         for (int i = 0; i < monsters.Count; ++i)
@@ -1646,10 +1646,10 @@ public class Dungeon : MonoBehaviour
         {
             SpecialCell sc = boss[i];
             Vector3 position = new Vector3(sc.Location.X, 0, Height - 1 - sc.Location.Y) + floorOffset;
-            List<int> monsterLevel = new List<int>();
-            monsterLevel.Add(Level);
-            List<MonsterClass> mc = new List<MonsterClass>();
-            mc.Add(Style.MonsterSet.Boss);
+            List<int> bossLevels = new List<int>();
+            bossLevels.Add(Level);
+            List<MonsterClass> bossTypes = new List<MonsterClass>();
+            bossTypes.Add(Style.MonsterSet.Boss);
  
             int towerIndex = GetTowerIndex(position);
             int floorIndex = GetFloorIndex(position);
@@ -1662,8 +1662,8 @@ public class Dungeon : MonoBehaviour
                 parentTransform,
                 position,
                 Quaternion.identity,
-                monsterLevel,
-                mc);
+                bossLevels,
+                bossTypes);
         }
     }
 
