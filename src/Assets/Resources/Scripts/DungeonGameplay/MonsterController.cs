@@ -225,8 +225,8 @@ public class MonsterController : MonoBehaviour
 		DebugBehaviour = true;
 		if(DebugBehaviour) {
 			string s = Creature + " behaviours :\n";
-			foreach(var i in validBhvs) {
-				s += i + "\n";
+			foreach(var behaviour in validBhvs) {
+				s += behaviour + "\n";
 			}
 			Debug.Log(s);
 		}
