@@ -77,7 +77,7 @@ public class Dungeon : MonoBehaviour
         get { return m_players; }
     }
 
-    Vector3 GetCollpasedNodePosition(MapGraph.MapNode node)
+    Vector3 GetCollapsedNodePosition(MapGraph.MapNode node)
     {
         Point centroid = node.Points[0];
         for (int i = 1; i < node.Points.Count; ++i)
@@ -85,8 +85,7 @@ public class Dungeon : MonoBehaviour
             centroid += node.Points[i];
         }
 
-        Vector3 pos = new Vector3(((float)centroid.X) / node.Points.Count, 0.5f + node.Points.Count * 0.1f + 1, Height - 1 - ((float)centroid.Y) / node.Points.Count);
-        return pos;
+        return new Vector3(((float)centroid.X) / node.Points.Count, 0.5f + node.Points.Count * 0.1f + 1, Height - 1 - ((float)centroid.Y) / node.Points.Count);
     }
 
     Vector3 GetNodePosition(MapGraph.MapNode node)
@@ -97,8 +96,7 @@ public class Dungeon : MonoBehaviour
             centroid += node.Points[i];
         }
 
-        Vector3 pos = new Vector3(((float)centroid.X)/node.Points.Count, 0.5f+node.Points.Count*0.05f + 1, Height - 1 - ((float)centroid.Y)/node.Points.Count);
-        return pos;
+        return new Vector3(((float)centroid.X)/node.Points.Count, 0.5f+node.Points.Count*0.05f + 1, Height - 1 - ((float)centroid.Y)/node.Points.Count);
     }
     
     void DrawGraphNodes(Map map, List<MapGraph.MapNode> nodes)
@@ -244,7 +242,7 @@ public class Dungeon : MonoBehaviour
         }
 
         Gizmos.color = color;
-        Vector3 centroid = GetCollpasedNodePosition(node);
+        Vector3 centroid = GetCollapsedNodePosition(node);
         foreach (Point point in node.Points)
         {
             Vector3 pos = new Vector3(point.X, 0.5f, Height - 1 - point.Y);
@@ -501,7 +499,6 @@ public class Dungeon : MonoBehaviour
     public void DestroyDungeon()
     {
         // Kill off all children
-        Transform transform = this.transform;
         while (transform.GetChildCount() > 0)
         {
             DestroyImmediate(transform.GetChild(0).gameObject);
@@ -663,8 +660,8 @@ public class Dungeon : MonoBehaviour
             Transform towerTransform = towerObject.transform;
             towerTransform.parent = transform;
 
-            int stairsStart = m_stairsUp.Count;
-            int stairsEnd = m_stairsDown.Count;
+            int upStart = m_stairsUp.Count;
+            int downStart = m_stairsDown.Count;
 
             for (int floor = 0; floor < NumFloors; ++floor)
             {
@@ -740,20 +737,20 @@ public class Dungeon : MonoBehaviour
 
             int stairsCount = m_stairsUp.Count;
 
-            for (int i = stairsCount - stairsStart, j = 0; j < i; ++j)
+            for (int i = stairsCount - upStart, j = 0; j < i; ++j)
             {
-                int is0 = stairsStart + j;
-                int is1 = stairsEnd + j;
+                int upIndex = upStart + j;
+                int downIndex = downStart + j;
                 if (tower > 0 && j == i - 1 && Style.Settings.bossFloor)
                 {
                     // Stairs from above go to the boss floor;
                     int bossFloor = NumFloors - 2;
-                    is1 = bossFloor + tower;
+                    downIndex = bossFloor + tower;
                 }
-                m_stairPairs.Add(is1);
+                m_stairPairs.Add(downIndex);
 
-                Staircase stairUp = m_stairsUp[is0].GetComponent<Staircase>();
-                Staircase stairDn = m_stairsDown[is1].GetComponent<Staircase>();
+                Staircase stairUp = m_stairsUp[upIndex].GetComponent<Staircase>();
+                Staircase stairDn = m_stairsDown[downIndex].GetComponent<Staircase>();
 
                 stairUp.Destination = stairDn.transform.position;
                 stairDn.Destination = stairUp.transform.position;
@@ -823,12 +820,12 @@ public class Dungeon : MonoBehaviour
                         writer.Write(GridDirection.North);
                     }
                     // Obtain each of these objects and save it out
-                    var objects = t.gameObject.GetComponents<SerializableDungeonComponent>();
-                    foreach (var o in objects)
+                    var components = t.gameObject.GetComponents<SerializableDungeonComponent>();
+                    foreach (var component in components)
                     {
                         // Hacky use of the name, but all serializable components assume they will be created as separate components
-                        writer.WriteStartElement(o.GetType().ToString());
-                        o.WriteXml(writer);
+                        writer.WriteStartElement(component.GetType().ToString());
+                        component.WriteXml(writer);
                         writer.WriteEndElement();
                     }
 
@@ -910,8 +907,7 @@ public class Dungeon : MonoBehaviour
 
         reader.MoveToContent();
         reader.ReadStartElement("Grid");
-        BlockGridManager gridmgr = GetComponent<BlockGridManager>();
-        gridmgr.Visibility = Array.ConvertAll(reader.Read<byte[]>(), b => b == 0 ? false : true);
+        grid.Visibility = Array.ConvertAll(reader.Read<byte[]>(), b => b == 0 ? false : true);
         reader.ReadEndElement();
 
         Debug.LogWarning(string.Format("Building Dungeon: Lv {0}, Seed {1}, Style {2}, {3}x{4} {5}", Level, Seed, Style.name, Width, Height, NumFloors));
@@ -1169,12 +1165,12 @@ public class Dungeon : MonoBehaviour
                 Transform dynamicTransform = Instantiate(part, position, rotation) as Transform;
                 dynamicTransform.parent = dynamic;
 
-                var o = dynamicTransform.gameObject.GetComponents<SerializableDungeonComponent>();
-                foreach (var b in o)
+                var components = dynamicTransform.gameObject.GetComponents<SerializableDungeonComponent>();
+                foreach (var component in components)
                 {
                     // Hacky use of the name, but all serializable components assume they will be created as separate components
-                    reader.ReadStartElement(b.GetType().ToString());
-                    b.ReadXml(reader);
+                    reader.ReadStartElement(component.GetType().ToString());
+                    component.ReadXml(reader);
                     reader.ReadEndElement();
                 }
 
@@ -1241,8 +1237,8 @@ public class Dungeon : MonoBehaviour
 
     void GenerateStaticDungeon(Map floor, Transform floorTransform, Vector3 floorOffset, List<Wall> walls)
     {
-        GameObject gameObject = new GameObject("StaticObjects");
-        Transform parent = gameObject.transform;
+        GameObject staticObject = new GameObject("StaticObjects");
+        Transform parent = staticObject.transform;
         parent.parent = floorTransform;
 
         // Generate floor and ceilings
@@ -1378,8 +1374,8 @@ public class Dungeon : MonoBehaviour
 
     void GenerateDynamicDungeon(int iFloor, Map floor, Transform floorTransform, Vector3 floorOffset, List<Wall> walls)
     {
-        GameObject gameObject = new GameObject("DynamicObjects");
-        Transform parent = gameObject.transform;
+        GameObject dynamicObject = new GameObject("DynamicObjects");
+        Transform parent = dynamicObject.transform;
         parent.parent = floorTransform;
 
         List<Transform> triggeredDoors = new List<Transform>();
@@ -1567,22 +1563,21 @@ public class Dungeon : MonoBehaviour
 
     List<T> DuplicateList<T>(IEnumerable<T> list)
     {
-        List<T> listOut = new List<T>(list);
-        return listOut;
+        return new List<T>(list);
     }
 
 
     void GenerateMonsters(Map floor, Transform floorTransform, Vector3 floorOffset)
     {
         // Spawn monster parties
-        GameObject gameObject = new GameObject("Monsters");
-        Transform parent = gameObject.transform;
+        GameObject monstersObject = new GameObject("Monsters");
+        Transform parent = monstersObject.transform;
         parent.parent = floorTransform;
 
         // First loop over all monster groups and find a minimum size
         List<SpecialCell> monsters = floor.SpecialCells.Where(sc => sc.Type == SpecialCellType.Monster).ToList();
-        int monsterCount = (monsters.Count());
-        int numMonsters = monsterCount * 2;
+        int groupCount = (monsters.Count());
+        int numMonsters = groupCount * 2;
         // Iterate over the monster cells and generate a group of an appropriate level. Prefer lower level monsters
         // Ensure Monster composition is average level +- 1
         int[] levelCount = new int[3];
@@ -1619,24 +1614,24 @@ public class Dungeon : MonoBehaviour
         }
         RandomEx.Shuffle(RNG.Instance, monsterLevels);
 
-        List<int>[] monsterLists = new List<int>[monsterCount];
-        for (int i = 0; i < monsterCount; ++i)
+        List<int>[] monsterLists = new List<int>[groupCount];
+        for (int i = 0; i < groupCount; ++i)
         {
             monsterLists[i] = new List<int>();
             monsterLists[i].Add(monsterLevels[i]);
         }
         // Cap the number per party to the most we can fit visually
-        int PartSize = 4;
-        numMonsters -= monsterCount;
+        int maxPartySize = 4;
+        numMonsters -= groupCount;
         for (int i = 0; i < numMonsters; ++i)
         {
             int n;
             do
             {
-                n = RNG.Instance.Next(0, monsterCount);
+                n = RNG.Instance.Next(0, groupCount);
             }
-            while (monsterLists[n].Count >= PartSize);
-            monsterLists[n].Add(monsterLevels[i + monsterCount]);
+            while (monsterLists[n].Count >= maxPartySize);
+            monsterLists[n].Add(monsterLevels[i + groupCount]);
         }
 
         for (int i = 0; i < monsters.Count; ++i)
@@ -1651,10 +1646,10 @@ public class Dungeon : MonoBehaviour
         {
             SpecialCell sc = boss[i];
             Vector3 position = new Vector3(sc.Location.X, 0, Height - 1 - sc.Location.Y) + floorOffset;
-            List<int> monsterLevel = new List<int>();
-            monsterLevel.Add(Level);
-            List<MonsterClass> mc = new List<MonsterClass>();
-            mc.Add(Style.MonsterSet.Boss);
+            List<int> bossLevels = new List<int>();
+            bossLevels.Add(Level);
+            List<MonsterClass> bossTypes = new List<MonsterClass>();
+            bossTypes.Add(Style.MonsterSet.Boss);
  
             int towerIndex = GetTowerIndex(position);
             int floorIndex = GetFloorIndex(position);
@@ -1667,8 +1662,8 @@ public class Dungeon : MonoBehaviour
                 parentTransform,
                 position,
                 Quaternion.identity,
-                monsterLevel,
-                mc);
+                bossLevels,
+                bossTypes);
         }
     }
 
@@ -1789,8 +1784,8 @@ public class Dungeon : MonoBehaviour
         foreach (MovingDoor d in doors)
         {
             // Our trigger is the stair trigger minus the offset of 100 we add later
-            int trigger = d.TriggerId + 100;
-            if (triggers[trigger] == -1)
+            int stairIndex = d.TriggerId + 100;
+            if (triggers[stairIndex] == -1)
             {
                 // This is an exit door, because our id isn't in the set of active stairs
                 DestroyImmediate(d.gameObject);
@@ -1799,7 +1794,7 @@ public class Dungeon : MonoBehaviour
             {
                 d.Locked = true;
                 d.RemoteSwitch = true;
-                d.TriggerId = triggers[trigger];
+                d.TriggerId = triggers[stairIndex];
             }
         }
     }
@@ -1845,17 +1840,17 @@ public class Dungeon : MonoBehaviour
                     downFloor = NumFloors - 2;
 
                 // Way down in the other floor, put the key
-                int subtower = downFloor + neigh * NumFloors;
-                Map map = m_floors[subtower];
+                int towerFloorIndex = downFloor + neigh * NumFloors;
+                Map map = m_floors[towerFloorIndex];
                 // Near the exit of that floor, but prefer numbers closer to 1, but not right there
-                Point pos = map.ChooseKeyLocation(1, int.MaxValue, null, keyLocs[subtower]);
+                Point pos = map.ChooseKeyLocation(1, int.MaxValue, null, keyLocs[towerFloorIndex]);
                 if (!map.InBounds(pos))
                 {
                     // Abort
                     continue;
                 }
 
-                keyLocs[subtower].Add(pos);
+                keyLocs[towerFloorIndex].Add(pos);
                 keyed[tower]++;
                 Cell cell = map[pos];
 
@@ -1865,13 +1860,13 @@ public class Dungeon : MonoBehaviour
                 // Everything is in terms of XY coordinates
                 LockedDoor li = new LockedDoor() { Key = pos, Trigger = keyId++ };
                 // lock the stairs above
-                int iu = (NumFloors - 1) * tower + upFloor;
-                int iun = m_stairPairs[iu];
-                Transform up = m_stairsUp[iu];
+                int upIndex = (NumFloors - 1) * tower + upFloor;
+                int downIndex = m_stairPairs[upIndex];
+                Transform up = m_stairsUp[upIndex];
                 up.GetComponent<Staircase>().Locked = true;
                 up.GetComponent<Staircase>().TriggerId = li.Trigger;
                 // lock the stairs below
-                Transform dn = m_stairsDown[iun];
+                Transform dn = m_stairsDown[downIndex];
                 dn.GetComponent<Staircase>().Locked = true;
                 dn.GetComponent<Staircase>().TriggerId = li.Trigger;
 
@@ -2014,16 +2009,16 @@ public class Dungeon : MonoBehaviour
         // Scale the monster so it's twice as big at max to give the illusion of scale
 
         //Making sure we properly deal with upscalled unit, like deity enemies
-        int dScale = monster.Level - monster.MonsterClass.Level;
-        Vector3 sScale = Vector3.Lerp(new Vector3(0.02f, 1, 0.02f), new Vector3(0.05f, 1, 0.05f), Mathf.Clamp01((dScale - 1) / 6f));
+        int levelDelta = monster.Level - monster.MonsterClass.Level;
+        Vector3 spriteScale = Vector3.Lerp(new Vector3(0.02f, 1, 0.02f), new Vector3(0.05f, 1, 0.05f), Mathf.Clamp01((levelDelta - 1) / 6f));
 
 
 
         monsterTransform.localScale = Vector3.one;
         Transform spriteTransform = monsterTransform.GetChild(0);
         Vector3 localPosition = monsterTransform.GetChild(0).localPosition; // sprite
-        spriteTransform.localScale = sScale;
-        localPosition.y = sScale.z * 5 + localPosition.y;
+        spriteTransform.localScale = spriteScale;
+        localPosition.y = spriteScale.z * 5 + localPosition.y;
         spriteTransform.localPosition = localPosition;
 
         SpriteAnimator sprite = monsterTransform.GetComponent<SpriteAnimator>();
@@ -2046,12 +2041,12 @@ public class Dungeon : MonoBehaviour
 
     public int GetMonsterCount()
     {
-        int ct = 0;
+        int count = 0;
         foreach (var t in m_floorTransforms)
         {
-            ct += t.FindChild("Monsters").GetChildCount();
+            count += t.FindChild("Monsters").GetChildCount();
         }
-        return ct;
+        return count;
     }
 
     public Transform GetMonsters(int floor)

@@ -176,13 +176,13 @@ public class MonsterController : MonoBehaviour
 		
 		if(m_killing) {
 			m_fadeTimer -= Time.deltaTime;
-			float n = Mathf.Clamp01(m_fadeTimer / m_fadeTime);
+			float alpha = Mathf.Clamp01(m_fadeTimer / m_fadeTime);
 			
 			// Fade away!
 			var renderMeshes = gameObject.GetComponentsInChildren<MeshRenderer>();
 			foreach(MeshRenderer rm in renderMeshes) {
 				foreach(Material m in rm.materials) {
-					m.color = new Color(m.color.r, m.color.g, m.color.b, n);
+					m.color = new Color(m.color.r, m.color.g, m.color.b, alpha);
 				}
 			}
 			if(m_fadeTimer <= 0.0f) {
@@ -225,21 +225,18 @@ public class MonsterController : MonoBehaviour
 		DebugBehaviour = true;
 		if(DebugBehaviour) {
 			string s = Creature + " behaviours :\n";
-			foreach(var i in validBhvs) {
-				s += i + "\n";
+			foreach(var behaviour in validBhvs) {
+				s += behaviour + "\n";
 			}
 			Debug.Log(s);
 		}
-		int validBhvCount = validBhvs.Count();
-		if(validBhvCount == 0) {
+		if(validBhvs.Count() == 0) {
 			return null;
 		}
 
 		float maxWeight = validBhvs.Max(b => b.Weight) ;
 		validBhvs.RemoveAll(b => b.Weight < maxWeight);
 
-		MonsterBehaviour bhv = RandomEx.FromArray(validBhvs);
-		
-		return bhv;
+		return RandomEx.FromArray(validBhvs);
 	}
 }
