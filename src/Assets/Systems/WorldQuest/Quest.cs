@@ -80,15 +80,15 @@ public class Quest : IXmlSerializable
 
     public virtual string FixString( string template )
     {
-        WorldObject startPos = Game.World.FindObject(Start);
-        WorldObject endPos = Game.World.FindObject(End);
+        WorldObject startObject = Game.World.FindObject(Start);
+        WorldObject endObject = Game.World.FindObject(End);
 
-        WorldObject town = endPos as Town ?? startPos as Town;
+        WorldObject town = endObject as Town ?? startObject as Town;
 
-        town = town ?? endPos as QuestWorldObject ?? startPos as QuestWorldObject;
+        town = town ?? endObject as QuestWorldObject ?? startObject as QuestWorldObject;
 
 
-        WorldObject dungeon = endPos as DungeonWorldObject ?? startPos as DungeonWorldObject;
+        WorldObject dungeon = endObject as DungeonWorldObject ?? startObject as DungeonWorldObject;
 
         if ( dungeon != null )
             template = template.Replace("{Dungeon}", dungeon.Name );
