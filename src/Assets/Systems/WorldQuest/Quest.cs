@@ -120,9 +120,9 @@ public class Quest : IXmlSerializable
 		reader.ReadStartElement();
 		if ( !reader.IsEmptyElement )
 		{
-		    string type = XmlReaderEx.Read<string>(reader);
+		    string typeName = XmlReaderEx.Read<string>(reader);
 
-            Type = QuestType.FindType(type);
+            Type = QuestType.FindType(typeName);
             Completed = XmlReaderEx.Read<bool>(reader);
 			Start = XmlReaderEx.Read<Point>(reader);
 			End = XmlReaderEx.Read<Point>(reader);

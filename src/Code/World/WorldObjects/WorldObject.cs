@@ -147,8 +147,8 @@ public class WorldObject : WorldEntity
     public override void ReadXml(XmlReader reader)
     {
         base.ReadXml(reader);
-        var name = reader.Read<string>();
-        Type = WorldObjectType.FindType(name);
+        var typeName = reader.Read<string>();
+        Type = WorldObjectType.FindType(typeName);
         Alive = reader.Read<bool>();
         Name = reader.Read<string>();
         Icon = reader.Read<int>();
