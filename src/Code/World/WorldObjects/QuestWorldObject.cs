@@ -89,9 +89,9 @@ public class QuestWorldObject : WorldObject
         }
     }
 
-    private string[] GetMissionOptions(bool interacting)
+    private string[] GetMissionOptions(bool showButtons)
     {
-        if (interacting)
+        if (showButtons)
         {
             switch (m_state)
             {
@@ -105,9 +105,9 @@ public class QuestWorldObject : WorldObject
 
         return null;
     }
-    private GameUI.IconTypes[] GetMissionIcons(bool interacting)
+    private GameUI.IconTypes[] GetMissionIcons(bool showButtons)
     {
-        if (interacting)
+        if (showButtons)
         {
             switch (m_state)
             {
