@@ -242,7 +242,7 @@ public class TurnManager : MonoBehaviour
 				return;
 			}
 
-			List<GameObject> monsters = m_grid.AllObjectInLayer (1024);
+			List<GameObject> monsters = m_grid.AllObjectInLayer (1 << (int)GameManager.Layers.Creature);
 			foreach (GameObject monster in monsters)
 			{
 			
