@@ -96,7 +96,7 @@ public class TileMap : ITileMap
     /// <param name="to">Tile moving to</param>
     /// <returns>The cost of moving into tile "to"</returns>
     public byte GetCost(byte [] costs, Point from, Point to) {
-        return costs[(int)this[to]];
+        return costs[this[to]];
     }
 
     /// <summary>

@@ -776,14 +776,14 @@ public class WorldUI : MonoBehaviour
     {
         var colors = new Color[]
         {
-            (Color)new Color32(000, 038, 255, 255),
-            (Color)new Color32(065, 178, 000, 255),
-            (Color)new Color32(255, 214, 012, 255),
-            (Color)new Color32(153, 153, 000, 255),
-            (Color)new Color32(096, 096, 096, 255),
-            (Color)new Color32(021, 059, 000, 255),
-            (Color)new Color32(000, 137, 064, 255),
-            (Color)new Color32(000, 000, 000, 255),
+            new Color32(000, 038, 255, 255),
+            new Color32(065, 178, 000, 255),
+            new Color32(255, 214, 012, 255),
+            new Color32(153, 153, 000, 255),
+            new Color32(096, 096, 096, 255),
+            new Color32(021, 059, 000, 255),
+            new Color32(000, 137, 064, 255),
+            new Color32(000, 000, 000, 255),
         };
 
         var map = new Texture2D(world.Width * 2, world.Height, TextureFormat.RGB24, false);
@@ -791,7 +791,7 @@ public class WorldUI : MonoBehaviour
         {
             for (int x = 0; x < world.Width; x++)
             {
-                var clr = colors[(int)world.Terrain[x, y]];
+                var clr = colors[world.Terrain[x, y]];
                 map.SetPixel(x * 2, y, clr);
                 map.SetPixel(x * 2 + 1, y, clr);
             }
