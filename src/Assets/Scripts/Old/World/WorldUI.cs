@@ -124,12 +124,12 @@ public class WorldUI : MonoBehaviour
 
     public void ShowDialog(string title, string text)
     {
-        var obj = new DialogWorldObject();
-        obj.Name = title;
-        obj.DialogText = text;
-        obj.BeginInteraction(null);
+        var dialog = new DialogWorldObject();
+        dialog.Name = title;
+        dialog.DialogText = text;
+        dialog.BeginInteraction(null);
 
-        m_selectedObject = obj;
+        m_selectedObject = dialog;
         Mode = UIMode.DialogSelected;
     }
 
@@ -481,7 +481,7 @@ public class WorldUI : MonoBehaviour
         GameUI.ShowWorldResources();
 
         var mousePos = m_renderer.ScreenToTilePoint(GameUI.MousePosition);
-        bool shouldPulse = Game.World.Events.Find(e => e.State == WorldEventState.InProgress) == null;
+        bool canEndTurn = Game.World.Events.Find(e => e.State == WorldEventState.InProgress) == null;
         bool shouldMove = Game.World.Parties.Find(wp => Game.World.CanMoveThisTurn(wp)) != null;
 
         if (m_showEndTurnHelp)
@@ -506,11 +506,11 @@ public class WorldUI : MonoBehaviour
         if (Mode == UIMode.PartyMovement || Mode == UIMode.ShowViewPoints)
         {
             shouldMove = false;
-            shouldPulse = false;
+            canEndTurn = false;
         }
 
         var endTurnOpt = GameUI.ButtonOptions.Disabled;
-        if (shouldPulse)
+        if (canEndTurn)
         {
             if (shouldMove == false)
             {
@@ -535,12 +535,12 @@ public class WorldUI : MonoBehaviour
         else if (GameUI.Button(GameUI.ScreenWidth - GameUI.ButtonWidth - GameUI.ButtonSpacing, GameUI.ScreenHeight - (GameUI.ButtonHeight + GameUI.ButtonSpacing) * 3, GameUI.IconTypes.Settings))
         {
             enabled = false;
-            var obj = UIManager.ShowDialog(UIManager.Instance.GameMenu) as GameMenuUI;
-            obj.OnLoad = delegate
+            var menu = UIManager.ShowDialog(UIManager.Instance.GameMenu) as GameMenuUI;
+            menu.OnLoad = delegate
             {
                 Mode = UIMode.Default;
             };
-            obj.OnDone = delegate
+            menu.OnDone = delegate
             {
                 enabled = true;
             };
@@ -548,8 +548,8 @@ public class WorldUI : MonoBehaviour
         else if (GameUI.Button(GameUI.ScreenWidth - GameUI.ButtonWidth - GameUI.ButtonSpacing, GameUI.ScreenHeight - (GameUI.ButtonHeight + GameUI.ButtonSpacing) * 4, GameUI.IconTypes.Settings))
         {
             enabled = false;
-            var obj = UIManager.ShowDialog(UIManager.Instance.QuestMenu);
-            obj.OnDone = delegate
+            var menu = UIManager.ShowDialog(UIManager.Instance.QuestMenu);
+            menu.OnDone = delegate
             {
                 enabled = true;
             };
