@@ -712,8 +712,8 @@ public class World
                     if (Tiles[p] == 255)
                         continue;
 
-                    var spawnedObj = ObjectLayer[x, y];
-                    if (spawnedObj is Town || spawnedObj is TownProxy)
+                    var occupant = ObjectLayer[x, y];
+                    if (occupant is Town || occupant is TownProxy)
                         continue;
 
                     emptyPoints.Add(p);

@@ -243,7 +243,7 @@ public class MonsterWorldObject : WorldObject
             (town as CapturableTown).AdjustAlliance(deltaAlliance);
         }
 
-        bool attack = false;
+        bool buildingAttacked = false;
         if (Random.value < .5f)
         {
             Building building = town.Buildings.FromArray();
@@ -253,7 +253,7 @@ public class MonsterWorldObject : WorldObject
                 {
                     if (!(building is BuildingEmpty))
                     {
-                        attack = true;
+                        buildingAttacked = true;
                         if (building.Level > 0)
                         {
 							building.Level--;
@@ -269,7 +269,7 @@ public class MonsterWorldObject : WorldObject
             }
         }
 
-        if (!attack)
+        if (!buildingAttacked)
         {
             int amount = Level * 500 + 1500;
             Game.World.Resources.Gold -= amount;
