@@ -367,17 +367,17 @@ public class TurnManager : MonoBehaviour
 	}
 
 	private InteractiveObject m_interactiveItem = null;
-	public void ForceInteraction(InteractiveObject i)
+	public void ForceInteraction(InteractiveObject io)
 	{
 		GameObject player = Dungeon.Instance.GetActivePlayer().gameObject;
-		if(i.Interact (player))
+		if(io.Interact (player))
 		{
 			if(EnableLogging)
 			{
-				Debug.Log(string.Format("Interaction: {0} with {1}", i, player));
+				Debug.Log(string.Format("Interaction: {0} with {1}", io, player));
 			}
 			m_mode = TurnModes.Interact;
-			m_interactiveItem = i;
+			m_interactiveItem = io;
 			m_interactiveItem.enabled = true;
 		}
 	}
