@@ -242,7 +242,7 @@ public class TurnManager : MonoBehaviour
 				return;
 			}
 
-			List<GameObject> monsters = m_grid.AllObjectInLayer (1024);
+			List<GameObject> monsters = m_grid.AllObjectInLayer (1 << (int)GameManager.Layers.Creature);
 			foreach (GameObject monster in monsters)
 			{
 			
@@ -367,17 +367,17 @@ public class TurnManager : MonoBehaviour
 	}
 
 	private InteractiveObject m_interactiveItem = null;
-	public void ForceInteraction(InteractiveObject i)
+	public void ForceInteraction(InteractiveObject io)
 	{
 		GameObject player = Dungeon.Instance.GetActivePlayer().gameObject;
-		if(i.Interact (player))
+		if(io.Interact (player))
 		{
 			if(EnableLogging)
 			{
-				Debug.Log(string.Format("Interaction: {0} with {1}", i, player));
+				Debug.Log(string.Format("Interaction: {0} with {1}", io, player));
 			}
 			m_mode = TurnModes.Interact;
-			m_interactiveItem = i;
+			m_interactiveItem = io;
 			m_interactiveItem.enabled = true;
 		}
 	}

@@ -124,12 +124,12 @@ public class WorldUI : MonoBehaviour
 
     public void ShowDialog(string title, string text)
     {
-        var obj = new DialogWorldObject();
-        obj.Name = title;
-        obj.DialogText = text;
-        obj.BeginInteraction(null);
+        var dialog = new DialogWorldObject();
+        dialog.Name = title;
+        dialog.DialogText = text;
+        dialog.BeginInteraction(null);
 
-        m_selectedObject = obj;
+        m_selectedObject = dialog;
         Mode = UIMode.DialogSelected;
     }
 
@@ -481,7 +481,7 @@ public class WorldUI : MonoBehaviour
         GameUI.ShowWorldResources();
 
         var mousePos = m_renderer.ScreenToTilePoint(GameUI.MousePosition);
-        bool shouldPulse = Game.World.Events.Find(e => e.State == WorldEventState.InProgress) == null;
+        bool canEndTurn = Game.World.Events.Find(e => e.State == WorldEventState.InProgress) == null;
         bool shouldMove = Game.World.Parties.Find(wp => Game.World.CanMoveThisTurn(wp)) != null;
 
         if (m_showEndTurnHelp)
@@ -506,11 +506,11 @@ public class WorldUI : MonoBehaviour
         if (Mode == UIMode.PartyMovement || Mode == UIMode.ShowViewPoints)
         {
             shouldMove = false;
-            shouldPulse = false;
+            canEndTurn = false;
         }
 
         var endTurnOpt = GameUI.ButtonOptions.Disabled;
-        if (shouldPulse)
+        if (canEndTurn)
         {
             if (shouldMove == false)
             {
@@ -535,12 +535,12 @@ public class WorldUI : MonoBehaviour
         else if (GameUI.Button(GameUI.ScreenWidth - GameUI.ButtonWidth - GameUI.ButtonSpacing, GameUI.ScreenHeight - (GameUI.ButtonHeight + GameUI.ButtonSpacing) * 3, GameUI.IconTypes.Settings))
         {
             enabled = false;
-            var obj = UIManager.ShowDialog(UIManager.Instance.GameMenu) as GameMenuUI;
-            obj.OnLoad = delegate
+            var menu = UIManager.ShowDialog(UIManager.Instance.GameMenu) as GameMenuUI;
+            menu.OnLoad = delegate
             {
                 Mode = UIMode.Default;
             };
-            obj.OnDone = delegate
+            menu.OnDone = delegate
             {
                 enabled = true;
             };
@@ -548,8 +548,8 @@ public class WorldUI : MonoBehaviour
         else if (GameUI.Button(GameUI.ScreenWidth - GameUI.ButtonWidth - GameUI.ButtonSpacing, GameUI.ScreenHeight - (GameUI.ButtonHeight + GameUI.ButtonSpacing) * 4, GameUI.IconTypes.Settings))
         {
             enabled = false;
-            var obj = UIManager.ShowDialog(UIManager.Instance.QuestMenu);
-            obj.OnDone = delegate
+            var menu = UIManager.ShowDialog(UIManager.Instance.QuestMenu);
+            menu.OnDone = delegate
             {
                 enabled = true;
             };
@@ -776,14 +776,14 @@ public class WorldUI : MonoBehaviour
     {
         var colors = new Color[]
         {
-            (Color)new Color32(000, 038, 255, 255),
-            (Color)new Color32(065, 178, 000, 255),
-            (Color)new Color32(255, 214, 012, 255),
-            (Color)new Color32(153, 153, 000, 255),
-            (Color)new Color32(096, 096, 096, 255),
-            (Color)new Color32(021, 059, 000, 255),
-            (Color)new Color32(000, 137, 064, 255),
-            (Color)new Color32(000, 000, 000, 255),
+            new Color32(000, 038, 255, 255),
+            new Color32(065, 178, 000, 255),
+            new Color32(255, 214, 012, 255),
+            new Color32(153, 153, 000, 255),
+            new Color32(096, 096, 096, 255),
+            new Color32(021, 059, 000, 255),
+            new Color32(000, 137, 064, 255),
+            new Color32(000, 000, 000, 255),
         };
 
         var map = new Texture2D(world.Width * 2, world.Height, TextureFormat.RGB24, false);
@@ -791,7 +791,7 @@ public class WorldUI : MonoBehaviour
         {
             for (int x = 0; x < world.Width; x++)
             {
-                var clr = colors[(int)world.Terrain[x, y]];
+                var clr = colors[world.Terrain[x, y]];
                 map.SetPixel(x * 2, y, clr);
                 map.SetPixel(x * 2 + 1, y, clr);
             }
