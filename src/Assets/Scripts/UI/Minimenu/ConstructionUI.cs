@@ -7,11 +7,11 @@ public class ConstructionUI : BuildingDialogUI
     public int Lot;
     public Rect InfoRect;
     public Vector2 ResourcePosition;
-    private int m_buildingType = 0;
+    private int m_typeIndex = 0;
 
     public Town Town { get { return Building.GetTown(); } }
 
-    private BuildingType CurrentType { get { return BuildingType.GetTypes()[m_buildingType]; } }
+    private BuildingType CurrentType { get { return BuildingType.GetTypes()[m_typeIndex]; } }
     private bool IsConstructable(BuildingType bt)
     {
         return Game.FameLv >= bt.FameLevel && bt.Constructable && !Town.UniqueAndExists(bt) && Town.IsAvailable(bt);
@@ -20,10 +20,10 @@ public class ConstructionUI : BuildingDialogUI
     // Use this for initialization
     void Start()
     {
-        m_buildingType = 0;
+        m_typeIndex = 0;
         while (!IsConstructable(CurrentType))
         {
-            m_buildingType = (m_buildingType + 1) % BuildingType.GetTypes().Length;
+            m_typeIndex = (m_typeIndex + 1) % BuildingType.GetTypes().Length;
         }
     }
 
@@ -42,7 +42,7 @@ public class ConstructionUI : BuildingDialogUI
         {
             do
             {
-                m_buildingType = (m_buildingType - 1 + BuildingType.GetTypes().Length) % BuildingType.GetTypes().Length;
+                m_typeIndex = (m_typeIndex - 1 + BuildingType.GetTypes().Length) % BuildingType.GetTypes().Length;
             }
             while (!IsConstructable(CurrentType));
         }
@@ -50,7 +50,7 @@ public class ConstructionUI : BuildingDialogUI
         {
             do
             {
-                m_buildingType = (m_buildingType + 1) % BuildingType.GetTypes().Length;
+                m_typeIndex = (m_typeIndex + 1) % BuildingType.GetTypes().Length;
             }
             while (!IsConstructable(CurrentType));
         }
