@@ -41,9 +41,9 @@ public class TrainerUI : MonoBehaviour
                         m_sortMode = (SortMode)(1 - (int)m_sortMode);
                     m_sortColumn = column;
                 },
-                item =>
+                index =>
                 {
-                    m_selectedItem = item;
+                    m_selectedItem = index;
                 },
                 CanSelect,
                 LearnSkill
