@@ -104,22 +104,22 @@ public class GolemFactoryUI : BuildingDialogUI
             AttributePoints++;
         }
     }
-	private void DecrementStat(ModifiedState attr)
+	private void DecrementStat(ModifiedState stat)
 	{
-		if(attr.Mod > 0)
+		if(stat.Mod > 0)
 		{
-			attr.Mod--;
-			ChangeStat(attr.Name, -1);
+			stat.Mod--;
+			ChangeStat(stat.Name, -1);
 			StatPoints--;
 			
 		}
 	}
-	private void IncrementStat(ModifiedState attr)
+	private void IncrementStat(ModifiedState stat)
 	{
-		if(attr.Mod < MaxStat && StatsCost+GetCost() <= Game.World.Resources.Gold)
+		if(stat.Mod < MaxStat && StatsCost+GetCost() <= Game.World.Resources.Gold)
 		{
-			attr.Mod++;
-			ChangeStat(attr.Name, 1);
+			stat.Mod++;
+			ChangeStat(stat.Name, 1);
 			StatPoints++;
 		}
 	}
@@ -154,18 +154,18 @@ public class GolemFactoryUI : BuildingDialogUI
 		}
 		return null;
 	}
-	private TextureAtlasEntry AttributeStatIcons(HeaderColumn column, ModifiedState attr)
+	private TextureAtlasEntry AttributeStatIcons(HeaderColumn column, ModifiedState stat)
 	{
 		if(column.Name == "+")
 		{
-			if(attr.Mod < MaxStat && GetCost()+StatsCost <= Game.World.Resources.Gold)
+			if(stat.Mod < MaxStat && GetCost()+StatsCost <= Game.World.Resources.Gold)
 				return GameUI.FindIcon(GameUI.IconTypes.Plus);
 			else
 				return GameUI.FindIcon(GameUI.IconTypes.PlusDisabled);
 		}
 		else if(column.Name == "-")
 		{
-			if(attr.Mod > 0)
+			if(stat.Mod > 0)
 				return GameUI.FindIcon(GameUI.IconTypes.Minus);
 			else
 				return GameUI.FindIcon(GameUI.IconTypes.MinusDisabled);
