@@ -36,8 +36,8 @@ public class TreasureTab : BuildingTab
 
             if (GameUI.Button(left, y, m_buttons[i], option))
             {
-                int x = i + 1;
-                int DistanceFromCastle = x * x;
+                int tier = i + 1;
+                int DistanceFromCastle = tier * tier;
                 DistanceFromCastle = UnityEngine.Random.Range(1, DistanceFromCastle);
                 Game.World.Resources.Gold -= Costs[i];
 
