@@ -45,8 +45,8 @@ public class IntroEventFade : IntroEvent
 	{
 		GameUI.Setup();
 
-		float clipLength = Time.time - StartTime;
-		float clip = Mathf.Clamp01 (clipLength / Length);
+		float elapsed = Time.time - StartTime;
+		float clip = Mathf.Clamp01 (elapsed / Length);
 		
 		Color current = Color.Lerp (StartColor, EndColor, clip);
 		
