@@ -158,12 +158,12 @@ public class Game
     }
 
 
-    private static void EnableDisableComponent( MonoBehaviour c, bool enableDisable )
+    private static void EnableDisableComponent( MonoBehaviour c, bool enable )
     {
 	    if( c is BattleManager )
 		    return;
 
-        c.enabled = enableDisable;
+        c.enabled = enable;
     }
 
 
@@ -177,15 +177,15 @@ public class Game
 
         // bit of a hack. but we want to destroy the camera so that we get the
         // right one at startup always!
-        GameObject obj = GameObject.FindWithTag("MainCamera");
-        if (obj != null)
-            Object.Destroy(obj);
+        GameObject mainCamera = GameObject.FindWithTag("MainCamera");
+        if (mainCamera != null)
+            Object.Destroy(mainCamera);
 
         CurrentMode = mode;
 
         // For now, we just enable/disable the components of our mode root objects
         bool enableWorld = false;
-        bool enableAdventrue = false;
+        bool enableAdventure = false;
         bool enableTown = false;
 
         Camera cam = FlowController.Instance.AdventureCamera;
@@ -195,7 +195,7 @@ public class Game
                 cam = FlowController.Instance.MainMenuCamera;
                 break;
             case GameMode.Adventure:
-                enableAdventrue = true;
+                enableAdventure = true;
                 cam = FlowController.Instance.AdventureCamera;
                 break;
             case GameMode.World:
@@ -230,7 +230,7 @@ public class Game
                 else if (go.CompareTag("Adventure"))
                 {
                     MonoBehaviour[] monos = go.GetComponents<MonoBehaviour>();
-                    System.Array.ForEach(monos, delegate(MonoBehaviour c) { EnableDisableComponent(c, enableAdventrue); });
+                    System.Array.ForEach(monos, delegate(MonoBehaviour c) { EnableDisableComponent(c, enableAdventure); });
                 }
                 else if (go.CompareTag("Town"))
                 {
