@@ -100,7 +100,7 @@ public class GameUIEx : MonoBehaviour
 
 		// Calculate the height of each line
 		float[] lineOffsets = new float[inventory.Count()];
-		float[] lineHeight = new float[inventory.Count()];
+		float[] lineHeights = new float[inventory.Count()];
 		for (int i = 0; i < inventory.Count(); i++)
 		{
 			float height = LineHeight;
@@ -129,7 +129,7 @@ public class GameUIEx : MonoBehaviour
 			if (i > 0)
 				lineOffsets[i] = lineOffsets[i-1] + height;
 
-			lineHeight[i] = height;
+			lineHeights[i] = height;
 		}
 
 		// Do the scrolling stuff
@@ -137,7 +137,7 @@ public class GameUIEx : MonoBehaviour
 		float dy = 0f;
 		for (int i = firstItem; i < inventory.Count(); i++)
 		{
-			dy += lineHeight[i];
+			dy += lineHeights[i];
 
 			if (baseArea.yMax - cy >= dy)
 				numItemsOnPage++;
@@ -148,7 +148,7 @@ public class GameUIEx : MonoBehaviour
 		{
 			float d = 0;
 			for (int k = i; k < inventory.Count(); k++)
-				d += lineHeight[k];
+				d += lineHeights[k];
 
 			if (d > baseArea.yMax - cy)
 				break;
@@ -164,7 +164,7 @@ public class GameUIEx : MonoBehaviour
 
 			bool canBeSelected = canItemBeSelected != null && canItemBeSelected(inventory[i]);
 
-			float h = lineHeight[i];
+			float h = lineHeights[i];
 
 			Rect selectionRect = new Rect(cx, cy, baseArea.width, h);
 
@@ -225,7 +225,7 @@ public class GameUIEx : MonoBehaviour
 				cx += column.Width;
 			}
 
-			cy += lineHeight[i];
+			cy += lineHeights[i];
 
 			GUI.color = Color.white;
 		}
