@@ -652,26 +652,26 @@ public class GameUI : MonoBehaviour
 
     public static void ShowWorldGold(TownResources resources, float x, float y)
     {
-        float nxt = 16;
-        float scTxt = 0;
+        float labelOffset = 16;
+        float iconOffsetY = 0;
 
-        DrawTexture(s_iconTexture, s_iconIndices[(int)IconTypes.Gold], x, y + scTxt, TextAlignment.Right);
-        Label(x - nxt, y, resources.Gold.ToString(), TextAlignment.Right);
+        DrawTexture(s_iconTexture, s_iconIndices[(int)IconTypes.Gold], x, y + iconOffsetY, TextAlignment.Right);
+        Label(x - labelOffset, y, resources.Gold.ToString(), TextAlignment.Right);
     }
 
     public static void ShowWorldResources(TownResources resources, float x, float y)
     {
-        float enter = 12;
-        float nxt = 16;
-        float scTxt = 0;
+        float lineHeight = 12;
+        float labelOffset = 16;
+        float iconOffsetY = 0;
 
-        DrawTexture(s_iconTexture, s_iconIndices[(int)IconTypes.Gold], x, y + scTxt, TextAlignment.Right);
-        Label(x - nxt, y, resources.Gold.ToString(), TextAlignment.Right);
-        y += enter;
+        DrawTexture(s_iconTexture, s_iconIndices[(int)IconTypes.Gold], x, y + iconOffsetY, TextAlignment.Right);
+        Label(x - labelOffset, y, resources.Gold.ToString(), TextAlignment.Right);
+        y += lineHeight;
 
-        DrawTexture(s_iconTexture, s_iconIndices[(int)IconTypes.Crystal], x, y + scTxt, TextAlignment.Right);
-        Label(x - nxt, y, resources.Crystal.ToString(), TextAlignment.Right);
-        y += enter;
+        DrawTexture(s_iconTexture, s_iconIndices[(int)IconTypes.Crystal], x, y + iconOffsetY, TextAlignment.Right);
+        Label(x - labelOffset, y, resources.Crystal.ToString(), TextAlignment.Right);
+        y += lineHeight;
     }
 
     public static UnityEngine.Rect CenterRect(float w, float h)
