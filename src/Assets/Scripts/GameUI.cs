@@ -303,9 +303,7 @@ public class GameUI : MonoBehaviour
 
     public static Rect ToGame(Rect r)
     {
-        Rect ret = new Rect(r.x + s_groupRect.x, r.y + s_groupRect.y, r.width, r.height );
-
-        return ret;
+        return new Rect(r.x + s_groupRect.x, r.y + s_groupRect.y, r.width, r.height );
     }
 
     public static Vector3 RealScreenToGame(Vector3 pos)
