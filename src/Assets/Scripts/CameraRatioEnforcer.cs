@@ -21,12 +21,12 @@ public class CameraRatioEnforcer : MonoBehaviour
 	void SetViewport()
 	{
 		//make sure screen size is tied to a pixel ratio of 1:1
-		int ratioW = Screen.width / 320;//960
-		int ratioH = Screen.height / 240;//720
+		int ratioW = Screen.width / (int)GameUI.ScreenWidth;//960
+		int ratioH = Screen.height / (int)GameUI.ScreenHeight;//720
 		int ratio = Mathf.Min (ratioW, ratioH);//18
 		
-		float w = 320.0f * ratio / Screen.width;
-		float h = 240.0f * ratio / Screen.height;
+		float w = GameUI.ScreenWidth * ratio / Screen.width;
+		float h = GameUI.ScreenHeight * ratio / Screen.height;
 		float x = (1 - w) * 0.5f;
 		float y = (1 - h) * 0.5f;
 		int newX = (int)(x * Screen.width);
