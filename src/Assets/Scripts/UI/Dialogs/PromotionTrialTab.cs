@@ -59,8 +59,8 @@ public class PromotionTrialTab : BuildingTab
             float y = row * profileHeight;
             for (int i = 0; i < wrap; ++i)
             {
-                int hero = i + wrap * row;
-                Character c = hero < m_activeHeroes.Count ? (Character)m_activeHeroes[hero] : null;
+                int heroIndex = i + wrap * row;
+                Character c = heroIndex < m_activeHeroes.Count ? (Character)m_activeHeroes[heroIndex] : null;
                 GameUI.ProfileButtonMode mode = c != null ? GameUI.ProfileButtonMode.Normal : GameUI.ProfileButtonMode.None;
                 bool enabled = (c != null && Game.World.Resources >= Cost);
                 float x = i * profileWidth;
