@@ -7,8 +7,8 @@ public class TreasureTab : BuildingTab
 {
     void Start()
     {
-        var wc = this.transform.parent.GetComponent<TabbedWorldUI>();
-        m_worldObject = wc.WorldObject;
+        var worldTab = this.transform.parent.GetComponent<TabbedWorldUI>();
+        m_worldObject = worldTab.WorldObject;
 
         m_buttons = new List<ButtonInfo>();
         foreach(var cost in Costs)

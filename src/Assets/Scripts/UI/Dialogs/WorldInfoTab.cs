@@ -4,8 +4,8 @@ public class WorldInfoTab : BuildingTab
 {
     void Start()
     {
-        TabbedWorldUI wc = this.transform.parent.GetComponent<TabbedWorldUI>();
-        m_type = wc.WorldObjectType;
+        TabbedWorldUI worldTab = this.transform.parent.GetComponent<TabbedWorldUI>();
+        m_type = worldTab.WorldObjectType;
     }
 
     void OnGUI()
