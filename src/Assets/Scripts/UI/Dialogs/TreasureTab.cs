@@ -7,8 +7,8 @@ public class TreasureTab : BuildingTab
 {
     void Start()
     {
-        var wc = this.transform.parent.GetComponent<TabbedWorldUI>();
-        m_worldObject = wc.WorldObject;
+        var worldTab = this.transform.parent.GetComponent<TabbedWorldUI>();
+        m_worldObject = worldTab.WorldObject;
 
         m_buttons = new List<ButtonInfo>();
         foreach(var cost in Costs)
@@ -36,8 +36,8 @@ public class TreasureTab : BuildingTab
 
             if (GameUI.Button(left, y, m_buttons[i], option))
             {
-                int x = i + 1;
-                int DistanceFromCastle = x * x;
+                int tier = i + 1;
+                int DistanceFromCastle = tier * tier;
                 DistanceFromCastle = UnityEngine.Random.Range(1, DistanceFromCastle);
                 Game.World.Resources.Gold -= Costs[i];
 
